@@ -1,0 +1,10 @@
+namespace Common.FilesystemTreeview{
+  /// <summary>
+  /// Selection and lookup of folders in a folder tree.
+  /// </summary>
+  public interface IFolderTreeControl{
+    bool SelectFolder(Peru.Uri uri);
+    bool SelectTreeNode(TreeViewItemEx treeNode);
+    Peru.Uri GetSelectedFolder();
+  }
+}
