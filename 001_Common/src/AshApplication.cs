@@ -166,6 +166,14 @@ namespace Common
         }
 
         /// <summary>
+        /// creates the log filename for the given library module
+        /// </summary>
+        public string CreateLogFilenameForModule(string sModuleName)
+        {
+            return LogfileManager.Instance.CreateLogFilenameForModule(sModuleName);
+        }
+
+        /// <summary>
         /// tells whether crash logs exist
         /// </summary>
         /// <returns></returns>
