@@ -1,6 +1,6 @@
 using System;
 
-namespace PrivacyProtector.Interop.classes
+namespace PrivacyProtector.Interop.classes.adminTasksCallbacks
 
 {
     /// <summary>

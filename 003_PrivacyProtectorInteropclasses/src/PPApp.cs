@@ -132,7 +132,7 @@ namespace PrivacyProtector.Interop.classes
 
         public Int64 LoadInt64(string sName, Int64 nDefault)
         {
-            return (Int32)PPROT_LoadInt64(sName, nDefault);
+            return PPROT_LoadInt64(sName, nDefault);
         }
 
         public void StoreSystemString(string sName, string sValue)
@@ -455,7 +455,7 @@ namespace PrivacyProtector.Interop.classes
         static extern void PPROT_StoreInt64([MarshalAs(UnmanagedType.LPWStr)] string sName, Int64 nValue);
 
         [DllImport(Constants.DllName, ExactSpelling = true)]
-        static extern Int32 PPROT_LoadInt64([MarshalAs(UnmanagedType.LPWStr)] string sName, Int64 nDefault);
+        static extern Int64 PPROT_LoadInt64([MarshalAs(UnmanagedType.LPWStr)] string sName, Int64 nDefault);
 
         [DllImport(Constants.DllName, ExactSpelling = true)]
         static extern void PPROT_StoreSystemString([MarshalAs(UnmanagedType.LPWStr)] string sName, [MarshalAs(UnmanagedType.LPWStr)] string sValue);

@@ -106,9 +106,9 @@ namespace PrivacyProtector.Interop.classes
                 CleanerMessageType t = (CleanerMessageType)nCallbackType;
                 switch (t)
                 {
-                    // CleanThis asks whether an object should be cleaned: 1 means clean it, 0
+                    // cmt_ObjectCleanEnabled asks whether an object should be cleaned: 1 means clean it, 0
                     // means skip it.
-                    case CleanerMessageType.CleanThis:
+                    case CleanerMessageType.cmt_ObjectCleanEnabled:
                         {
                             if (!m_pCleanCallbackMessageHandler.IsObjectCleanEnabled(nUniqueId))
                             {

@@ -44,7 +44,7 @@ namespace PrivacyProtector.Interop.classes.tasks
             {
                 // The engine returns the path as a native string, which is turned into a Uri on
                 // each read.
-                return new Peru.Uri(Peru.String.getString(FileDeletionTask.PPROT_FILEDELETION_TASK_GetUri(this.Instance)));
+                return new Peru.Uri(PPBase.getStringFromIntPtr(FileDeletionTask.PPROT_FILEDELETION_TASK_GetUri(this.Instance)));
             }
         }
     }

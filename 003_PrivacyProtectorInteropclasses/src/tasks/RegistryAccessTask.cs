@@ -72,7 +72,7 @@ namespace PrivacyProtector.Interop.classes.tasks
             get
             {
                 return new Peru.Uri(
-                    Peru.String.getString(
+                    PPBase.getStringFromIntPtr(
                         PPROT_REGISTRATIONACCESS_TASK_GetUri(
                         this.Instance)));
             }
@@ -81,7 +81,7 @@ namespace PrivacyProtector.Interop.classes.tasks
         {
             get
             {
-                return Peru.String.getString(PPROT_REGISTRATIONACCESS_TASK_GetValueName(this.Instance));
+                return PPBase.getStringFromIntPtr(PPROT_REGISTRATIONACCESS_TASK_GetValueName(this.Instance));
             }
         }
 
@@ -109,7 +109,7 @@ namespace PrivacyProtector.Interop.classes.tasks
         {
             get
             {
-                return Peru.String.getString(
+                return PPBase.getStringFromIntPtr(
                     PPROT_REGISTRATIONACCESS_TASK_GetStringValue(
                     this.Instance));
             }
