@@ -50,6 +50,14 @@ namespace Common
             // nothing to do
         }
 
+        public AshApplication(Common.Classes.Features features)
+            : this()
+        {
+            Features = features;
+        }
+
+        public Common.Classes.Features Features { get; private set; }
+
         /// <summary>
         /// The startup order is: exit switch, decoder check, BeforeStartup, logging, exception
         /// handlers, crash handler, AfterStartup. The handlers are added only after logging is set

@@ -57,6 +57,14 @@ namespace Common
             return;
         }
 
+        /// <summary>
+        /// The form 004 calls (with false); it corrects the rectangle as the form above.
+        /// </summary>
+        protected void correctWindowCoordinates(ref int nX, ref int nY, ref int nWidth, ref int nHeight, bool bOption)
+        {
+            correctWindowCoordinates(ref nX, ref nY, ref nWidth, ref nHeight);
+        }
+
         public void CenterOnParent(Window parent)
         {
             // Without a parent the window is centered on the primary working area, using its Width

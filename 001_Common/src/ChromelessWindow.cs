@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Forms = System.Windows.Forms;
-using Peru.GenericHelper;
 using Point = System.Windows.Point;
 using Application = System.Windows.Application;
 

@@ -1,5 +1,5 @@
 using System.Windows;
-using Common.Wizard.Delegates;
+using static Common.Wizard.Delegates;
 
 namespace Common{
   /// <summary>

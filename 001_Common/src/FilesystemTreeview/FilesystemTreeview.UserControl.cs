@@ -302,6 +302,20 @@ namespace Common.FilesystemTreeview
         public event RoutedEventHandler OnTreeViewItemClicked;
 
         /// <summary>
+        /// Raised on a double click on an item; the source is the item's uri.
+        /// </summary>
+        public event RoutedEventHandler OnTreeViewItemDoubleClicked;
+
+        private void TreeView_OnTreeViewItemDoubleClicked(object sender, MouseButtonEventArgs e)
+        {
+            Grid grid = sender as Grid;
+            if (e.ClickCount == 2 && grid != null && OnTreeViewItemDoubleClicked != null)
+            {
+                OnTreeViewItemDoubleClicked(this, new RoutedEventArgs(Control.MouseDoubleClickEvent, grid.Tag));
+            }
+        }
+
+        /// <summary>
         /// Called by WPF when a treeview item is expanded... re-reads the
         /// filesystem structure.
         /// </summary>

@@ -21,8 +21,19 @@ namespace Common.FilesystemTreeview
         private ObservableCollection<TreeViewItemEx> rootItems;
         private static readonly Common.Logging.Interfaces.ILog log = Common.Logging.Classes.LogfileManager.Instance.GetCurrentClassLogger();
 
+        private readonly Peru.System.UserFilesFolderTypes m_FallbackFolder;
+
         public FolderTreeControl(FilesystemTreeview TreeView, ITreeviewEventListener EventListener)
+            : this(TreeView, EventListener, Peru.System.UserFilesFolderTypes.FAVORITES_FOLDER)
         {
+        }
+
+        /// <summary>
+        /// FallbackFolder is selected by Refresh when the selected folder is gone.
+        /// </summary>
+        public FolderTreeControl(FilesystemTreeview TreeView, ITreeviewEventListener EventListener, Peru.System.UserFilesFolderTypes FallbackFolder)
+        {
+            m_FallbackFolder = FallbackFolder;
             m_EventListener = EventListener;
             m_TreeView = TreeView;
 
@@ -252,7 +263,7 @@ namespace Common.FilesystemTreeview
         }
 
         /// <summary>
-        /// Rebuilds the root entries and then reselects the previous folder, or the favorites
+        /// Rebuilds the root entries and then reselects the previous folder, or the fallback
         /// folder when the previous one is gone; the result is always 0.
         /// </summary>
         public int Refresh()
@@ -270,11 +281,21 @@ namespace Common.FilesystemTreeview
             }
             else
             {
-                Uri uri = Peru.System.GetUserFilesFolder(Peru.System.UserFilesFolderTypes.FAVORITES_FOLDER);
+                Uri uri = Peru.System.GetUserFilesFolder(m_FallbackFolder);
                 SelectFolder(uri);
             }
 
             return 0;
+        }
+
+        /// <summary>
+        /// Detaches from the tree view.
+        /// </summary>
+        public void Dispose()
+        {
+            m_TreeView.TreeView.RemoveHandler(TreeViewItem.SelectedEvent, new RoutedEventHandler(TreeItemSelected));
+            m_TreeView.OnTreeViewItemClicked -= TreeItemClicked;
+            m_TreeView.DataContext = null;
         }
 
     }

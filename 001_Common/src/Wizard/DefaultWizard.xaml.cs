@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Common.Wizard;
 using Common.Wizard.Interfaces;
-using Delegates;
+using static Common.Wizard.Delegates;
 
 
 namespace Common.Wizard
@@ -108,6 +108,14 @@ namespace Common.Wizard
                 return navigationControl;
             }
         }
+
+        /// <summary>
+        /// Storyboards of the page transitions, replacing the defaults of the page controller.
+        /// </summary>
+        public Storyboard SbNextIn { get { return wizardBase.sbNextIn; } set { wizardBase.sbNextIn = value; } }
+        public Storyboard SbPrevIn { get { return wizardBase.sbPrevIn; } set { wizardBase.sbPrevIn = value; } }
+        public Storyboard SbNextOut { get { return wizardBase.sbNextOut; } set { wizardBase.sbNextOut = value; } }
+        public Storyboard SbPrevOut { get { return wizardBase.sbPrevOut; } set { wizardBase.sbPrevOut = value; } }
 
         /// <summary>
         /// Triggered when Help is requested in navigation control.

@@ -42,10 +42,10 @@ namespace Common.Wizard
         /// <summary>
         /// Referenz auf die jeweiligen Storyboards.
         /// </summary>
-        protected System.Windows.Media.Animation.Storyboard sbNextIn;
-        protected System.Windows.Media.Animation.Storyboard sbNextOut;
-        protected System.Windows.Media.Animation.Storyboard sbPrevIn;
-        protected System.Windows.Media.Animation.Storyboard sbPrevOut;
+        protected internal System.Windows.Media.Animation.Storyboard sbNextIn;
+        protected internal System.Windows.Media.Animation.Storyboard sbNextOut;
+        protected internal System.Windows.Media.Animation.Storyboard sbPrevIn;
+        protected internal System.Windows.Media.Animation.Storyboard sbPrevOut;
         /// <summary>
         /// Set when the out animation starts and cleared only when the in animation completes, so
         /// it spans both halves of a page change.
