@@ -29,6 +29,8 @@ namespace Common.Logging.Classes
 
         public void Initialize(string sApplicationName, string component, LogLevel level)
         {
+            // the application's name is its executable's file name, e.g. "VideoConverter.exe"
+            sApplicationName = Path.GetFileNameWithoutExtension(sApplicationName);
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), sApplicationName, "logs");
             Directory.CreateDirectory(folder);
             lock (sync)
