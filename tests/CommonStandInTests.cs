@@ -51,6 +51,7 @@ namespace Tests
             Assert.Equal(dir + Path.DirectorySeparatorChar, Pathes.UriToNativePath(folder));
             Assert.True(Pathes.HasParentFolder(file));
             Assert.True(file.IsChildOf(folder));
+            Assert.False(folder.IsChildOf(Pathes.NativePathToUri(dir)));
             Assert.Equal(Path.Combine(dir, "profile", "profile.xml"), Pathes.UriToNativePath(new Peru.Uri(folder, new Peru.Uri("profile/profile.xml"))));
             // FolderTreeControl.SelectFolder compares a folder with and without the final slash
             Assert.Equal(Pathes.NativePathToUri(dir), folder);

@@ -101,7 +101,7 @@ namespace Peru
 
         public bool IsChildOf(Uri parent)
         {
-            return parent != null && m_uri.StartsWith(parent.m_uri.TrimEnd('/') + "/", global::System.StringComparison.OrdinalIgnoreCase);
+            return parent != null && m_uri.TrimEnd('/').StartsWith(parent.m_uri.TrimEnd('/') + "/", global::System.StringComparison.OrdinalIgnoreCase);
         }
 
         public override string ToString() { return m_uri; }

@@ -108,6 +108,7 @@ namespace Common.Logging.Classes
             return new Logger(this, component);
         }
 
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public ILog GetCurrentClassLogger()
         {
             Type caller = new StackFrame(1, false).GetMethod().DeclaringType;
