@@ -23,11 +23,6 @@ namespace Common.FilesystemTreeview
 
         private readonly Peru.System.UserFilesFolderTypes m_FallbackFolder;
 
-        public FolderTreeControl(FilesystemTreeview TreeView, ITreeviewEventListener EventListener)
-            : this(TreeView, EventListener, Peru.System.UserFilesFolderTypes.FAVORITES_FOLDER)
-        {
-        }
-
         /// <summary>
         /// FallbackFolder is selected by Refresh when the selected folder is gone.
         /// </summary>
