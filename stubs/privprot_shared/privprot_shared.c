@@ -397,7 +397,8 @@ EXPORT(int32_t) PPROT_GetPasswordStrength(const wch *pw, int32_t type)
     return score > 3 ? 3 : score;
 }
 
-/* ---------- native objects; the caller drops its handle, they are kept until the process ends ---------- */
+/* ---------- native objects: the caller drops its handle; the small object stays until the process ends,
+ * what it holds is freed after use ---------- */
 
 enum { T_ENCODER = 1, T_DECODER, T_CLEANER, T_FILEDELETION, T_REGISTRY };
 typedef struct { int type; } Obj;
@@ -601,12 +602,17 @@ EXPORT(int32_t) PPROT_DE_InitCallbacks(Coder *c, ShowMessageCb show, WrongPasswo
 EXPORT(int32_t) PPROT_EN_BreakCallbacks(Coder *c) { return init_callbacks(c, NULL, NULL, NULL, NULL, NULL, NULL); }
 EXPORT(int32_t) PPROT_DE_BreakCallbacks(Coder *c) { return init_callbacks(c, NULL, NULL, NULL, NULL, NULL, NULL); }
 
+static void coder_reset(Coder *c)
+{
+    for (int i = 0; i < c->nitems; i++) free(c->items[i]);
+    free(c->items); free(c->dest); free(c->base);
+    c->items = NULL; c->nitems = 0; c->dest = c->base = NULL;
+}
+
 EXPORT(int32_t) PPROT_EN_Encryption_StartTask(Coder *c, const wch *dest, int32_t compress, int32_t selfExtract, int32_t verify)
 {
     (void)compress; (void)selfExtract; (void)verify;
-    for (int i = 0; i < c->nitems; i++) free(c->items[i]);
-    free(c->items); free(c->dest); free(c->base);
-    c->items = NULL; c->nitems = 0; c->base = NULL;
+    coder_reset(c);
     c->dest = uri_to_path(dest);
     return 1;
 }
@@ -677,6 +683,7 @@ EXPORT(int32_t) PPROT_EN_Encryption_DoTask(Coder *c)
     }
     if (fclose(out) != 0 && result > 0) result = -4;
     if (result <= 0) u_remove(c->dest);
+    coder_reset(c);
     return result;
 }
 
