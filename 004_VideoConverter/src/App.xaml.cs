@@ -175,7 +175,7 @@ namespace VideoConverter
             // reads AshLangManager.CurrentLanguage set here.
             DoOnStartup();
 
-            Moviestudio.Instance.InitGUI(Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, Codeman.VersionState < Enumerations.VersionStates.VersionStates.Release, Codeman.WindowsRegistryKey, AshLangManager.CurrentLanguage.FullID);
+            Moviestudio.Instance.InitGUI(Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, Codeman.VersionState < Codeman.VersionStates.Stable, Codeman.WindowsRegistryKey, AshLangManager.CurrentLanguage.FullID);
 
             if (!Moviestudio.Instance.Check3DDevice())
             {
@@ -467,7 +467,7 @@ namespace VideoConverter
             FormatFactory fm = new FormatFactory();
             // Every category is searched and the first match wins; a format's own hash is tested
             // before the hashes of its profiles.
-            foreach ( Enumerations.Categories.Category category in Enum.GetValues(typeof(Enumerations.Categories.Category)) )
+            foreach ( Enumerations.Categories.Category category in System.Enum.GetValues(typeof(Enumerations.Categories.Category)) )
             {
                 var formatList = fm.GetFormatList(category);
                 foreach ( var entry in formatList )

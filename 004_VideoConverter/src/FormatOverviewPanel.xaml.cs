@@ -130,7 +130,7 @@ namespace VideoConverter
         /// </summary>
 	    public void UpdateFromAppInfo()
         {
-            MediaFormat format = AppInfo.Instance.MsbObject.Format;
+            MovieStudio.Interop.Profile.MediaFormat format = AppInfo.Instance.MsbObject.Format;
 
             // Without a format, all four strings are cleared; QualitySlider keeps its value.
             if (format == null)
@@ -145,8 +145,8 @@ namespace VideoConverter
             // For DVD and HD DVD, the name joins the format text and the profile text, and the
             // icon and codecs come from the selected profile. All other formats use profile 0 and
             // the format's own icon.
-            if (format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.eBaseFormatDVD ||
-                format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.eBaseFormatHDDVD)
+            if (format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_DVD ||
+                format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_BluRay)
             {
                 // The selected profile is read without a null check, so it must be set for these
                 // subtypes.

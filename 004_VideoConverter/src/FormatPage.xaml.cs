@@ -16,12 +16,9 @@ using MovieStudio.Interop;
 using Peru;
 using Portal;
 using VideoConverter.Classes;
-using VideoConverter.Dialogs.AudioConverter;
-using VideoConverter.Dialogs.VideoConvert;
 using VideoConverter.Enumerations;
-using VideoConverter.Enumerations.Categories;
+using static VideoConverter.Enumerations.Categories;
 using VideoConverter.Interfaces;
-using VideoConverter.Playback;
 using Control = System.Windows.Controls.Control;
 using GridView = System.Windows.Controls.GridView;
 using ListView = System.Windows.Controls.ListView;
@@ -57,7 +54,7 @@ namespace VideoConverter
       // Header entries follow the enum's declaration order, and entry 0 serves as the fallback
       // selection in SelectCurrentProfile. Reordering the enum therefore changes both the list and
       // the default.
-      foreach (Category category in Enum.GetValues(typeof (Category)))
+      foreach (Category category in System.Enum.GetValues(typeof (Category)))
       {
         if (category == Category.msb_DVD_BluRay)
           continue;
@@ -122,19 +119,19 @@ namespace VideoConverter
 
     private bool IsSameCategory(Category category, MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum subType)
     {
-      if (category == Category.msb_Convert && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Video)
+      if (category == Category.msb_Convert && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Convert)
         return true;
       if (category == Category.msb_DVD_BluRay &&
           (subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_DVD ||
            subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_BluRay))
         return true;
-      if (category == Category.msb_Devices && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_MobileDevice)
+      if (category == Category.msb_Devices && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Device)
         return true;
-      if (category == Category.msb_Upload && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Portal)
+      if (category == Category.msb_Upload && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Upload)
         return true;
       if (category == Category.msb_Gaming && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Gaming)
         return true;
-      if (category == Category.msb_AudioConvert && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Audio)
+      if (category == Category.msb_AudioConvert && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)
         return true;
       return false;
     }

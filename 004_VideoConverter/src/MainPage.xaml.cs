@@ -15,7 +15,6 @@ using Ash_Lang2.Interop;
 using Common;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using Codeman = Peru.Codeman;
 using MovieStudio.Interop.Constants;
 using MovieStudio.Interop.ItemData;
 using MovieStudio.Interop;
@@ -815,7 +814,7 @@ namespace VideoConverter
                         return;
                     }
 
-                    if (video.VideoType == Video.VideoTypeEnum.H264 && MovieStudio.Interop.Moviestudio.Instance.GetFeatures().X264Enabled && MovieStudio.Interop.Moviestudio.Instance.NvEncSupport == MovieStudioNvEncSupport.Available)
+                    if (video.VideoType == Video.VideoTypeEnum.eVideoTypeH264 && MovieStudio.Interop.Moviestudio.Instance.GetFeatures().X264Enabled && MovieStudio.Interop.Moviestudio.Instance.NvEncSupport == MovieStudioNvEncSupport.Available)
                     {
                         cudaLogoBorder.Visibility = Visibility.Visible;
                         cudaLogoBorder.BeginStoryboard((Storyboard) Resources["fadeIn"]);
@@ -824,8 +823,8 @@ namespace VideoConverter
 
                     if (MovieStudio.Interop.Moviestudio.Instance.IntelEncSupport == MovieStudioNvEncSupport.Available && cudaLogoBorder.Visibility!=Visibility.Visible)
                     {
-                        if (video.VideoType == Video.VideoTypeEnum.H264 && MovieStudio.Interop.Moviestudio.Instance.GetFeatures().X264Enabled
-                            || video.VideoType == Video.VideoTypeEnum.Mpeg2 && MovieStudio.Interop.Moviestudio.Instance.GetFeatures().Mpeg2Enabled)
+                        if (video.VideoType == Video.VideoTypeEnum.eVideoTypeH264 && MovieStudio.Interop.Moviestudio.Instance.GetFeatures().X264Enabled
+                            || video.VideoType == Video.VideoTypeEnum.eVideoTypeMpeg2 && MovieStudio.Interop.Moviestudio.Instance.GetFeatures().Mpeg2Enabled)
                         {
                             intelLogoBorder.Visibility = Visibility.Visible;
                             intelLogoBorder.BeginStoryboard((Storyboard)Resources["fadeIn"]);
@@ -891,7 +890,7 @@ namespace VideoConverter
         /// </summary>
         private void UpdateMovieItemInfos()
         {
-            MediaFormat mediaFormat = AppInfo.Instance.MsbObject.Format;
+            MovieStudio.Interop.Profile.MediaFormat mediaFormat = AppInfo.Instance.MsbObject.Format;
             bool bSingleFile = CreateSingleFileCheckBox.IsChecked != null && (bool) CreateSingleFileCheckBox.IsChecked;
 
             double fTotalTimemsec = 0;
@@ -901,7 +900,7 @@ namespace VideoConverter
                 // the total duration of all items is used.
                 fTotalTimemsec = m_movieItems.Sum(movieItem => movieItem.Duration);
             }
-            if (mediaFormat.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Audio)
+            if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)
             {
 
                 foreach (var movieItem in m_movieItems)
@@ -1123,11 +1122,11 @@ namespace VideoConverter
         {
             m_progressList = null;
            
-            if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Video 
-                || AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.ImageSequence
-                || AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.FrameServer
-                || AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Image 
-                || AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Audio)
+            if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Convert 
+                || AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Device
+                || AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Gaming
+                || AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Upload 
+                || AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)
             {
                 // Only items not yet converted are queued, so a second run skips files already
                 // done unless settings or the format changed.
@@ -1142,7 +1141,7 @@ namespace VideoConverter
                 // -1 is passed for non-audio formats; audio formats use the quality index picked
                 // from the slider.
                 int nAudioQualityIndex = -1;
-                if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Audio)
+                if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)
                 {
                     using (Profile profile = AppInfo.Instance.MsbObject.Format.GetProfile(0))
                     using (Audio audio = profile.Audio)
@@ -1150,12 +1149,38 @@ namespace VideoConverter
                         nAudioQualityIndex = VideoConverter.Classes.Utils.GetBestQualityIndexForAudio(audio, FormatPanel.Data.QualitySlider);
                     }
                 }
-                if (AppInfo.Instance.MsbObject.MovieItemList.Any())
+                AppInfo.Instance.CompleteDuration = AppInfo.Instance.MsbObject.MovieItemList.Sum(movieItem => movieItem.Duration);
+                if (AppInfo.Instance.MsbObject.MovieItemList.Any() && AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Upload)
+                {
+                    // Upload formats convert with their chosen (or first) profile, then send each file
+                    // to the portal named by the format's TextId.
+                    m_progressList = new ObservableCollection<IProgressBaseItem>();
+                    FormatProfile uploadProfile = AppInfo.Instance.MsbObject.Profile;
+                    if (uploadProfile == null)
+                    {
+                        using (Profile profile = AppInfo.Instance.MsbObject.Format.GetProfile(0))
+                        {
+                            uploadProfile = new FormatProfile(profile.Text, profile.TranslatedText, profile.IconName, 0, 1.0, profile.ProfileType, true);
+                        }
+                    }
+                    var project = new ProgressUploadProject(AppInfo.Instance.MsbObject.Format.TextId.ToLowerInvariant(), AppInfo.Instance.MsbObject.MovieItemList, m_progressList, uploadProfile, AppInfo.Instance.MsbObject.TargetUri);
+                    project.IsProgressAbort += project_IsProgressAbort;
+                    m_progressProject = project;
+                }
+                else if (AppInfo.Instance.MsbObject.MovieItemList.Any())
                 {
                     m_progressList = new ObservableCollection<IProgressBaseItem>();
                     var project = new ProgressVideoEncoderProject(AppInfo.Instance.MsbObject.MovieItemList, m_progressList, AppInfo.Instance.MsbObject.Format, AppInfo.Instance.MsbObject.Profile, AppInfo.Instance.MsbObject.TargetUri, nAudioQualityIndex, CreateSingleFileCheckBox.IsChecked != null && (bool) CreateSingleFileCheckBox.IsChecked);
                     project.IsProgressAbort += project_IsProgressAbort;
                     m_progressProject = project;
+                }
+                // The video encode reads each item's profile quality; the slider sets it.
+                if (m_progressList != null && nAudioQualityIndex < 0)
+                {
+                    foreach (IProgressBaseItem progressItem in m_progressList)
+                    {
+                        progressItem.Profile.Quality = FormatPanel.Data.QualitySlider;
+                    }
                 }
             }
 

@@ -721,8 +721,8 @@ Do you want to send a problem report now?");
             // objects are released.
             StoreWindowCoordinates();
 
+            // The job object stays until App.OnExit has saved the last selected format from it.
             ((MainPage) AppInfo.Instance.MainPage).Deinit();
-            AppInfo.Instance.MsbObject = null;
 
 	        AppInfo.Instance.ThemeManager = null;
 	        AppInfo.Instance.ProfileManager = null;

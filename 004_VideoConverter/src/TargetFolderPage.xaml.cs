@@ -9,7 +9,6 @@ using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using VideoConverter.Classes;
 using VideoConverter.Controls.Dialog;
-using VideoConverter.Properties;
 using Uri = Peru.Uri;
 using UserFilesFolderTypes = Peru.System.UserFilesFolderTypes;
 

@@ -237,6 +237,18 @@ namespace VideoConverter
       get { return m_videoCorrectionDataContext; }
     }
 
+    /// <summary>
+    /// Content the host shows beside the correction settings, e.g. its OK and Cancel buttons.
+    /// </summary>
+    public static readonly DependencyProperty ButtonContentProperty =
+      DependencyProperty.Register( "ButtonContent", typeof( object ), typeof( VideoCorrectionControl ), new PropertyMetadata( null ) );
+
+    public object ButtonContent
+    {
+      get { return GetValue( ButtonContentProperty ); }
+      set { SetValue( ButtonContentProperty, value ); }
+    }
+
     #endregion
 
     /// <summary>

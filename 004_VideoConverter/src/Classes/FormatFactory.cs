@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using MovieStudio.Interop.Profile;
 using Peru;
-using VideoConverter.Enumerations.Categories;
+using static VideoConverter.Enumerations.Categories;
 
 namespace VideoConverter.Classes
 {
@@ -46,8 +46,7 @@ namespace VideoConverter.Classes
                         }
                         break;
                     case Category.msb_None:
-                        // GetFormatList returns null for None, and iterating that null list would
-                        // throw.
+                        // GetFormatList(None) is this favourites list itself, so None is skipped.
                         continue;
                     default:
                         var mediaFormatList = GetFormatList(category);
@@ -67,12 +66,12 @@ namespace VideoConverter.Classes
 
         #region GetFormatList(Category category)
         /// <summary>
-        /// Favourites are built on demand. Any category not listed below, None included, returns
-        /// null, so callers must check the result.
+        /// Favourites are built on demand for None, the favourites header. Any category not listed
+        /// below returns null, so callers must check the result.
         /// </summary>
         public ObservableCollection<MediaFormat> GetFormatList(Category category)
         {
-            if (category == Category.msb_Favorites) return GetFavorites();
+            if (category == Category.msb_None) return GetFavorites();
 
             switch (category)
             {

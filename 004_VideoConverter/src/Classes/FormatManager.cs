@@ -1,7 +1,7 @@
 using System.Collections.ObjectModel;
 using MovieStudio.Interop.Profile;
 using Peru;
-using VideoConverter.Enumerations.Categories;
+using static VideoConverter.Enumerations.Categories;
 
 namespace VideoConverter.Classes
 {
@@ -12,9 +12,9 @@ namespace VideoConverter.Classes
     public class FormatManager
     {
         /// <summary>
-        /// Both DvdBluRay and Video subtypes go into the DVD/Blu-ray list.
+        /// Both DVD and Blu-ray subtypes go into the DVD/Blu-ray list.
         /// </summary>
-        private readonly MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum[] m_dvdBluRayArray = {MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.DvdBluRay, MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Video};
+        private readonly MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum[] m_dvdBluRayArray = {MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_DVD, MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_BluRay};
 
         private readonly ObservableCollection<MediaFormat> m_dvdBluRayFormats = new ObservableCollection<MediaFormat>();
         private readonly ObservableCollection<MediaFormat> m_devicesFormats = new ObservableCollection<MediaFormat>();
@@ -47,23 +47,23 @@ namespace VideoConverter.Classes
 
                     // Each list gets its own wrapper. A subtype that matches nothing here or above
                     // is not listed anywhere.
-                    if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Devices)
+                    if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Device)
                     {
                         m_devicesFormats.Add(new MediaFormat(mediaFormat));
                     }
-                    else if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Upload)
+                    else if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Upload)
                     {
                         m_uploadFormats.Add(new MediaFormat(mediaFormat));
                     }
-                    else if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Convert)
+                    else if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Convert)
                     {
                         m_convertFormats.Add(new MediaFormat(mediaFormat));
                     }
-                    else if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Audio)
+                    else if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)
                     {
                         m_audioFormats.Add(new MediaFormat(mediaFormat));
                     }
-                    else if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Gaming)
+                    else if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Gaming)
                     {
                         m_gamingFormats.Add(new MediaFormat(mediaFormat));
                     }

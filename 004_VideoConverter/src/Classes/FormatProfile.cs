@@ -3,8 +3,7 @@ using System.ComponentModel;
 using System.Linq;
 using MovieStudio.Interop;
 using MovieStudio.Interop.Profile;
-using VideoConverter.Enumerations.Categories;
-using MovieStudio.Interop.Comparison;
+using static VideoConverter.Enumerations.Categories;
 
 namespace VideoConverter.Classes
 {
@@ -129,7 +128,7 @@ namespace VideoConverter.Classes
         /// average pixel aspect, average frame rate and the highest audio channel count. In the
         /// DVD/Blu-ray category EstimateSize is left unchanged.
         /// </summary>
-        public void CalculateEstimateSize(MediaFormat format)
+        public void CalculateEstimateSize(MovieStudio.Interop.Profile.MediaFormat format)
         {
             if(AppInfo.Instance.MsbObject.Category == Category.msb_DVD_BluRay)
             {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows;
-using Ash_Inet2.Interop;
 using Ash_Lang2.Interop;
 using MovieStudio.Interop.Profile;
 

@@ -81,7 +81,7 @@ namespace VideoConverter.Classes
 				}
 
 				protected double m_progress;
-        public double Progress
+        public virtual double Progress
         {
             get { return m_progress; }
             set
@@ -197,9 +197,9 @@ namespace VideoConverter.Classes
 					int frameRateNum = 0;
 					int frameRateDen = 0;
 					int profileIndex = 0;
-					bool bIsAudio = AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Audio;
+					bool bIsAudio = AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert;
 					
-					if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.DVD)
+					if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_DVD)
 					{
 						frameRateNum = MovieItem[0].FrameRateNum;
 						frameRateDen = MovieItem[0].FrameRateDen;
@@ -338,7 +338,7 @@ namespace VideoConverter.Classes
                 aspect = Utils.GetVideoAspect(video, Utils.IsMostly169(MovieItem[0].Width, MovieItem[0].Height));
             }
 
-            if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.DVD)
+            if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_DVD)
             {
                 using (VideoQuality quality = aspect.GetVideoQuality(0))
                 {

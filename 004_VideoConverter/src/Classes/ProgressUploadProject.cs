@@ -39,10 +39,10 @@ namespace VideoConverter.Classes
 			}
 
 			/// <summary>
-			/// Hides the base Progress so conversion and upload each count for half: conversion
+			/// Overrides the base Progress so conversion and upload each count for half: conversion
 			/// done (1.0) with 40% uploaded reports 0.5 + 0.2 = 0.7.
 			/// </summary>
-			new public double Progress
+			public override double Progress
 			{
 				get
 				{
@@ -120,18 +120,17 @@ namespace VideoConverter.Classes
 
 						// create temp folder if target is not set
 						bool									bDeleteTempFolder = false;
-						// m_targetUri is shared by all parallel workers and is replaced with the
-						// converted file's path after each conversion.
-						if (m_targetUri == null)
+						// Each worker keeps its own target folder and converted file.
+						Peru.Uri								targetUri = m_targetUri;
+						if (targetUri == null)
 						{
 							bDeleteTempFolder = true;
-							m_targetUri = Peru.System.CreateTempFolder("ash", "msb");
+							targetUri = Peru.System.CreateTempFolder("ash", "msb");
 						}
 						string									strRelativMovieUri;
-						// The converted file's path is needed because the upload below reads
-						// m_targetUri as the file to send.
-						bResult = progress.Convert(m_profile, m_targetUri, out strRelativMovieUri);
-						m_targetUri = new Peru.Uri(strRelativMovieUri);
+						// The converted file's path is the file the upload below sends.
+						bResult = progress.Convert(m_profile, targetUri, out strRelativMovieUri);
+						Peru.Uri								movieUri = new Peru.Uri(strRelativMovieUri);
 
 						if (bResult)
 						{
@@ -140,18 +139,18 @@ namespace VideoConverter.Classes
 							// bResult keeps the conversion result.
 							if (m_portal.Equals("youtube"))
 							{
-								DoYoutubeUpload(ref bResult, progress);
+								DoYoutubeUpload(ref bResult, progress, movieUri);
 							}
 							else if (m_portal.Equals("dailymotion"))
 							{
-								DoDailymotionUpload(ref bResult, progress);
+								DoDailymotionUpload(ref bResult, progress, movieUri);
 							}
 						}
 
 						// delete temp folder if target is not set
 						if (bDeleteTempFolder)
 						{
-							Peru.System.DeleteNonEmptyFolder(m_targetUri.FolderURI);
+							Peru.System.DeleteNonEmptyFolder(movieUri.FolderURI);
 						}
 						// RunFinish touches bound UI state, so it runs on the dispatcher thread;
 						// Invoke blocks this worker until it completes.
@@ -194,7 +193,7 @@ namespace VideoConverter.Classes
 			return bResult;
 		}
 
-		private void DoYoutubeUpload(ref bool bResult, IProgressBaseItem progress)
+		private void DoYoutubeUpload(ref bool bResult, IProgressBaseItem progress, Peru.Uri movieUri)
 		{
 			Portal.Youtube.Youtube portal = PortalManager.CreatePortalByName(m_portal) as Portal.Youtube.Youtube;
 			if (portal == null )
@@ -226,12 +225,12 @@ namespace VideoConverter.Classes
 			if (bLoginSuccessful)
 			{
 				List<string>		tags = new List<string>(){Codeman.ApplicationName};
-				m_uploadedVideo = portal.uploadVideo(m_targetUri, progress.Label, "", tags);
+				m_uploadedVideo = portal.uploadVideo(movieUri, progress.Label, "", tags);
 				bResult = m_uploadedVideo != null;
 			}	
 		}
 
-		private void DoDailymotionUpload(ref bool bResult, IProgressBaseItem progress)
+		private void DoDailymotionUpload(ref bool bResult, IProgressBaseItem progress, Peru.Uri movieUri)
 		{
 			Portal.Dailymotion.Dailymotion portal = PortalManager.CreatePortalByName(m_portal) as Portal.Dailymotion.Dailymotion;
 			if (portal == null)
@@ -257,7 +256,7 @@ namespace VideoConverter.Classes
 					}));
 			if (bLoginSuccessful)
 			{
-				bResult = portal.uploadVideo(m_targetUri, progress.Label, "");
+				bResult = portal.uploadVideo(movieUri, progress.Label, "");
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace VideoConverter.Classes
 		private readonly int					m_nSelectedAudioQuality;
 
 		public ProgressVideoEncoderProject(ObservableCollection<MovieItem> movieItems, ObservableCollection<IProgressBaseItem> progressList
-			, MediaFormat format, FormatProfile profile, Peru.Uri targetUri
+			, MovieStudio.Interop.Profile.MediaFormat format, FormatProfile profile, Peru.Uri targetUri
 			, int nSelectedAudioQuality
 			, bool bMergeMovies)
 		{
@@ -45,10 +45,10 @@ namespace VideoConverter.Classes
                 if (activeProfile == null)
 				{
 					int nBestResolutionIndex;
-					if (format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.MEDIA_FORMAT_SUBTYPE_GSTREAMER)	//GStreamer
+					if (format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)	//no video
 					{
-						// GStreamer formats always use their first profile instead of a resolution
-						// match.
+						// Audio formats have no video resolution to match and always use their first
+						// profile.
 						nBestResolutionIndex = 0;
 					}
 					else
@@ -80,7 +80,7 @@ namespace VideoConverter.Classes
 					if (activeProfile == null)
 					{
 						int nBestResolutionIndex;
-						if (format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.MEDIA_FORMAT_SUBTYPE_GSTREAMER)	//GStreamer
+						if (format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)	//no video
 						{
 							nBestResolutionIndex = 0;
 						}

@@ -6,32 +6,11 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Windows.Controls.Primitives;
-using Amf2_Mediainfo.Interop.Codec;
-using Amf2_Mediainfo.Interop.Stream;
-using MovieStudio.Data;
-using MovieStudio.GUI;
-using MovieStudio.GUI.Elements.Parameter;
 using MovieStudio.Interop;
-using MovieStudio.Interop.Parameter;
-using MovieStudio.Interop.Parameter.Boolean;
-using MovieStudio.Interop.Parameter.Scalar;
 using MovieStudio.Interop.Profile;
 using Peru;
-using VideoConverter.ContainerQualities.Generic;
-using VideoConverter.ContainerQualities.MP4_Audio;
-using VideoConverter.ContainerQualities.MP4_Video;
-using VideoConverter.ContainerQualities.Mpeg;
-using VideoConverter.ContainerQualities.Mpeg.H264;
-using VideoConverter.ContainerQualities.Mpeg.H264.Baseline;
-using VideoConverter.ContainerQualities.Mpeg.H264.BDAVC;
-using VideoConverter.ContainerQualities.Mpeg.H264.HighProfile;
-using VideoConverter.ContainerQualities.Mpeg.H264.MainProfile;
-using VideoConverter.ContainerQualities.Mpeg.Mpeg2.Mpeg2_422;
-using VideoConverter.ContainerQualities.Mpeg.Mpeg2.Mpeg2HighProfile;
 using VideoConverter.Controls;
-using VideoConverter.Enumerations.EncoderSettingValues;
 using VideoConverter.Interfaces;
-using VideoConverter.Properties;
 using Size = System.Windows.Size;
 using Uri = Peru.Uri;
 
@@ -61,7 +40,7 @@ namespace VideoConverter.Classes
                 {
                     var bmp = new System.Windows.Media.Imaging.BitmapImage();
                     bmp.BeginInit();
-                    string sAssemblyFullName = Assembly.GetExecutingAssembly().FullName;
+                    string sAssemblyFullName = Assembly.GetExecutingAssembly().GetName().Name;
                     // The resource name is appended directly after "component", so it must begin
                     // with a slash, e.g. "/Images/x.png".
                     bmp.UriSource =
@@ -177,8 +156,7 @@ namespace VideoConverter.Classes
             {
                 return (string) (hkAppKey.GetValue(valueName, defaultValue));
             }
-            // Returns an empty string, not defaultValue, when the application key does not exist.
-            return "";
+            return defaultValue;
         }
 
         public static bool GetRegistryBooleanValue(string valueName, string defaultValue)
@@ -189,8 +167,7 @@ namespace VideoConverter.Classes
             {
                 return Convert.ToBoolean(hkAppKey.GetValue(valueName, defaultValue));
             }
-            // Returns false, not defaultValue, when the application key does not exist.
-            return false;
+            return Convert.ToBoolean(defaultValue);
         }
 
         public static double GetRegistryDoubleValue(string valueName, double fDefaultValue)
@@ -337,7 +314,7 @@ namespace VideoConverter.Classes
          * Retrieves the smallest profile that still is larger than the given resolution
          */
 
-        public static int GetBestProfileIndexForResolution(MediaFormat format, int nWidth, int nHeight)
+        public static int GetBestProfileIndexForResolution(MovieStudio.Interop.Profile.MediaFormat format, int nWidth, int nHeight)
         {
             bool bIs169 = IsMostly169(nWidth, nHeight);
             int nRes = 0;
@@ -377,10 +354,10 @@ namespace VideoConverter.Classes
             return nRes;
         }
 
-        public static void GetTargetResolution(MediaFormat format, Profile profile, int nWidth, int nHeight,
+        public static void GetTargetResolution(MovieStudio.Interop.Profile.MediaFormat format, Profile profile, int nWidth, int nHeight,
                                                out int nTargetWidth, out int nTargetHeight)
         {
-            if (format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Http)
+            if (format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Http)
             {
                 // HTTP output keeps the source size rounded down to a multiple of 4, e.g. 1366x770
                 // becomes 1364x768.
@@ -390,7 +367,7 @@ namespace VideoConverter.Classes
             }
             // AVI uses the passed profile's own resolution instead of searching for the best
             // profile.
-            if (format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Avi)
+            if (format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Avi)
             {
                 using (Video video = profile.Video)
                 {
@@ -405,7 +382,7 @@ namespace VideoConverter.Classes
                 }
                 return;
             }
-            if (format.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.Flv)
+            if (format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Flv)
             {
                 // Zero width and height is returned for FLV.
                 nTargetWidth = 0;

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Windows;
 using MovieStudio.Interop.Profile;
 using Peru;
-using VideoConverter.Enumerations.Categories;
+using static VideoConverter.Enumerations.Categories;
 
 namespace VideoConverter.Classes
 {

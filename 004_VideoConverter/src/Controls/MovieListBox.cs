@@ -162,6 +162,14 @@ namespace VideoConverter.Controls
         private static readonly string REORDER_FORMAT_MARKER = "TrackListView.Reorder";
 
         /// <summary>
+        /// The item template's buttons send these with the MovieItem as parameter; they are the
+        /// list commands of CustomCommands.
+        /// </summary>
+        public static readonly RoutedUICommand DeleteCommand = CustomCommands.ContentPage_DeleteItemClicked;
+        public static readonly RoutedUICommand PlayMovieCommand = CustomCommands.ContentPage_PlayMovieClicked;
+        public static readonly RoutedUICommand MovieSettingsCommand = CustomCommands.ContentPage_SettingsItemClicked;
+
+        /// <summary>
         /// Bubbles, so a parent element can handle drops from several lists in one place.
         /// </summary>
         public static readonly RoutedEvent OnFileDropEvent = EventManager.RegisterRoutedEvent("OnFileDrop", RoutingStrategy.Bubble, typeof(MovieListBox.FileDropHandler), typeof(MovieListBox));

@@ -4,7 +4,7 @@ using VideoConverter.Interfaces;
 using VideoConverter.Classes;
 using Peru;
 using System.Windows.Media.Imaging;
-using VideoConverter.Enumerations.EncoderPhases;
+using static VideoConverter.Enumerations.EncoderPhases;
 using VideoConverter.Enumerations;
 
 

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows.Data;
 using Ash_Lang2.Interop;
-using VideoConverter.Enumerations.EncoderPhases;
+using static VideoConverter.Enumerations.EncoderPhases;
 
 namespace VideoConverter.Classes.ValueConverter
 {

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using MovieStudio.Interop.Profile;
-using Ash_Inet2.Interop;
 using Ash_Lang2.Interop;
 using Common;
 using Common.Logging.Classes;

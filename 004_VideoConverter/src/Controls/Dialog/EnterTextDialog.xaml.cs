@@ -1,6 +1,5 @@
 using System.Windows;
 using Ash_Lang2.Interop;
-using Ash_Inet2.Interop;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 

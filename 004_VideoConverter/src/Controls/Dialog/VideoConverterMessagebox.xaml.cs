@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
-using Ash_Inet2.Interop;
 using Ash_Lang2.Interop;
 
 namespace VideoConverter.Controls.Dialog
@@ -33,6 +32,14 @@ namespace VideoConverter.Controls.Dialog
         {
             var dlg = new VideoConverterMessagebox(owner, bShowAbortButton);
             return dlg.HandleShowModal(sCaption, sMessage);
+        }
+
+        /// <summary>
+        /// Show a messagebox with the OK button only
+        /// </summary>
+        public static bool ShowMessage(Window owner, string sCaption, string sMessage)
+        {
+            return ShowMessage(owner, sCaption, sMessage, false);
         }
 
         /// <summary>
