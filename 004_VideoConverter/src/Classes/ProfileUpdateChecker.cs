@@ -13,6 +13,9 @@ namespace VideoConverter.Classes
     {
         #region Public Api
 
+        // The update server; the setting "ProfileUpdateServer" in the program's .config points it elsewhere.
+        private static string ServerUri { get { return System.Configuration.ConfigurationManager.AppSettings["ProfileUpdateServer"] ?? "https://techupd.example/"; } }
+
         public Task<Version> CheckForProfileUpdate()
         {
             return Task.Factory.StartNew(() =>
@@ -42,7 +45,7 @@ namespace VideoConverter.Classes
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://techupd.example/updatecheck");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerUri + "updatecheck");
                 request.Timeout = 2000;
                 String postText = "data={\"filename\": \"" + sFilename + "\"}";
                 // Create POST data and convert it to a byte array.
@@ -92,7 +95,7 @@ namespace VideoConverter.Classes
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://techupd.example/download");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerUri + "download");
                 request.Timeout = 2000;
                 String postText = "data={\"filename\": \"videoconverter_profiles.xml\"}";
                 // Create POST data and convert it to a byte array.
@@ -150,7 +153,7 @@ namespace VideoConverter.Classes
         {
             try
             {
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create("https://techupd.example/download");
+                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerUri + "download");
                 request.Timeout = 2000;
                 String postText = "data={\"filename\": \"videoconverter_resources.zip\"}";
                 // Create POST data and convert it to a byte array.
