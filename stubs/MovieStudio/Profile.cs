@@ -29,7 +29,7 @@ namespace MovieStudio.Interop.Profile
 
     public class MediaFormat : IDisposable, IEnumerable<Profile>
     {
-        public enum MediaFormatSubTypeEnum { msb_None, msb_Convert, msb_Upload, msb_BluRay, msb_DVD, msb_Device, msb_AudioConvert, msb_Gaming }
+        public enum MediaFormatSubTypeEnum { msb_None, msb_Convert, msb_Upload, msb_BluRay, msb_DVD, msb_Device, msb_AudioConvert, msb_Gaming, Http, Avi, Flv }
 
         private readonly XElement m_format;
         private readonly List<XElement> m_profiles;
