@@ -15,6 +15,7 @@ using Common.Logging.Interfaces;
 using MovieStudio.Interop;
 using Peru;
 using Portal;
+using Portal.Types;
 using VideoConverter.Classes;
 using VideoConverter.Enumerations;
 using static VideoConverter.Enumerations.Categories;
@@ -293,10 +294,10 @@ namespace VideoConverter
       Youtube portal = PortalManager.CreatePortalByName("youtube") as Youtube;
       if (portal == null)
         throw new Exception("unknown portal string: youtube");
-      portal.SetParam(Types.Param.PARAM_OAUTH_SCOPE, GlobalDefines.YOUTUBE_OAUTH_SCOPE);
-      portal.SetParam(Types.Param.PARAM_CLIENT_ID, GlobalDefines.YOUTUBE_CLIENT_ID);
-      portal.SetParam(Types.Param.PARAM_CLIENT_SECRET, GlobalDefines.YOUTUBE_CLIENT_SECRET);
-      portal.SetParam(Types.Param.PARAM_CALLBACK_URI, GlobalDefines.YOUTUBE_CALLBACK_URI);
+      portal.SetParam(Param.PARAM_OAUTH_SCOPE, GlobalDefines.YOUTUBE_OAUTH_SCOPE);
+      portal.SetParam(Param.PARAM_OAUTH_KEY, GlobalDefines.YOUTUBE_CLIENT_ID);
+      portal.SetParam(Param.PARAM_OAUTH_SECRET, GlobalDefines.YOUTUBE_CLIENT_SECRET);
+      portal.SetParam(Param.PARAM_OAUTH_REDIRECT_URI, GlobalDefines.YOUTUBE_CALLBACK_URI);
       return portal.Login(System.IntPtr.Zero);
     }
 
@@ -305,10 +306,10 @@ namespace VideoConverter
       Portal.Dailymotion.Dailymotion portal = PortalManager.CreatePortalByName("dailymotion") as Portal.Dailymotion.Dailymotion;
       if (portal == null)
         throw new Exception("unknown portal string: dailymotion");
-      portal.SetParam(Types.Param.PARAM_OAUTH_SCOPE, GlobalDefines.DAILYMOTION_OAUTH_SCOPE);
-      portal.SetParam(Types.Param.PARAM_CLIENT_ID, GlobalDefines.DAILYMOTION_CLIENT_ID);
-      portal.SetParam(Types.Param.PARAM_CLIENT_SECRET, GlobalDefines.DAILYMOTION_CLIENT_SECRET);
-      portal.SetParam(Types.Param.PARAM_CALLBACK_URI, GlobalDefines.DAILYMOTION_CALLBACK_URI);
+      portal.SetParam(Param.PARAM_OAUTH_SCOPE, GlobalDefines.DAILYMOTION_OAUTH_SCOPE);
+      portal.SetParam(Param.PARAM_OAUTH_KEY, GlobalDefines.DAILYMOTION_CLIENT_ID);
+      portal.SetParam(Param.PARAM_OAUTH_SECRET, GlobalDefines.DAILYMOTION_CLIENT_SECRET);
+      portal.SetParam(Param.PARAM_OAUTH_REDIRECT_URI, GlobalDefines.DAILYMOTION_CALLBACK_URI);
       return portal.Login(System.IntPtr.Zero);
     }
 

@@ -92,32 +92,5 @@ namespace VideoConverter.Classes
             }
         }
         #endregion
-
-        #region GetProfileControl
-        /// <summary>
-        /// Returns null for a null format. A profile that throws is skipped. The others keep their
-        /// original index, so the numbers passed to AddProfile can have gaps.
-        /// </summary>
-        public ProfileBaseControl GetProfileControl(MovieStudio.Interop.Profile.MediaFormat format)
-        {
-            if (format == null) return null;
-
-            var control = new ProfileBaseControl(format, AppInfo.Instance.MsbObject.Category);
-            for (int profileNr = 0; profileNr < format.ProfileCount; profileNr++)
-            {
-                try
-                {
-                    var profile = format.GetProfile(profileNr);
-                    control.AddProfile(profile.Text, profile.TranslatedText, profile.IconName, profileNr,
-                        profile.ProfileType);
-                    profile.Dispose();
-                }
-                catch (System.Exception)
-                {
-                }
-            }
-            return control;
-        }
-        #endregion
     }
 }
