@@ -1163,6 +1163,8 @@ namespace VideoConverter
                             uploadProfile = new FormatProfile(profile.Text, profile.TranslatedText, profile.IconName, 0, 1.0, profile.ProfileType, true);
                         }
                     }
+                    // The video encode reads the profile's quality; the slider sets it.
+                    uploadProfile.Quality = FormatPanel.Data.QualitySlider;
                     var project = new ProgressUploadProject(AppInfo.Instance.MsbObject.Format.TextId.ToLowerInvariant(), AppInfo.Instance.MsbObject.MovieItemList, m_progressList, uploadProfile, AppInfo.Instance.MsbObject.TargetUri);
                     project.IsProgressAbort += project_IsProgressAbort;
                     m_progressProject = project;
@@ -1173,13 +1175,13 @@ namespace VideoConverter
                     var project = new ProgressVideoEncoderProject(AppInfo.Instance.MsbObject.MovieItemList, m_progressList, AppInfo.Instance.MsbObject.Format, AppInfo.Instance.MsbObject.Profile, AppInfo.Instance.MsbObject.TargetUri, nAudioQualityIndex, CreateSingleFileCheckBox.IsChecked != null && (bool) CreateSingleFileCheckBox.IsChecked);
                     project.IsProgressAbort += project_IsProgressAbort;
                     m_progressProject = project;
-                }
-                // The video encode reads each item's profile quality; the slider sets it.
-                if (m_progressList != null && nAudioQualityIndex < 0)
-                {
-                    foreach (IProgressBaseItem progressItem in m_progressList)
+                    // The video encode reads each item's profile quality; the slider sets it.
+                    if (nAudioQualityIndex < 0)
                     {
-                        progressItem.Profile.Quality = FormatPanel.Data.QualitySlider;
+                        foreach (IProgressBaseItem progressItem in m_progressList)
+                        {
+                            progressItem.Profile.Quality = FormatPanel.Data.QualitySlider;
+                        }
                     }
                 }
             }
