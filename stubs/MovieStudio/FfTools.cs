@@ -10,15 +10,9 @@ namespace MovieStudio.Interop
 {
     internal static class FfTools
     {
-        /// <summary>The native path of a file URI ("file:///..."); other text is taken as a path.</summary>
         public static string NativePath(Peru.Uri uri)
         {
-            return NativePath(uri == null ? "" : uri.ToString());
-        }
-
-        public static string NativePath(string s)
-        {
-            return s.StartsWith("file:", StringComparison.OrdinalIgnoreCase) ? new global::System.Uri(s).LocalPath : s;
+            return Peru.Pathes.UriToNativePath(uri);
         }
 
         public static Process Start(string program, string arguments)
@@ -44,7 +38,7 @@ namespace MovieStudio.Interop
         public static Dictionary<string, string> Probe(string path)
         {
             if (!File.Exists(path))
-                throw new FileNotFoundException("file not found", path);
+                throw new Peru.FileCouldNotBeOpenedException(path, new FileNotFoundException("file not found", path));
             var result = new Dictionary<string, string>();
             using (Process p = Start("ffprobe", "-v error -show_streams -show_format -of flat " + Quote(path)))
             {
@@ -57,7 +51,7 @@ namespace MovieStudio.Interop
                 }
                 p.WaitForExit();
                 if (p.ExitCode != 0)
-                    throw new IOException("ffprobe cannot read " + path);
+                    throw new Peru.FileCouldNotBeOpenedException(path, new IOException("ffprobe cannot read " + path));
             }
             return result;
         }

@@ -13,7 +13,7 @@ namespace MovieStudio.Interop.ThemeXml
 
         public ThemeManager(string themeFolder)
         {
-            string folder = FfTools.NativePath(themeFolder);
+            string folder = FfTools.NativePath(new Peru.Uri(themeFolder));
             m_themes = Directory.Exists(folder)
                 ? Directory.GetDirectories(folder).Where(d => File.Exists(Path.Combine(d, "theme.xml"))).OrderBy(d => d).ToArray()
                 : new string[0];
@@ -40,8 +40,8 @@ namespace MovieStudio.Interop.ThemeXml
 
         public string TextID { get { return (string)m_theme.Attribute("id") ?? ""; } }
         public string DefaultText { get { return (string)m_theme.Attribute("text") ?? ""; } }
-        public Peru.Uri PreviewURI { get { return null; } }
-        public Peru.Uri ThemeURI { get { return null; } }
+        public Peru.Uri PreviewURI { get { return Peru.Pathes.NativePathToUri(Path.Combine(m_folder, "preview.png")); } }
+        public Peru.Uri ThemeURI { get { return Peru.Pathes.NativePathToUri(Path.Combine(m_folder, "theme.xml")); } }
 
         public void Dispose() { }
     }

@@ -42,7 +42,7 @@ namespace MovieStudio.Interop.Video
             Dictionary<string, string> probe = FfTools.Probe(m_path);
             List<int> video = FfTools.Streams(probe, "video");
             if (video.Count == 0)
-                throw new IOException("no video stream in " + m_path);
+                throw new Peru.FileCouldNotBeOpenedException(m_path, new IOException("no video stream"));
             string stream = "streams.stream." + video[0] + ".";
             Width = (int)FfTools.Number(FfTools.Get(probe, stream + "width"));
             Height = (int)FfTools.Number(FfTools.Get(probe, stream + "height"));

@@ -53,7 +53,7 @@ namespace Portal
         internal string Upload(Peru.Uri file, string title)
         {
             if (m_account == null) return null;
-            string source = new global::System.Uri(file.ToString()).LocalPath;
+            string source = Peru.Pathes.UriToNativePath(file);
             string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Portal", m_name, m_account);
             Directory.CreateDirectory(folder);
             string name = string.Join("_", (title ?? "").Split(Path.GetInvalidFileNameChars()));
