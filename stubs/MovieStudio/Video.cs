@@ -128,6 +128,13 @@ namespace MovieStudio.Interop.Video
             return read == pixels.Length ? new VideoPicture(width, height, pixels) : null;
         }
 
+        internal static VideoPicture Black(int width, int height)
+        {
+            width = Math.Max(1, width);
+            height = Math.Max(1, height);
+            return new VideoPicture(width, height, new byte[width * height * 3]);
+        }
+
         public BitmapSource CreateBitmapSource()
         {
             BitmapSource bitmap = BitmapSource.Create(m_width, m_height, 96, 96, PixelFormats.Bgr24, null, m_pixels, m_width * 3);
@@ -151,7 +158,7 @@ namespace MovieStudio.Interop.Video
         /// <summary>0..1</summary>
         public double Progress { get; private set; }
 
-        /// <summary>The frame being encoded, taken from its source when asked for.</summary>
+        /// <summary>The frame being encoded, taken from its source when asked for; never null.</summary>
         public VideoPicture Picture { get { return m_picture(); } }
     }
 
@@ -322,24 +329,31 @@ namespace MovieStudio.Interop.Video
             double total = clips.Sum(c => c.Duration);
             string args = "-y -v error -nostats -progress pipe:1" + inputs + " -filter_complex " + FfTools.Quote(graph.ToString())
                 + codec + " " + FfTools.Quote(outPath);
-            bool aborted = false;
+            bool done = false;
             double seconds = 0;
             using (Process p = FfTools.Start("ffmpeg", args))
             {
-                string line;
-                while ((line = p.StandardOutput.ReadLine()) != null)
+                try
                 {
-                    if (line.StartsWith("out_time_us="))
-                        seconds = Math.Max(0, FfTools.Number(line.Substring(12)) / 1e6);
-                    else if (line.StartsWith("progress=") && !Report(clips, total, seconds))
+                    string line;
+                    while ((line = p.StandardOutput.ReadLine()) != null)
                     {
-                        aborted = true;
-                        try { p.Kill(); } catch (InvalidOperationException) { }
-                        break;
+                        if (line.StartsWith("out_time_us="))
+                            seconds = Math.Max(0, FfTools.Number(line.Substring(12)) / 1e6);
+                        else if (line.StartsWith("progress=") && !Report(clips, total, seconds))
+                            break;
                     }
+                    done = line == null;
                 }
-                p.WaitForExit();
-                if (!aborted && p.ExitCode == 0 && File.Exists(outPath))
+                finally
+                {
+                    // Stopped by the callback, or the callback failed: ffmpeg is ended.
+                    if (!p.HasExited)
+                        try { p.Kill(); } catch (InvalidOperationException) { }
+                    p.WaitForExit();
+                    if (!done && File.Exists(outPath)) File.Delete(outPath);
+                }
+                if (done && p.ExitCode == 0 && File.Exists(outPath))
                     return true;
             }
             if (File.Exists(outPath)) File.Delete(outPath);
@@ -362,11 +376,12 @@ namespace MovieStudio.Interop.Video
                 if (seconds < clip.Duration || clip == clips.Last())
                 {
                     using (var source = new VideoSource(clip.Source, true))
-                        return VideoPicture.Grab(FfTools.NativePath(clip.Source), Math.Min(seconds, Math.Max(0, clip.Duration - 0.1)), source.Width, source.Height);
+                        return VideoPicture.Grab(FfTools.NativePath(clip.Source), Math.Min(seconds, Math.Max(0, clip.Duration - 0.1)), source.Width, source.Height)
+                            ?? VideoPicture.Black(source.Width, source.Height);
                 }
                 seconds -= clip.Duration;
             }
-            return null;
+            return VideoPicture.Black(1, 1);
         }
     }
 }
