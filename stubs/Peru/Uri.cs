@@ -93,7 +93,7 @@ namespace Peru
 
         public bool IsFolder
         {
-            get { return Scheme == "file" ? Directory.Exists(Pathes.UriToNativePath(this)) : m_uri.EndsWith("/"); }
+            get { return m_uri.EndsWith("/") || (Scheme == "file" && Directory.Exists(Pathes.UriToNativePath(this))); }
         }
 
         /// <summary>The folder itself, or the folder that holds the file.</summary>

@@ -197,7 +197,7 @@ namespace VideoConverter.Classes
         }
 
         public static T FindAnchestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
-            where T : System.Windows.DependencyObject
+            where T : class // no WPF type here, so Utils also loads where WPF doesn't (the tests)
         {
             do
             {
@@ -209,13 +209,13 @@ namespace VideoConverter.Classes
                     {
                         var anc =
                         (System.Windows.DependencyObject)
-                        FindAnchestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), true);
+                        (object)FindAnchestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), true);
                         if (anc != null)
                         {
-                            return (T) anc;
+                            return (T)(object) anc;
                         }
                     }
-                    return (T) current;
+                    return (T)(object) current;
                 }
                 current = System.Windows.Media.VisualTreeHelper.GetParent(current);
             } while (current != null);
