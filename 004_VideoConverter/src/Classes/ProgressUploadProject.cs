@@ -184,7 +184,9 @@ namespace VideoConverter.Classes
 			{
 				if (progress.HasError == true)
 				{
-					Ash_Inet2.ainet_CrashReportSend(AppInfo.Instance.MainWindow.IxveNoInteropWindow.EnsureHandle());
+					// The interop window handle belongs to the UI thread.
+					Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal
+						, new Action(() => Ash_Inet2.ainet_CrashReportSend(AppInfo.Instance.MainWindow.IxveNoInteropWindow.EnsureHandle())));
 					break;
 				}
 			}
