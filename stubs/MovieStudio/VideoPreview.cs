@@ -1,6 +1,8 @@
 // Stand-in for the MovieStudio video engine (MovieStudio.Interop.dll); see README.md.
-// The preview window is the engine's renderer: this plain stand-in keeps its state and shows nothing.
+// The preview window is the engine's renderer: this plain stand-in keeps its state and shows a black
+// child window where the program hosts it.
 using System;
+using System.Runtime.InteropServices;
 using MovieStudio.Interop.ItemData;
 
 namespace MovieStudio.Interop.VideoPreview
@@ -11,7 +13,20 @@ namespace MovieStudio.Interop.VideoPreview
 
         private bool m_playing;
 
-        public VideoPreview(IntPtr parentWindow, Peru.Uri skin, Peru.Uri effects) { NativeHandle = IntPtr.Zero; }
+        private const int WS_CHILD = 0x40000000, WS_VISIBLE = 0x10000000, SS_BLACKRECT = 0x4;
+
+        [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+        private static extern IntPtr CreateWindowEx(int exStyle, string className, string windowName, int style, int x, int y,
+            int width, int height, IntPtr parent, IntPtr menu, IntPtr instance, IntPtr param);
+
+        [DllImport("user32.dll")]
+        private static extern bool DestroyWindow(IntPtr window);
+
+        /// <summary>The program hosts the preview's window as a child of its own (HwndHost).</summary>
+        public VideoPreview(IntPtr parentWindow, Peru.Uri skin, Peru.Uri effects)
+        {
+            NativeHandle = CreateWindowEx(0, "STATIC", "", WS_CHILD | WS_VISIBLE | SS_BLACKRECT, 0, 0, 1, 1, parentWindow, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+        }
 
         public IntPtr NativeHandle { get; private set; }
         public double Volume { get; set; }
@@ -30,7 +45,12 @@ namespace MovieStudio.Interop.VideoPreview
             return attribute == Attribute.Preview_EofReached ? m_playing : attribute == Attribute.InPreview && m_playing;
         }
 
-        public void Dispose() { }
+        public void Dispose()
+        {
+            if (NativeHandle != IntPtr.Zero)
+                DestroyWindow(NativeHandle);
+            NativeHandle = IntPtr.Zero;
+        }
     }
 
     public class SetShaderParameterCommand
