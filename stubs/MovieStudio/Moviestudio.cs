@@ -39,7 +39,6 @@ namespace MovieStudio.Interop
         private static readonly string[] VideoExtensions = { ".mp4", ".m4v", ".mov", ".avi", ".mkv", ".webm", ".wmv", ".flv", ".mpg", ".mpeg", ".vob", ".ts", ".m2ts", ".mts", ".3gp", ".ogv" };
         private static readonly string[] AudioExtensions = { ".mp3", ".m4a", ".aac", ".wav", ".wma", ".ogg", ".flac", ".opus", ".ac3", ".mp2" };
 
-        private string m_settingsFile;
         private MovieStudioFeatures m_features;
 
         public bool IsBoxedEncoder { get; set; }
@@ -56,11 +55,7 @@ namespace MovieStudio.Interop
 
         public void OnAddProxyLogManager(IntPtr logManager) { }
 
-        /// <summary>Remembers the program's name, which names the settings file.</summary>
-        public void InitGUI(string appName, string productNumber, string version, bool isBeta, string registryKey, string language)
-        {
-            m_settingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), appName, "moviestudio.ini");
-        }
+        public void InitGUI(string appName, string productNumber, string version, bool isBeta, string registryKey, string language) { }
 
         /// <summary>True when ffmpeg and ffprobe can be run.</summary>
         public bool Init()
@@ -122,11 +117,8 @@ namespace MovieStudio.Interop
             return new FileExtensions(VideoExtensions.Concat(AudioExtensions));
         }
 
-        #region settings: one "name=value" line each in the user's moviestudio.ini
-        private string SettingsFile
-        {
-            get { return m_settingsFile ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MovieStudio", "moviestudio.ini"); }
-        }
+        #region settings: one "name=value" line each in the user's MovieStudio/moviestudio.ini
+        private static readonly string SettingsFile = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "MovieStudio", "moviestudio.ini");
 
         private Dictionary<string, string> ReadSettings()
         {
