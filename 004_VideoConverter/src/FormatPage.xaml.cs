@@ -15,13 +15,11 @@ using Common.Logging.Interfaces;
 using MovieStudio.Interop;
 using Peru;
 using Portal;
+using Portal.Types;
 using VideoConverter.Classes;
-using VideoConverter.Dialogs.AudioConverter;
-using VideoConverter.Dialogs.VideoConvert;
 using VideoConverter.Enumerations;
-using VideoConverter.Enumerations.Categories;
+using static VideoConverter.Enumerations.Categories;
 using VideoConverter.Interfaces;
-using VideoConverter.Playback;
 using Control = System.Windows.Controls.Control;
 using GridView = System.Windows.Controls.GridView;
 using ListView = System.Windows.Controls.ListView;
@@ -57,7 +55,7 @@ namespace VideoConverter
       // Header entries follow the enum's declaration order, and entry 0 serves as the fallback
       // selection in SelectCurrentProfile. Reordering the enum therefore changes both the list and
       // the default.
-      foreach (Category category in Enum.GetValues(typeof (Category)))
+      foreach (Category category in System.Enum.GetValues(typeof (Category)))
       {
         if (category == Category.msb_DVD_BluRay)
           continue;
@@ -122,19 +120,19 @@ namespace VideoConverter
 
     private bool IsSameCategory(Category category, MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum subType)
     {
-      if (category == Category.msb_Convert && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Video)
+      if (category == Category.msb_Convert && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Convert)
         return true;
       if (category == Category.msb_DVD_BluRay &&
           (subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_DVD ||
            subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_BluRay))
         return true;
-      if (category == Category.msb_Devices && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_MobileDevice)
+      if (category == Category.msb_Devices && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Device)
         return true;
-      if (category == Category.msb_Upload && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Portal)
+      if (category == Category.msb_Upload && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Upload)
         return true;
       if (category == Category.msb_Gaming && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Gaming)
         return true;
-      if (category == Category.msb_AudioConvert && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_Audio)
+      if (category == Category.msb_AudioConvert && subType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)
         return true;
       return false;
     }
@@ -296,10 +294,10 @@ namespace VideoConverter
       Youtube portal = PortalManager.CreatePortalByName("youtube") as Youtube;
       if (portal == null)
         throw new Exception("unknown portal string: youtube");
-      portal.SetParam(Types.Param.PARAM_OAUTH_SCOPE, GlobalDefines.YOUTUBE_OAUTH_SCOPE);
-      portal.SetParam(Types.Param.PARAM_CLIENT_ID, GlobalDefines.YOUTUBE_CLIENT_ID);
-      portal.SetParam(Types.Param.PARAM_CLIENT_SECRET, GlobalDefines.YOUTUBE_CLIENT_SECRET);
-      portal.SetParam(Types.Param.PARAM_CALLBACK_URI, GlobalDefines.YOUTUBE_CALLBACK_URI);
+      portal.SetParam(Param.PARAM_OAUTH_SCOPE, GlobalDefines.YOUTUBE_OAUTH_SCOPE);
+      portal.SetParam(Param.PARAM_OAUTH_KEY, GlobalDefines.YOUTUBE_CLIENT_ID);
+      portal.SetParam(Param.PARAM_OAUTH_SECRET, GlobalDefines.YOUTUBE_CLIENT_SECRET);
+      portal.SetParam(Param.PARAM_OAUTH_REDIRECT_URI, GlobalDefines.YOUTUBE_CALLBACK_URI);
       return portal.Login(System.IntPtr.Zero);
     }
 
@@ -308,10 +306,10 @@ namespace VideoConverter
       Portal.Dailymotion.Dailymotion portal = PortalManager.CreatePortalByName("dailymotion") as Portal.Dailymotion.Dailymotion;
       if (portal == null)
         throw new Exception("unknown portal string: dailymotion");
-      portal.SetParam(Types.Param.PARAM_OAUTH_SCOPE, GlobalDefines.DAILYMOTION_OAUTH_SCOPE);
-      portal.SetParam(Types.Param.PARAM_CLIENT_ID, GlobalDefines.DAILYMOTION_CLIENT_ID);
-      portal.SetParam(Types.Param.PARAM_CLIENT_SECRET, GlobalDefines.DAILYMOTION_CLIENT_SECRET);
-      portal.SetParam(Types.Param.PARAM_CALLBACK_URI, GlobalDefines.DAILYMOTION_CALLBACK_URI);
+      portal.SetParam(Param.PARAM_OAUTH_SCOPE, GlobalDefines.DAILYMOTION_OAUTH_SCOPE);
+      portal.SetParam(Param.PARAM_OAUTH_KEY, GlobalDefines.DAILYMOTION_CLIENT_ID);
+      portal.SetParam(Param.PARAM_OAUTH_SECRET, GlobalDefines.DAILYMOTION_CLIENT_SECRET);
+      portal.SetParam(Param.PARAM_OAUTH_REDIRECT_URI, GlobalDefines.DAILYMOTION_CALLBACK_URI);
       return portal.Login(System.IntPtr.Zero);
     }
 

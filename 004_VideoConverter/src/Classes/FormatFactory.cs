@@ -2,7 +2,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using MovieStudio.Interop.Profile;
 using Peru;
-using VideoConverter.Enumerations.Categories;
+using static VideoConverter.Enumerations.Categories;
 
 namespace VideoConverter.Classes
 {
@@ -46,8 +46,7 @@ namespace VideoConverter.Classes
                         }
                         break;
                     case Category.msb_None:
-                        // GetFormatList returns null for None, and iterating that null list would
-                        // throw.
+                        // GetFormatList(None) is this favourites list itself, so None is skipped.
                         continue;
                     default:
                         var mediaFormatList = GetFormatList(category);
@@ -67,12 +66,12 @@ namespace VideoConverter.Classes
 
         #region GetFormatList(Category category)
         /// <summary>
-        /// Favourites are built on demand. Any category not listed below, None included, returns
-        /// null, so callers must check the result.
+        /// Favourites are built on demand for None, the favourites header. Any category not listed
+        /// below returns null, so callers must check the result.
         /// </summary>
         public ObservableCollection<MediaFormat> GetFormatList(Category category)
         {
-            if (category == Category.msb_Favorites) return GetFavorites();
+            if (category == Category.msb_None) return GetFavorites();
 
             switch (category)
             {
@@ -91,33 +90,6 @@ namespace VideoConverter.Classes
                 default:
                     return null;
             }
-        }
-        #endregion
-
-        #region GetProfileControl
-        /// <summary>
-        /// Returns null for a null format. A profile that throws is skipped. The others keep their
-        /// original index, so the numbers passed to AddProfile can have gaps.
-        /// </summary>
-        public ProfileBaseControl GetProfileControl(MovieStudio.Interop.Profile.MediaFormat format)
-        {
-            if (format == null) return null;
-
-            var control = new ProfileBaseControl(format, AppInfo.Instance.MsbObject.Category);
-            for (int profileNr = 0; profileNr < format.ProfileCount; profileNr++)
-            {
-                try
-                {
-                    var profile = format.GetProfile(profileNr);
-                    control.AddProfile(profile.Text, profile.TranslatedText, profile.IconName, profileNr,
-                        profile.ProfileType);
-                    profile.Dispose();
-                }
-                catch (System.Exception)
-                {
-                }
-            }
-            return control;
         }
         #endregion
     }
