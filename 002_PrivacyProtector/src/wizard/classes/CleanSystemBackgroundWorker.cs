@@ -34,6 +34,7 @@ namespace PrivacyProtector.wizard.classes
 			m_data = data;
 			WorkerSupportsCancellation = true;
 			DoWork += CleanSystemBackgroundWorker_DoWork;
+			m_data.PropertyChanged += data_PropertyChanged;
 		}
 
 		public struct StartParams
@@ -113,7 +114,7 @@ namespace PrivacyProtector.wizard.classes
 					// returned an error.
 					if (nCleanedObjects > 0)
 					{
-						MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_clean_system,
+						new StatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_clean_system,
 						                                                         nCleanedObjects, 0);						
 					}
 				}

@@ -169,7 +169,7 @@ namespace PrivacyProtector.wizard.classes
 						sMessageAsk += ((FileDeletionTask)task).FileUri.Filename + "\n";
 					}
 				}
-				MainWindow.Instance.ShowThreadedMessage(sMessageAsk, sTitleAsk, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Asterisk);
+				showThreadedMessage(sMessageAsk, sTitleAsk);
 				m_AdminTaskList.Clear();
 				if (nResult <= -200 && nResult > -300)
 					return -555;
@@ -185,12 +185,22 @@ namespace PrivacyProtector.wizard.classes
 					// With 3 deletion tasks the message reads "3 files will be deleted...". No
 					// message is shown when no deletion tasks were queued.
 					sMessage = sMessage.Replace("%COUNT%", nFileDeletionTasks.ToString());
-					MainWindow.Instance.ShowThreadedMessage(sMessage, sCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);	// System.Windows.Forms because of MessageBoxButtons class 
+					showThreadedMessage(sMessage, sCaption);
 				}
 				m_AdminTaskList.Clear();
 				nFileDeletionCount = nFileDeletionTasks;
 				return 0;
 			}
+		}
+
+		/// <summary>
+		/// Outside HandleAdminTasks, so the workers that call it load the window's types only when
+		/// a message is shown.
+		/// </summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static void showThreadedMessage(string sText, string sCaption)
+		{
+			MainWindow.Instance.ShowThreadedMessage(sText, sCaption, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);	// System.Windows.Forms because of MessageBoxButtons class 
 		}
 
 		public void HandleDeleteProblemFiles() 

@@ -45,6 +45,7 @@ namespace PrivacyProtector.wizard.classes
             this.WorkerSupportsCancellation = true;
 
             DoWork += new DoWorkEventHandler(ScanSystemBackgroundWorker_DoWork);
+            m_data.PropertyChanged += data_PropertyChanged;
         }
 
         //######################################################################
@@ -102,7 +103,7 @@ namespace PrivacyProtector.wizard.classes
                     // to the scan total. For example, a stored 12 plus a result of 3 gives 15.
                     if (m_data.LastError >= 0)
                     {
-                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(
+                        new StatisticsManager().UpdateStatistic(
                             StatisticsManager.StatisticType.st_scan_system, m_data.LastError, 0);
                     }
                 }
