@@ -30,10 +30,16 @@ namespace PrivacyProtector.wizard.classes
 		public event WrongPasswordEventHandler WrongPasswordHandler;
 
 		private WizardBaseData m_data;
+		/// <summary>
+		/// StatisticsManager keeps nothing itself (its totals live in PPApp), so the worker has its own
+		/// and runs without the main window.
+		/// </summary>
+		protected readonly StatisticsManager m_Statistics = new StatisticsManager();
 
 		public CryptingBackgroundWorker(WizardBaseData data)
 		{
 			m_data = data;
+			m_data.PropertyChanged += data_PropertyChanged;
 			// Needed so that CancelAsync can set CancellationPending, which DoWork checks before
 			// starting.
 			WorkerSupportsCancellation = true;

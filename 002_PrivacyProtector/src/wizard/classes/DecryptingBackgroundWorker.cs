@@ -31,7 +31,7 @@ namespace PrivacyProtector.wizard.classes
 				return;
 			}
 
-			handleStatusProgressMessage(Statustype.stt_reset, 0, 0, Lang._("PrivacyProtector.wizard.Decrypting.Initialize", "Initialize decryption..."));
+			handleStatusProgressMessage(Statustype.st_InitializeEncoder, 0, 0, Lang._("PrivacyProtector.wizard.Decrypting.Initialize", "Initialize decryption..."));
 			log.Info("DecryptingWorker starting");
 
 			try
@@ -94,12 +94,12 @@ namespace PrivacyProtector.wizard.classes
                     // write statistic
                     long fileSize = Peru.System.GetFileSize(m_Decryptiondata.SourceFileUri);
                     // Counts one file with the size of the source file, and only on success.
-                    MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_decrypt_files,
+                    m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_decrypt_files,
                                                                          1, fileSize);
 
                 }
                 // Always sent once with progress 1 of 1, so the page can close its status display.
-                handleStatusProgressMessage(Statustype.stt_ready, 1, 1, message);
+                handleStatusProgressMessage(Statustype.st_FinishedEncoder, 1, 1, message);
                 log.Info("DecryptingWorker ended");
             }
 		}

@@ -49,7 +49,7 @@ namespace PrivacyProtector.wizard.classes
                 return;
             }
 
-            handleStatusProgressMessage(Statustype.PPS_INITIALIZE, 0, 0, Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.Encrypting.Initialize", "Initialize encryption..."));
+            handleStatusProgressMessage(Statustype.st_InitializeEncoder, 0, 0, Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.Encrypting.Initialize", "Initialize encryption..."));
 
             string finishmsg = Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedSuccess", "The encryption and sending the mail has been successful.");
 
@@ -151,7 +151,7 @@ namespace PrivacyProtector.wizard.classes
                     }
                     else
                     {
-                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_encrypt_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
+                        m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_encrypt_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
                     }
 
                     if (!m_Encryptiondata.IsAborted && m_Encryptiondata.DeleteOriginalFiles)
@@ -186,12 +186,12 @@ namespace PrivacyProtector.wizard.classes
                         }
 
                         // Recorded with the file count and size; folders are not counted.
-                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
+                        m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
                     }
                     if (m_Encryptiondata.LastError > 0)
                     {
                         log.Info("EncryptAndMailWorker preparing mail");
-                        handleStatusProgressMessage(Statustype.PPS_MAIL_PREPARE, 0, 0, Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.SendingMail.Initialize", "Initialize mail..."));
+                        handleStatusProgressMessage(Statustype.st_StartMail, 0, 0, Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.SendingMail.Initialize", "Initialize mail..."));
 
                         Mailer mail = new Mailer();
 
@@ -241,7 +241,7 @@ namespace PrivacyProtector.wizard.classes
                                 // Mail statistics count one file with the archive's size on disk,
                                 // not the size of the originals.
                                 long totalsize = Peru.System.GetFileSize(m_Encryptiondata.DestinationUri);
-                                MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_mail_files, 1, totalsize);
+                                m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_mail_files, 1, totalsize);
                             }
 
                             log.Info("Result of sending email: " + m_Encryptiondata.LastError);
@@ -259,8 +259,8 @@ namespace PrivacyProtector.wizard.classes
 
             // Placed outside the try so that tasks gathered through HandleTask are still handled
             // after an exception. A negative result replaces LastError with -555.
-            int admintasksresult;
-            m_Encryptiondata.HandleAdminTasks(out admintasksresult);
+            int nDeletedFiles;
+            int admintasksresult = m_Encryptiondata.HandleAdminTasks(out nDeletedFiles);
 
             if (admintasksresult < 0)
             {
@@ -268,7 +268,7 @@ namespace PrivacyProtector.wizard.classes
                 m_Encryptiondata.LastError = -555;
             }
 
-            handleStatusProgressMessage(Statustype.PPS_MAIL_FINALIZE, 1, 1, finishmsg);
+            handleStatusProgressMessage(Statustype.st_FinishedMail, 1, 1, finishmsg);
         }
 
         #region IDeleteProgressHandler Members

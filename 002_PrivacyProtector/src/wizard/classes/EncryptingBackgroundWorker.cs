@@ -49,7 +49,7 @@ namespace PrivacyProtector.wizard.classes
             {
                 return;
             }
-            handleStatusProgressMessage(Statustype.PPS_INITIALIZE, 0, 0, Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.Encryption.Initialize", "Initialize encryption..."));
+            handleStatusProgressMessage(Statustype.st_InitializeEncoder, 0, 0, Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.Encryption.Initialize", "Initialize encryption..."));
             
             try
             {
@@ -133,7 +133,7 @@ namespace PrivacyProtector.wizard.classes
                     // Statistics are counted only for a positive result.
                     if (m_Encryptiondata.LastError >= 1)
                     {
-                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_encrypt_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
+                        m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_encrypt_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
                     }
 
                     if (!m_Encryptiondata.IsAborted && m_Encryptiondata.DeleteOriginalFiles && !m_dontDeleteAnyFiles)
@@ -166,7 +166,7 @@ namespace PrivacyProtector.wizard.classes
                             }
                         }
 
-                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
+                        m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
                     }
                 }
             }
@@ -179,8 +179,8 @@ namespace PrivacyProtector.wizard.classes
             // Placed outside the try so that tasks collected through HandleTask still run after an
             // exception. A negative result sets LastError to -555, which then selects the error
             // text below.
-            int admintasksresult;
-            m_Encryptiondata.HandleAdminTasks(out admintasksresult);
+            int nDeletedFiles;
+            int admintasksresult = m_Encryptiondata.HandleAdminTasks(out nDeletedFiles);
 
             if (admintasksresult < 0)
             {
@@ -200,7 +200,7 @@ namespace PrivacyProtector.wizard.classes
                     finishmsg = Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.AbortedByUser", "Process aborted by user.");
                 }
             }
-            handleStatusProgressMessage(Statustype.PPS_FINALIZE, 1, 1, finishmsg);
+            handleStatusProgressMessage(Statustype.st_FinishedEncoder, 1, 1, finishmsg);
         }
 
         #region IDeleteProgressHandler Members
