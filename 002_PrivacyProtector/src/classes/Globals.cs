@@ -45,6 +45,7 @@ namespace PrivacyProtector.classes
         public const string HelpIDPrefixEncryptMailWizard = "encryptmail_";
         public const string HelpIDPrefixDecryptWizard = "decrypt_";
         public const string HelpIDPrefixDeleteWizard = "delete_";
+        public const string HelpIDCleanSystem = "cleansystem";
 
         /// <summary>
         /// Name of the key file in the root of a security key drive.

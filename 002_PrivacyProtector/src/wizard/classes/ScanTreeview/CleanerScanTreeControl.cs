@@ -66,7 +66,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
             treeView.OnTreeViewItemClicked += m_treeItemClickedEvent;
 
             // Create the root node
-            CleanerScanTreeviewItem root = new CleanerScanTreeviewItem(pStatusControl, nGroupId, sCaption, uniqueGroupName, grabberStructures.PrivacyLevel.PrivacyType_Unknown, nTrialUsage);
+            CleanerScanTreeviewItem root = new CleanerScanTreeviewItem(pStatusControl, nGroupId, sCaption, uniqueGroupName, grabberStructures.PrivacyLevel.pl_unknown, nTrialUsage);
 
             // Make sure changing will call functions here so that the status control can be initialized accordingly
             pStatusControl.AddWeakRootTreeItemReference(root);

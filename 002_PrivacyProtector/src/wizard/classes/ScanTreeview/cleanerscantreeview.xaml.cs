@@ -7,7 +7,6 @@ using PrivacyProtector.Interop.classes;
 using Ash_Lang2.Interop;
 using Ash_Inet2.Interop;
 using Peru.Interop;
-using PrivacyProtector.ScanEngine;
 
 namespace PrivacyProtector.wizard.classes.ScanTreeview
 {

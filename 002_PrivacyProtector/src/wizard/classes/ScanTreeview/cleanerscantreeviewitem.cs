@@ -38,7 +38,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
         private bool m_bCheckBoxvisibility;
         private string m_uniqueGroupName;
         private PrivacyProtector.Interop.classes.PrivacyLevel m_privacyLevel;
-        private PrivacyProtector.Interop.classes.CleanerResult m_Cleanerresult = PrivacyProtector.Interop.classes.CleanerResult.CleanerResult_NoAction;
+        private PrivacyProtector.Interop.classes.CleanerResult m_Cleanerresult = PrivacyProtector.Interop.classes.CleanerResult.cr_notNecassary;
         private bool m_bEnabled;
         private int m_nTrialUsage;
 
@@ -61,10 +61,10 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
             m_nCounter = 0;
             // Starts selected only for levels at or above Green, or None, and only while the trial
             // allows this item.
-            m_bSelected = (privacyLevel >= PrivacyProtector.Interop.classes.PrivacyLevel.PrivacyLevel_Green || privacyLevel == PrivacyProtector.Interop.classes.PrivacyLevel.PrivacyLevel_None) && MainWindow.Instance.IsScanControlEnabledInTrial(m_nTrialUsage);
+            m_bSelected = (privacyLevel >= PrivacyProtector.Interop.classes.PrivacyLevel.pl_okay || privacyLevel == PrivacyProtector.Interop.classes.PrivacyLevel.pl_unknown) && MainWindow.Instance.IsScanControlEnabledInTrial(m_nTrialUsage);
             m_uniqueGroupName = uniqueGroupname;
             m_privacyLevel = privacyLevel;
-            m_Cleanerresult = PrivacyProtector.Interop.classes.CleanerResult.CleanerResult_NoAction;
+            m_Cleanerresult = PrivacyProtector.Interop.classes.CleanerResult.cr_notNecassary;
             this.CheckBoxVisibility = System.Windows.Visibility.Visible;
         }
 
@@ -420,7 +420,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
             get
             {
                 // Once a cleaner result is set, its enum name replaces the counts.
-                if (m_Cleanerresult == PrivacyProtector.Interop.classes.CleanerResult.CleanerResult_NoAction)
+                if (m_Cleanerresult == PrivacyProtector.Interop.classes.CleanerResult.cr_notNecassary)
                 {
                     if (this.IsRoot)
                     {
