@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Media.Animation;
 
 
-using Ash_Inet2;
 using Ash_Lang2;
 using Peru;
 

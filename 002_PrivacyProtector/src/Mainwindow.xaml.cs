@@ -22,14 +22,13 @@ using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using System.Diagnostics;
 
-using PrivacyProtectorMessageBox;
+using static PrivacyProtector.PrivacyProtectorMessageBox;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using System.Runtime.InteropServices;
-using PrivacyProtector.wizard.classes.impl;
-using MessageBoxButton = PrivacyProtectorMessageBox.MessageBoxButton;
+using MessageBoxButton = PrivacyProtector.PrivacyProtectorMessageBox.MessageBoxButton;
 
 namespace PrivacyProtector
 {
@@ -167,7 +166,7 @@ namespace PrivacyProtector
 					buttons.Add(MessageBoxButton.Yes);
 					buttons.Add(MessageBoxButton.No);
 
-					PrivacyProtectorMessageBox.PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox.PrivacyProtectorMessageBox()
+					PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox()
 					{
 						Caption = caption,
 						Message = text,
@@ -501,7 +500,7 @@ namespace PrivacyProtector
 			{
 				xx = Ash_Lang2.Interop.Lang._("PrivacyProtector.MainWindow.RememberDecision", "Remember decision");
 			}
-			PrivacyProtectorMessageBox.PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox.PrivacyProtectorMessageBox()
+			PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox()
 			{
 				OpenFolderUri = Folder,
 				Icon = myMessageBoxIcon,
@@ -552,6 +551,8 @@ namespace PrivacyProtector
 				case MessageBoxButton.Continue:
 					// Continue is reported as Retry.
 					return System.Windows.Forms.DialogResult.Retry;
+				case MessageBoxButton.OpenFolder:
+					return System.Windows.Forms.DialogResult.OK;
 				default:
 					throw new ArgumentOutOfRangeException();
 			}

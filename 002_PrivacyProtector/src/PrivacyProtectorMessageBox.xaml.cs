@@ -57,6 +57,7 @@ namespace PrivacyProtector
 			Yes,
 			No,
 			Continue,
+			OpenFolder = 11,
 		}
 
         public enum MessageBoxIcon
@@ -315,8 +316,7 @@ namespace PrivacyProtector
         private void openFolderbuttonClick(object sender, RoutedEventArgs e)
         {
             Button btn = (Button)sender;
-			// The open-folder button's Tag is 11, which has no named member, so ButtonClicked then
-			// holds 11.
+			// The open-folder button's Tag is 11, MessageBoxButton.OpenFolder.
 			this.m_buttonClicked = (MessageBoxButton)int.Parse((string)btn.Tag);
             if (this.m_OpenFolderUri != null)
             {

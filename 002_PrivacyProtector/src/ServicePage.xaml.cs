@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using PrivacyProtector.classes;
 using PrivacyProtector.controls;
-using PrivacyProtector.source;
 using Ash_Inet;
 using static Ash_Inet.Ash_Inet2;
 using PrivacyProtector.wizard.classes;

@@ -57,6 +57,9 @@ namespace Ash_Inet
         /// <summary>Never a full version: 0 means trial.</summary>
         public static int ainet_RegistrationManagerIsFullVersion() { return 0; }
 
+        /// <summary>No trial days are granted: the trial has ended.</summary>
+        public static int ainet_RegistrationManagerGetTrialDaysLeft() { return 0; }
+
         /// <summary>No registration window and no online check: the registration stays as it is.</summary>
         public static AinetResult ainet_StartAllChecks(IntPtr hwnd) { return AinetResult.NO_REGISTRATION_UPDATE; }
 

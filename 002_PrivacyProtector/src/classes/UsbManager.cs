@@ -320,7 +320,10 @@ namespace PrivacyProtector.classes
                         foreach (UsbDriveItem item in m_UsbDrives)
                         {
                             if (item.State == UsbDriveItem.PasswordState.pw_HasPassword)
+                            {
                                 sFirstLetter = item.DriveLetter;
+                                break;
+                            }
                         }
                     }
                     UsbStateChangedEventFirstDrive(sFirstLetter);

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Ash_Inet.Ash_Inet2;
+using static Ash_Inet.Ash_Inet2;
 
 namespace PrivacyProtector.controls
 {

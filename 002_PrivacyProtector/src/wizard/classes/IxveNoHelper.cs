@@ -43,11 +43,11 @@ namespace PrivacyProtector.wizard.classes
         }
 
         /// <summary>
-        /// True for a version that is not registered with the online service.
+        /// True for the OEM variant, which is not sold on: it shows no buy offers.
         /// </summary>
         public static bool IsVNR()
         {
-            return Ash_Inet2.ainet_RegistrationManagerIsRegistered() == 0;
+            return (int)Codeman.VersionState <= (int)CodemanLite.VARIANT.OEM;
         }
 
         public static void fireIxveNoRegistrationUpdateHandler()

@@ -7,6 +7,7 @@ using Common.Logging.Interfaces;
 using Peru;
 using PrivacyProtector.classes;
 using PrivacyProtector.classes.utils;
+using PrivacyProtector.PinAuthHandling;
 
 namespace PrivacyProtector.wizard.classes
 {

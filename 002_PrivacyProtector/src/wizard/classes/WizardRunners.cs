@@ -11,7 +11,7 @@ namespace PrivacyProtector.wizard.classes {
     using Common.Wizard;
     using PrivacyProtector;
     using PrivacyProtector.classes;
-    using Wizard.pages;
+    using PrivacyProtector.wizard.pages;
     using Peru;
     using System.Resources;
 
@@ -105,7 +105,7 @@ namespace PrivacyProtector.wizard.classes {
                     Lang._("PrivacyProtector.NoDiscRecorderDetected.Text", "No compatible disc recorder found in your system");
                 var caption = Lang._("PrivacyProtector.NoDiscRecorderDetected.Caption", "No disc recorder found");
                 MainWindow.Instance.ShowMessage(msg, caption, MessageBoxButton.OK, MessageBoxImage.Stop,
-                    MessageBoxResult.None);
+                    0);
                 MainWindow.Instance.HandleMainCommand(MainCommands.menu_startpage);
                 return;
             }
@@ -267,7 +267,7 @@ namespace PrivacyProtector.wizard.classes {
                 var caption = Lang._("PrivacyProtector.NoMailClientDetected.Caption", 
                     "Mail client error");
                 MainWindow.Instance.ShowMessage(msg, caption, MessageBoxButton.OK, 
-                    MessageBoxImage.Stop, MessageBoxResult.None);
+                    MessageBoxImage.Stop, 0);
                 MainWindow.Instance.HandleMainCommand(MainCommands.menu_startpage);
                 return;
             }

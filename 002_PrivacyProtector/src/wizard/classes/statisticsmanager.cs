@@ -1,5 +1,4 @@
 using System;
-using Ash.Windows;
 using PrivacyProtector.classes;
 using Ash_Lang2.Interop;
 using PrivacyProtector.Interop.classes;
