@@ -52,11 +52,12 @@ namespace PrivacyProtector.wizard
         }
 
         /// <summary>
-        /// fPercent runs from 0 to 100.
+        /// fPercent runs from 0 to 100; an empty text keeps the one shown.
         /// </summary>
         public void ShowProgress(string sText, double fPercent)
         {
-            StatusText.Text = sText;
+            if (!String.IsNullOrEmpty(sText))
+                StatusText.Text = sText;
             StatusProgress.Value = fPercent;
         }
 

@@ -102,7 +102,7 @@ namespace PrivacyProtector.wizard.pages
             Dispatcher.Invoke((Action)(() =>
             {
                 handleScanState(state, nUniqueId, sUniqueGroupName, sText, nCount);
-                StatusControl.ShowProgress(sText, fValue);
+                StatusControl.ShowProgress(sText, fValue * 100);
             }));
 
             return m_data.IsAborted ? 1 : 0;
@@ -123,17 +123,18 @@ namespace PrivacyProtector.wizard.pages
                     break;
 
                 case CleanerState.cs_NewObjectScan:
-                    // An object belongs to the group begun last; nCount carries its privacy level.
+                    // An object belongs to the group begun last and is one privacy issue until the
+                    // cleaner reports another count for it. The cleaner tells no level.
                     if (!m_groups.TryGetValue(m_nCurrentGroupId, out group))
                         break;
                     m_objectGroupIds[nUniqueId] = m_nCurrentGroupId;
                     ++m_groupObjectCounts[m_nCurrentGroupId];
-                    group.AddObject(nUniqueId, sText, (PrivacyLevel)nCount, TRIAL_OBJECT_QUOTA - m_nObjectCount);
+                    group.AddObject(nUniqueId, sText, PrivacyLevel.pl_dubious, TRIAL_OBJECT_QUOTA - m_nObjectCount);
+                    group.UpdateObjectCounter(nUniqueId, 1);
                     ++m_nObjectCount;
                     break;
 
                 case CleanerState.cs_ObjectUpdateScan:
-                case CleanerState.cs_ObjectEndScan:
                     if (findGroup(nUniqueId, out group))
                         group.UpdateObjectCounter(nUniqueId, nCount);
                     break;
@@ -183,7 +184,7 @@ namespace PrivacyProtector.wizard.pages
 
         private int CleanWorker_UpdateObjProgressState(object sender, CleanerState state, int nUniqueId, string sText, double fValue, int nCount)
         {
-            Dispatcher.Invoke((Action)(() => StatusControl.ShowProgress(sText, fValue)));
+            Dispatcher.Invoke((Action)(() => StatusControl.ShowProgress(sText, fValue * 100)));
             return m_data.IsAborted ? 1 : 0;
         }
 
