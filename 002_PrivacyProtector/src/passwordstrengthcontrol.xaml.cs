@@ -24,9 +24,9 @@ namespace PrivacyProtector
 
 			this.DataContext = this;
 
-			m_Strength = PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Low;
+			m_Strength = PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthWeak;
 			// Raises the change notifications so the bindings read the initial Low state.
-			SetStrength(PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Low);
+			SetStrength(PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthWeak);
 		}
 
 		/// <summary>
@@ -51,11 +51,11 @@ namespace PrivacyProtector
 			{
 				switch (m_Strength)
 				{
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Best:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthBest:
 							return Ash_Lang2.Interop.Lang._("PrivacyProtector.Password.Strength.Best", "Best");
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Good:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthGood:
 						return Ash_Lang2.Interop.Lang._("PrivacyProtector.Password.Strength.Good", "Good");
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Medium:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthMedium:
 						return Ash_Lang2.Interop.Lang._("PrivacyProtector.Password.Strength.Medium", "Medium");
 					// Low, and any value without its own case, shows as Weak.
 					default:
@@ -74,11 +74,11 @@ namespace PrivacyProtector
 			{
 				switch (m_Strength)
 				{
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Best:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthBest:
 						return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Good:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthGood:
 						return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Medium:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthMedium:
 						return new SolidColorBrush(Color.FromRgb(232, 140, 0));
 					default:
 						return new SolidColorBrush(Color.FromRgb(238, 56, 56));
@@ -96,11 +96,11 @@ namespace PrivacyProtector
 			{
 				switch (m_Strength)
 				{
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Best:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthBest:
 						return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Good:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthGood:
 						return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Medium:
+					case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthMedium:
 						return new SolidColorBrush(Color.FromRgb(232, 140, 0));
 					default:
 						return new SolidColorBrush(Color.FromRgb(238, 56, 56));
@@ -114,11 +114,11 @@ namespace PrivacyProtector
             {
                 switch (m_Strength)
                 {
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Best:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthBest:
                         return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Good:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthGood:
                         return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Medium:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthMedium:
                         return new SolidColorBrush(Color.FromRgb(232, 140, 0));
                     default:
 						return new SolidColorBrush(Color.FromRgb(255, 255, 255));
@@ -132,11 +132,11 @@ namespace PrivacyProtector
             {
                 switch (m_Strength)
                 {
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Best:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthBest:
                         return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Good:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthGood:
                         return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Medium:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthMedium:
                         return new SolidColorBrush(Color.FromRgb(255, 255, 255));
                     default:
                         return new SolidColorBrush(Color.FromRgb(255, 255, 255));
@@ -150,11 +150,11 @@ namespace PrivacyProtector
             {
                 switch (m_Strength)
                 {
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Best:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthBest:
                         return new SolidColorBrush(Color.FromRgb(0, 180, 0));
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Good:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthGood:
                         return new SolidColorBrush(Color.FromRgb(255, 255, 255));
-                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.Medium:
+                    case PrivacyProtector.Interop.classes.PPEncoderObject.PassStrength.StrengthMedium:
                         return new SolidColorBrush(Color.FromRgb(255, 255, 255));
                     default:
 						return new SolidColorBrush(Color.FromRgb(255, 255, 255));

@@ -383,8 +383,8 @@ namespace PrivacyProtector.wizard
 
             log.Info("FileCollectorWorker fileokcount: " + m_data.GetOutputFileListOkCount());
             log.Info("FileCollectorWorker folderokcount: " + m_data.GetOutputFolderListOkCount());
-            log.Info("FileCollectorWorker osfilecount: " + m_data.GetOutputFolderListOkCount());
-            log.Info("FileCollectorWorker keyfilescount: " + m_data.GetOutputFolderListOsCount());
+            log.Info("FileCollectorWorker osfilecount: " + m_data.GetOutputFileListOsCount());
+            log.Info("FileCollectorWorker keyfilescount: " + m_data.GetOutputFileListKeyFilesCount());
             log.Info("FileCollectorWorker encryptedcount: " + m_data.GetOutputFileListEncryptedCount());
 
             // check if result is ok

@@ -54,7 +54,7 @@ namespace PrivacyProtector.wizard.classes
 				// files first, then the folders from the deepest one up
 				bool bFile = i < files.Count;
 				Peru.Uri uri = bFile ? files[i] : folders[nTotal - 1 - i];
-				handleStatusProgressMessage(Statustype.st_DoProgress, i, nTotal, uri.Filename);
+				handleStatusProgressMessage(Statustype.st_BeginAction, i, nTotal, uri.Filename);
 				int result = bFile ? PPApp.Instance.HandleDeleteFile(uri, wipe, reboot, this)
 					: PPApp.Instance.HandleDeleteFolder1(uri, false, true, reboot, this);
 				if (result < 0 && result != -2)

@@ -69,7 +69,7 @@ namespace PrivacyProtector.wizard.controls
 
         private void previewItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
-            if (e.PropertyName.Equals("Selected"))
+            if (e.PropertyName.Equals("IsSelected"))
             {
                 var item = sender as DriveItem;
                 if (item.IsSelected)
@@ -235,6 +235,7 @@ namespace PrivacyProtector.wizard.controls
                         driveInfo = ADAV.GetDrive(dsIdx);
                         log.Info("Drive " + driveInfo.ToString());
                         var datadriveItem = new DriveItem(driveInfo, m_data.driveOkCheck, true);
+                        datadriveItem.PropertyChanged += previewItem_PropertyChanged;
                         m_listViewItems.Add(datadriveItem);
                         // The native drive is released as soon as the DriveItem is built;
                         // resetting it to null keeps the finally block from disposing it a second
@@ -255,7 +256,7 @@ namespace PrivacyProtector.wizard.controls
                             {
                                 m_data.SelectedDestinationDrive = datadriveItem;
                             }
-                            Debug.WriteLine("-> DriveSelectionPage: Drive reload (" + datadriveItem.Path + ") @ OnEntered");
+                            System.Diagnostics.Debug.WriteLine("-> DriveSelectionPage: Drive reload (" + datadriveItem.Path + ") @ OnEntered");
                             datadriveItem.TriggerReload(true);
                         }
                     }
@@ -289,7 +290,7 @@ namespace PrivacyProtector.wizard.controls
                 {
                     string text = Lang._("PrivacyProtector.Pages.DriveSelectionPage.Message.NoDriveFound.Text", "No drives were found. Activate extended drive search?\nYou have to restart the application if you confirm this setting.");
                     string caption = Lang._("PrivacyProtector.Pages.DriveSelectionPage.Message.NoDriveFound.Caption", "No drives were found");
-                    if (MainWindow.Instance.ShowMessage(caption, text, MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.None) == MessageBoxResult.Yes)
+                    if (MainWindow.Instance.ShowMessage(text, caption, MessageBoxButton.YesNo, MessageBoxImage.Question, 0) == MessageBoxResult.Yes)
                     {
                         MainWindow.Instance.StoreBool(Globals.REG_DRIVES_EXTENDEDSEARCH, true);
                         log.Info("-> Enabled extended search");

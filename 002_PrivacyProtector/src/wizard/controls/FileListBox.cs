@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using PrivacyProtector.win.lib;
 using PrivacyProtector;
 using PrivacyProtector.classes;
 using System.ComponentModel;
@@ -757,7 +756,7 @@ namespace PrivacyProtector.wizard.controls
                         return;
                     }
                     Uri uri = cur.GetURI();
-                    if (classes.utils.common.uriHasScheme(uri, "file"))
+                    if (common.uriHasScheme(uri, "file"))
                     {
                         if (!cur.IsHidden())
                         {
