@@ -3,7 +3,6 @@ using Ash_Lang2.Interop;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using Peru;
-using Peru.Interop.classes;
 using PrivacyProtector.Interop.classes;
 using PrivacyProtector.Interop.classes.adminTasksCallbacks;
 using PrivacyProtector.Interop.classes.tasks;

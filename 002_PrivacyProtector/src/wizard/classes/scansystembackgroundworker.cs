@@ -3,13 +3,9 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using PrivacyProtector.classes;
-using Ash.Windows;
 using PrivacyProtector.Interop.classes;
 using Common.Logging.Interfaces;
-using Common.Logging.Factories;
-using Common.Logging.Configuration;
 using Ash_Lang2.Interop;
-using Peru.Interop.classes;
 using Common.Logging.Classes;
 
 namespace PrivacyProtector.wizard.classes

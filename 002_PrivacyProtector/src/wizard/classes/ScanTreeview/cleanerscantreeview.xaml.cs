@@ -5,8 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using PrivacyProtector.Interop.classes;
 using Ash_Lang2.Interop;
-using Ash_Inet2.Interop;
-using Peru.Interop;
 
 namespace PrivacyProtector.wizard.classes.ScanTreeview
 {
