@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Windows.Media.Animation;
 using PrivacyProtector.classes;
 using Common.Wizard.Interfaces;
-using PrivacyProtector.spanning_disks.classes;
 using PrivacyProtector.wizard.classes;
 using PrivacyProtector.Interop.classes;
 using PrivacyProtector.classes.utils;
@@ -15,7 +14,6 @@ using Peru;
 using Common;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using Common.Wizard.Classes;
 
 namespace PrivacyProtector.wizard
 {

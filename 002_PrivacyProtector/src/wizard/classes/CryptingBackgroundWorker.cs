@@ -4,9 +4,7 @@ using Common;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using Peru;
-using Peru.Interop.classes;
 using PrivacyProtector.Interop.classes;
-using PrivacyProtector.Interop.classes.adminTasksCallbacks;
 using PrivacyProtector.Interop.classes.tasks;
 using System.Windows.Forms;
 

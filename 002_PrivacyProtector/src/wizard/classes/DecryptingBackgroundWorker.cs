@@ -2,9 +2,7 @@ using System.ComponentModel;
 using Ash_Lang2.Interop;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using Peru.Interop.classes;
 using PrivacyProtector.Interop.classes;
-using PrivacyProtector.Interop.classes.adminTasksCallbacks;
 using PrivacyProtector.Interop.classes.tasks;
 
 namespace PrivacyProtector.wizard.classes
