@@ -17,7 +17,6 @@ using PrivacyProtector.Interop.classes;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
 using PrivacyProtector.wizard.pages;
-using PrivacyProtector.wizard.pages.controls;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using System.Diagnostics;
@@ -1097,7 +1096,9 @@ namespace PrivacyProtector
 
 		void ShortCutsExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-
+			// F1: help on the wizard page shown, else the welcome topic.
+			Common.Wizard.DefaultWizard wizard = toolWindowParent.Child as Common.Wizard.DefaultWizard;
+			ShowHelp(wizard != null ? wizard.NavigationControl.HelpTopic : Globals.HelpIDWelcome);
 		}
 
 		private void LogoImageTopLeft_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -197,7 +197,7 @@ namespace PrivacyProtector
                 // member, ignoring case; otherwise StartupCommand stays main_none.
                 if (e.Args[0].ToLower().Equals("-startmodule"))
                 {
-                    if (Enum.TryParse(e.Args[1], true, out newCommand))
+                    if (System.Enum.TryParse(e.Args[1], true, out newCommand))
                         StartupCommand = newCommand;
                 }
             }

@@ -1,12 +1,13 @@
+using Common;
 using Common.Wizard;
 
 namespace PrivacyProtector.wizard.classes
 {
     /// <summary>
     /// Navigation bar of PrivacyProtector's wizards: Common's bar, whose help topics carry the
-    /// wizard's prefix, and whose abort button shows only while a page's job runs.
+    /// wizard's prefix, and whose abort button is usable only while a page's job runs.
     /// </summary>
-    public class NavigationControl : DefaultNavigationControl
+    public class NavigationControl : DefaultNavigationControl, INavigationControl
     {
         private readonly string m_sHelpPrefix;
 
@@ -14,6 +15,15 @@ namespace PrivacyProtector.wizard.classes
         {
             m_sHelpPrefix = helpId;
             AbortButtonVisible = false;
+        }
+
+        /// <summary>
+        /// The wizard sets the page's topic; the help button and F1 ask for the prefixed one.
+        /// </summary>
+        public new string HelpTopic
+        {
+            get { return base.HelpTopic; }
+            set { base.HelpTopic = m_sHelpPrefix + value; }
         }
 
         public bool AbortButtonVisible
