@@ -122,15 +122,13 @@ namespace PrivacyProtector.wizard.classes
 		}
 
 		/// <summary>
-		/// Gives the container the extension of the chosen options. A name the user typed keeps its
-		/// own extensions unless the self-extract option was changed (bUserChanged).
+		/// Gives the container the one extension of the chosen options, whether the user has just
+		/// changed the self-extract option (bUserChanged) or leaves the page.
 		/// </summary>
 		public void AutocorrectFileName(bool bSelfExtract, bool bUserChanged)
 		{
 			string sName = RemoveAllPPRelatedExtendions(OutputFilename);
-			if (sName.Length == 0)
-				return;
-			if (bUserChanged || !OutputFilename.EndsWith(OutputExtension(bSelfExtract), StringComparison.OrdinalIgnoreCase))
+			if (sName.Length > 0)
 				OutputFilename = sName + OutputExtension(bSelfExtract);
 		}
 

@@ -203,6 +203,8 @@ namespace PrivacyProtector.wizard.classes {
             wizard.NavigationControl = new NavigationControl(helpId);
             wizard.CurrentPage = firstPage;
             wizard.AbortClick += wizard_AbortClick;
+            // Finish on the last page goes back to the start page.
+            wizard.FinishClick += (s, e) => MainWindow.Instance.HandleCloseWizard();
             wizard.SbNextIn = (Storyboard)MainWindow.Instance.Resources["wizardNextIn"];
             wizard.SbPrevIn = (Storyboard)MainWindow.Instance.Resources["wizardPrevIn"];
             // Both directions use the same outgoing storyboard; only the incoming animation
