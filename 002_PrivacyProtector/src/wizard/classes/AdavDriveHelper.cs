@@ -18,8 +18,7 @@ namespace PrivacyProtector.wizard.classes
 		/// </summary>
 		public static void InitAdav()
 		{
-			if (PPApp.ADAV_Ptr == IntPtr.Zero)
-				log.Error("InitAdav: recorder library not initialized");
+			log.Info("InitAdav: " + PPApp.ADAV_Ptr);
 		}
 
 		public static bool IsRecorderInstalled()

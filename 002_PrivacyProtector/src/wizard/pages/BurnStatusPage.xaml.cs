@@ -81,6 +81,8 @@ namespace PrivacyProtector.wizard.pages
 			StatusProgress.Value = 0;
 			StatusText.Text = Lang._("PrivacyProtector.wizard.Burn.Running", "Burning the encrypted data...");
 			m_bRunning = true;
+			// no other job and no closing while this one runs
+			MainWindow.Instance.DisableMainMenu();
 			raiseProgress(Constants.ProgressState.InProgress);
 			m_worker.RunWorkerAsync();
 		}
@@ -98,6 +100,7 @@ namespace PrivacyProtector.wizard.pages
 		private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			m_bRunning = false;
+			MainWindow.Instance.EnableMainMenu();
 			if (m_data.LastError == 0)
 				StatusText.Text = m_data.FinishedSuccessMessage;
 			else if (m_data.LastError == -1)

@@ -106,6 +106,8 @@ namespace PrivacyProtector.wizard.pages
 			m_fItemCount = 0;
 			m_bWrongPassword = false;
 			m_bRunning = true;
+			// no other job and no closing while this one runs
+			MainWindow.Instance.DisableMainMenu();
 			raiseProgress(Constants.ProgressState.InProgress);
 			m_worker.RunWorkerAsync();
 		}
@@ -182,6 +184,7 @@ namespace PrivacyProtector.wizard.pages
 		private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			m_bRunning = false;
+			MainWindow.Instance.EnableMainMenu();
 			bool bSuccess = m_data.LastError >= 0 && !m_data.IsAborted;
 			if (m_bWrongPassword)
 				StatusText.Text = Lang._("PrivacyProtector.wizard.Decrypting.WrongPassword.Caption", "Wrong password");
