@@ -5,7 +5,7 @@ namespace PrivacyProtector.wizard.classes
 {
     /// <summary>
     /// Navigation bar of PrivacyProtector's wizards: Common's bar, whose help topics carry the
-    /// wizard's prefix, and whose abort button is usable only while a page's job runs.
+    /// wizard's prefix, and whose abort button an abortable page's job switches on and off.
     /// </summary>
     public class NavigationControl : DefaultNavigationControl, INavigationControl
     {
