@@ -7,7 +7,7 @@ namespace PrivacyProtector.wizard.classes
 {
     /// <summary>
     /// Licence state and online-service menu calls, both through the online-service library
-    /// (Ash_Inet2). A version that the library doesn't report as full is a trial.
+    /// (Ash_Inet2). A version that the library doesn't report as full (1) is a trial.
     /// </summary>
     public static class IxveNoHelper
     {
@@ -26,7 +26,7 @@ namespace PrivacyProtector.wizard.classes
 
         public static VersionFeatures GetVersionFeatures()
         {
-            return Ash_Inet2.ainet_RegistrationManagerIsFullVersion() != 0 ? VersionFeatures.FULL : VersionFeatures.TRIAL;
+            return Ash_Inet2.ainet_RegistrationManagerIsFullVersion() == 1 ? VersionFeatures.FULL : VersionFeatures.TRIAL;
         }
 
         public static bool IsTrial()
