@@ -1,0 +1,303 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Common.Logging.Classes;
+using Common.Logging.Interfaces;
+using Peru;
+using PrivacyProtector.classes;
+using PrivacyProtector.Interop.classes;
+using PrivacyProtector.wizard.classes;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The native stand-in and 003's callback slots are one per process, and the workers log through
+    /// the one LogfileManager that the Common tests move and delete: these tests run alone.
+    /// </summary>
+    [CollectionDefinition("privprot_shared", DisableParallelization = true)]
+    public class PrivprotSharedCollection : ICollectionFixture<PrivprotSharedLog>
+    {
+    }
+
+    /// <summary>
+    /// The workers' log goes to a folder of the collection's own for as long as it runs.
+    /// </summary>
+    public class PrivprotSharedLog : IDisposable
+    {
+        private readonly string appName = "PrivacyProtectorTests_" + Guid.NewGuid().ToString("N");
+
+        public PrivprotSharedLog()
+        {
+            LogfileManager.Instance.Initialize(appName, "", LogLevel.INFO);
+        }
+
+        public void Dispose()
+        {
+            string folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), appName);
+            if (Directory.Exists(folder))
+                Directory.Delete(folder, true);
+        }
+    }
+
+    /// <summary>
+    /// Jobs 1 to 5 (encrypt, burn, mail, decrypt, secure delete): 002's wizard data and workers,
+    /// filled and answered as the wizard pages do, over the native stand-in's encoder, decoder and
+    /// delete, the disc-recorder stand-in and a mail program that keeps what it gets.
+    /// </summary>
+    [Collection("privprot_shared")]
+    public class PrivacyProtectorWizardTests : IDisposable
+    {
+        private readonly string dir = Path.Combine(Path.GetTempPath(), "wizard tests " + Guid.NewGuid().ToString("N"));
+
+        [DllImport("libc", EntryPoint = "setenv")]
+        private static extern int unix_setenv(string name, string value, int overwrite);
+
+        public PrivacyProtectorWizardTests()
+        {
+            Directory.CreateDirectory(Path.Combine(dir, "in", "sub"));
+            File.WriteAllText(Path.Combine(dir, "in", "report.txt"), "report");
+            File.WriteAllText(Path.Combine(dir, "in", "sub", "notes.txt"), "notes");
+            string config = Path.Combine(dir, "config");
+            if (OperatingSystem.IsWindows())
+                Environment.SetEnvironmentVariable("APPDATA", config);
+            else
+                unix_setenv("XDG_CONFIG_HOME", config, 1);
+        }
+
+        public void Dispose()
+        {
+            Directory.Delete(dir, true);
+        }
+
+        private string In(string name) { return Path.Combine(dir, "in", name); }
+        private static Peru.Uri U(string path) { return Pathes.NativePathToUri(path); }
+
+        private static void Run(CryptingBackgroundWorker worker)
+        {
+            // as the status page answers the worker
+            worker.GetCancel += () => false;
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                worker.RunWorkerCompleted += (sender, e) => done.Set();
+                worker.RunWorkerAsync();
+                Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+            }
+        }
+
+        /// <summary>The encrypt wizard up to its status page: selection, destination, password.</summary>
+        private EncryptionData Encrypt(bool deleteOriginals)
+        {
+            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
+            data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")) };
+            data.DestinationFolderUri = U(Path.Combine(dir, "out"));
+            Assert.True(new FileCollectorBackgroundWorker(data).CollectFiles());
+            data.AutoInitDefaultName();
+            data.ResultPassword = "secret";
+            data.DeleteOriginalFiles = deleteOriginals;
+            Run(new EncryptingBackgroundWorker(data, false));
+            return data;
+        }
+
+        [Fact]
+        public void EncryptMakesAContainerOfTheSelectionAndDeletesTheOriginals()
+        {
+            EncryptionData data = Encrypt(true);
+
+            Assert.True(data.LastError > 0);
+            Assert.Equal(Path.Combine(dir, "out", "in.pprot"), Pathes.UriToNativePath(data.DestinationUri));
+            Assert.True(PPApp.Instance.IsEncryptedFile(data.DestinationUri));
+            Assert.False(File.Exists(In("report.txt")));
+            Assert.False(Directory.Exists(In("sub")));
+        }
+
+        [Fact]
+        public void DecryptRestoresTheFilesAndReportsAWrongPassword()
+        {
+            EncryptionData encrypted = Encrypt(true);
+            DecryptionData data = new DecryptionData(Globals.REG_DECRYPT_BASEKEY);
+            data.SourceFileUri = encrypted.DestinationUri;
+            data.DestinationFolderUri = U(Path.Combine(dir, "restored"));
+
+            int asked = 0;
+            data.ResultPassword = "wrong";
+            DecryptingBackgroundWorker wrong = new DecryptingBackgroundWorker(data);
+            wrong.WrongPasswordHandler += (object sender, ref int result, ref int type, string file) => { asked++; return ""; };
+            Run(wrong);
+            Assert.Equal(1, asked);
+            Assert.True(data.LastError < 0);
+            Assert.False(Directory.Exists(Path.Combine(dir, "restored")));
+
+            data.ResultPassword = "secret";
+            Run(new DecryptingBackgroundWorker(data));
+            Assert.True(data.LastError >= 0);
+            Assert.Equal("report", File.ReadAllText(Path.Combine(dir, "restored", "report.txt")));
+            Assert.Equal("notes", File.ReadAllText(Path.Combine(dir, "restored", "sub", "notes.txt")));
+        }
+
+        [Fact]
+        public void EncryptAndMailHandsTheContainerToTheMailProgram()
+        {
+            // the mail program: on Linux whatever xdg-open opens; here one that keeps the message
+            if (OperatingSystem.IsWindows())
+                return;
+            string received = Path.Combine(dir, "received.eml"), bin = Path.Combine(dir, "bin"), path = Environment.GetEnvironmentVariable("PATH");
+            Directory.CreateDirectory(bin);
+            File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\ncp \"$1\" \"" + received + ".part\" && mv \"" + received + ".part\" \"" + received + "\"\n");
+            File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
+            try
+            {
+                EncryptionMailData data = new EncryptionMailData(Globals.REG_ENCRYPTMAIL_BASEKEY);
+                data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")) };
+                data.DestinationFolderUri = U(Path.Combine(dir, "out"));
+                new FileCollectorBackgroundWorker(data).CollectFiles();
+                data.AutoInitDefaultName();
+                data.ResultPassword = "secret";
+                data.ReceipientString = "friend@example.org";
+                data.SubjectString = "Report";
+                Run(new EncryptingAndMailBackgroundWorker(data));
+
+                Assert.Equal(0, data.LastError);
+                for (int i = 0; i < 100 && !File.Exists(received); i++)
+                    Thread.Sleep(100);
+                string mail = File.ReadAllText(received);
+                Assert.Contains("To: friend@example.org", mail);
+                Assert.Contains(Convert.ToBase64String(File.ReadAllBytes(Pathes.UriToNativePath(data.DestinationUri)), Base64FormattingOptions.InsertLineBreaks), mail);
+
+                // without a mail program the job ends with the mail error
+                Environment.SetEnvironmentVariable("PATH", Path.Combine(dir, "none"));
+                Run(new EncryptingAndMailBackgroundWorker(data));
+                Assert.Equal((int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_SENDING_MAIL, data.LastError);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void EncryptAndBurnWritesTheContainerToTheDisc()
+        {
+            string data_home = Environment.GetEnvironmentVariable("XDG_DATA_HOME"), local = Environment.GetEnvironmentVariable("LOCALAPPDATA");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(dir, "data"));
+            Environment.SetEnvironmentVariable("LOCALAPPDATA", Path.Combine(dir, "data"));
+            Directory.CreateDirectory(Path.Combine(dir, "data"));
+            DriveItem drive = null;
+            try
+            {
+                EncryptionBurnDiscData data = new EncryptionBurnDiscData(Globals.REG_ENCRYPTTODISC_BASEKEY);
+                data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")) };
+                data.DestinationFolderUri = U(Path.Combine(dir, "out"));
+                new FileCollectorBackgroundWorker(data).CollectFiles();
+                data.AutoInitDefaultName();
+                data.ResultPassword = "secret";
+                data.DeleteOriginalFiles = true;
+                Run(new EncryptingBackgroundWorker(data, true));
+                Assert.True(File.Exists(In("report.txt")));
+
+                Assert.True(AdavDriveHelper.IsRecorderInstalled());
+                drive = new DriveItem(Adav2.Interop.ADAV.GetDrive(0), data.driveOkCheck, true);
+                for (int i = 0; i < 100 && drive.IsLoading; i++)
+                    Thread.Sleep(100);
+                Assert.True(drive.IsDiscOk);
+                data.SelectedDestinationDrive = drive;
+                data.UdpateFilesToBurnData();
+                data.DeleteAfterBurn = true;
+                string container = Pathes.UriToNativePath(data.DestinationUri);
+                byte[] bytes = File.ReadAllBytes(container);
+
+                BurnDataDiscWorker burn = new BurnDataDiscWorker(data);
+                using (ManualResetEventSlim done = new ManualResetEventSlim())
+                {
+                    burn.RunWorkerCompleted += (sender, e) => done.Set();
+                    burn.RunWorkerAsync();
+                    Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
+                }
+                Assert.Equal(0, data.LastError);
+                Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(drive.Path, "report.pprot")));
+                Assert.False(File.Exists(container));
+            }
+            finally
+            {
+                if (drive != null)
+                    drive.Dispose();
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", data_home);
+                Environment.SetEnvironmentVariable("LOCALAPPDATA", local);
+            }
+        }
+
+        [Fact]
+        public void SecureDeleteRemovesTheSelectedFilesAndFolders()
+        {
+            DeleteFileData data = new DeleteFileData(Globals.REG_DELETEFILE_BASEKEY);
+            data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")) };
+            data.WipeFilesChecked = true;
+            Run(new DeleteFilesBackgroundWorker(data));
+
+            Assert.Equal(0, data.LastError);
+            Assert.Equal(new string[0], Directory.GetFileSystemEntries(Path.Combine(dir, "in")));
+        }
+
+        [Fact]
+        public void FileCollectorSortsKeyEncryptedAndPlainFilesAndStopsWhenAsked()
+        {
+            EncryptionData encrypted = Encrypt(false);
+            File.Copy(Pathes.UriToNativePath(encrypted.DestinationUri), In("sub/old.pprot"));
+            File.WriteAllText(In(Globals.PasswordFilename), "key");
+
+            DeleteFileData data = new DeleteFileData("");
+            data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")), U(In(Globals.PasswordFilename)) };
+            new FileCollectorBackgroundWorker(data).CollectFiles();
+            Assert.Equal(new[] { In("report.txt"), In("sub/notes.txt") }, data.GetOutputFileListOk().Select(Pathes.UriToNativePath));
+            Assert.Equal(11, data.GetOutputFileListOkSize());
+            Assert.Equal(1, data.GetOutputFolderListOkCount());
+            Assert.Equal(1, data.GetOutputFileListEncryptedCount());
+            Assert.Equal(1, data.GetOutputFileListKeyFilesCount());
+            Assert.Equal(U(Path.Combine(dir, "in")).ToString(), data.BaseUri.ToString().TrimEnd('/'));
+
+            // the delete wizard collects encrypted files; key files join on request
+            data.AllowCollectEncryptedFiles = true;
+            FileCollectorBackgroundWorker collector = new FileCollectorBackgroundWorker(data);
+            collector.UpdateStatusHandler += (sender, count, size) => !data.IsAborted;
+            collector.CollectFiles();
+            data.TransferKeyFilesToNormalFiles();
+            Assert.Equal(4, data.GetOutputFileListOkCount());
+            Assert.Equal(0, data.GetOutputFileListKeyFilesCount());
+
+            // a status handler that answers false (the page's abort) stops the collection
+            collector.UpdateStatusHandler += (sender, count, size) => false;
+            Assert.False(collector.CollectFiles());
+            Assert.True(data.IsAborted);
+        }
+
+        [Fact]
+        public void ContainerNameFollowsTheSelectionAndTheSelfExtractOption()
+        {
+            EncryptionData data = new EncryptionData("");
+            data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")) };
+            data.AutoInitDefaultName();
+            Assert.Equal("report.pprot", data.OutputFilename);
+
+            data.AutocorrectFileName(true, true);
+            Assert.Equal("report.exe", data.OutputFilename);
+            data.OutputFilename = "box.pprot.exe.PPROT";
+            Assert.Equal("box", data.RemoveAllPPRelatedExtendions(data.OutputFilename));
+            data.AutocorrectFileName(false, false);
+            Assert.Equal("box.pprot", data.OutputFilename);
+
+            // a name of extensions only is no name: nothing to encrypt into
+            data.OutputFilename = ".pprot";
+            data.DestinationFolderUri = U(dir);
+            data.AddOutputFileOk(U(In("report.txt")), 6);
+            Assert.False(data.CheckEncryptionPossible());
+            data.AutoInitDefaultName();
+            Assert.Equal("report.pprot", data.OutputFilename);
+            Assert.True(data.CheckEncryptionPossible());
+        }
+    }
+}
