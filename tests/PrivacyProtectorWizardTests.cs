@@ -77,10 +77,10 @@ namespace Tests
         private string In(string name) { return Path.Combine(dir, "in", name); }
         private static Peru.Uri U(string path) { return Pathes.NativePathToUri(path); }
 
-        private static void Run(CryptingBackgroundWorker worker)
+        private static void Run(CryptingBackgroundWorker worker, WizardBaseData data)
         {
-            // as the status page answers the worker
-            worker.GetCancel += () => false;
+            // as the status page answers the worker: cancelled once its abort button set IsAborted
+            worker.GetCancel += () => data.IsAborted;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
                 worker.RunWorkerCompleted += (sender, e) => done.Set();
@@ -90,16 +90,20 @@ namespace Tests
         }
 
         /// <summary>The encrypt wizard up to its status page: selection, destination, password.</summary>
-        private EncryptionData Encrypt(bool deleteOriginals)
+        private EncryptionData Encrypt(bool deleteOriginals, bool abort = false, string destination = "out")
         {
             EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
             data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")) };
-            data.DestinationFolderUri = U(Path.Combine(dir, "out"));
+            data.DestinationFolderUri = U(Path.Combine(dir, destination));
             Assert.True(new FileCollectorBackgroundWorker(data).CollectFiles());
             data.AutoInitDefaultName();
             data.ResultPassword = "secret";
             data.DeleteOriginalFiles = deleteOriginals;
-            Run(new EncryptingBackgroundWorker(data, false));
+            EncryptingBackgroundWorker worker = new EncryptingBackgroundWorker(data, false);
+            // the user aborts as soon as the encoder runs
+            if (abort)
+                worker.UpdateStatus += (sender, type, v1, v2, text) => { data.IsAborted |= type == Statustype.st_BeginAction; return 0; };
+            Run(worker, data);
             return data;
         }
 
@@ -116,6 +120,34 @@ namespace Tests
         }
 
         [Fact]
+        public void FailedOrAbortedEncryptionKeepsTheOriginals()
+        {
+            EncryptionData aborted = Encrypt(true, true);
+            Assert.Equal((int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_USER_ABORTED, aborted.LastError);
+            Assert.False(File.Exists(Pathes.UriToNativePath(aborted.DestinationUri)));
+            Assert.True(File.Exists(In("report.txt")));
+            Assert.True(File.Exists(In("sub/notes.txt")));
+
+            // the container can't be written (its folder would lie inside a file)
+            EncryptionData failed = Encrypt(true, false, "in/report.txt/out");
+            Assert.True(failed.LastError < 0);
+            Assert.True(File.Exists(In("report.txt")));
+            Assert.True(File.Exists(In("sub/notes.txt")));
+
+            EncryptionData nothing = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
+            nothing.DestinationFolderUri = U(Path.Combine(dir, "out"));
+            nothing.OutputFilename = "empty.pprot";
+            nothing.DeleteOriginalFiles = true;
+            string finished = null;
+            EncryptingBackgroundWorker worker = new EncryptingBackgroundWorker(nothing, false);
+            worker.UpdateStatus += (sender, type, v1, v2, text) => { if (type == Statustype.st_FinishedEncoder) finished = text; return 0; };
+            Run(worker, nothing);
+            Assert.Equal((int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_ENCODER_NOTHING_TO_ENCODE, nothing.LastError);
+            Assert.Equal("Encryption finished with error.", finished);
+            Assert.False(File.Exists(Path.Combine(dir, "out", "empty.pprot")));
+        }
+
+        [Fact]
         public void DecryptRestoresTheFilesAndReportsAWrongPassword()
         {
             EncryptionData encrypted = Encrypt(true);
@@ -127,13 +159,13 @@ namespace Tests
             data.ResultPassword = "wrong";
             DecryptingBackgroundWorker wrong = new DecryptingBackgroundWorker(data);
             wrong.WrongPasswordHandler += (object sender, ref int result, ref int type, string file) => { asked++; return ""; };
-            Run(wrong);
+            Run(wrong, data);
             Assert.Equal(1, asked);
             Assert.True(data.LastError < 0);
             Assert.False(Directory.Exists(Path.Combine(dir, "restored")));
 
             data.ResultPassword = "secret";
-            Run(new DecryptingBackgroundWorker(data));
+            Run(new DecryptingBackgroundWorker(data), data);
             Assert.True(data.LastError >= 0);
             Assert.Equal("report", File.ReadAllText(Path.Combine(dir, "restored", "report.txt")));
             Assert.Equal("notes", File.ReadAllText(Path.Combine(dir, "restored", "sub", "notes.txt")));
@@ -160,7 +192,7 @@ namespace Tests
                 data.ResultPassword = "secret";
                 data.ReceipientString = "friend@example.org";
                 data.SubjectString = "Report";
-                Run(new EncryptingAndMailBackgroundWorker(data));
+                Run(new EncryptingAndMailBackgroundWorker(data), data);
 
                 Assert.Equal(0, data.LastError);
                 for (int i = 0; i < 100 && !File.Exists(received); i++)
@@ -171,7 +203,7 @@ namespace Tests
 
                 // without a mail program the job ends with the mail error
                 Environment.SetEnvironmentVariable("PATH", Path.Combine(dir, "none"));
-                Run(new EncryptingAndMailBackgroundWorker(data));
+                Run(new EncryptingAndMailBackgroundWorker(data), data);
                 Assert.Equal((int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_SENDING_MAIL, data.LastError);
             }
             finally
@@ -197,7 +229,7 @@ namespace Tests
                 data.AutoInitDefaultName();
                 data.ResultPassword = "secret";
                 data.DeleteOriginalFiles = true;
-                Run(new EncryptingBackgroundWorker(data, true));
+                Run(new EncryptingBackgroundWorker(data, true), data);
                 Assert.True(File.Exists(In("report.txt")));
 
                 Assert.True(AdavDriveHelper.IsRecorderInstalled());
@@ -237,7 +269,7 @@ namespace Tests
             DeleteFileData data = new DeleteFileData(Globals.REG_DELETEFILE_BASEKEY);
             data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")) };
             data.WipeFilesChecked = true;
-            Run(new DeleteFilesBackgroundWorker(data));
+            Run(new DeleteFilesBackgroundWorker(data), data);
 
             Assert.Equal(0, data.LastError);
             Assert.Equal(new string[0], Directory.GetFileSystemEntries(Path.Combine(dir, "in")));

@@ -154,7 +154,7 @@ namespace PrivacyProtector.wizard.classes
                         m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_encrypt_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
                     }
 
-                    if (!m_Encryptiondata.IsAborted && m_Encryptiondata.DeleteOriginalFiles)
+                    if (!m_Encryptiondata.IsAborted && m_Encryptiondata.LastError > 0 && m_Encryptiondata.DeleteOriginalFiles)
                     {
                         log.Info("EncryptAndMailWorker deleting original files");
                         bool wipe = m_Encryptiondata.WipeFilesChecked;

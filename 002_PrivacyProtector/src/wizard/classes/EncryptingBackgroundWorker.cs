@@ -136,7 +136,7 @@ namespace PrivacyProtector.wizard.classes
                         m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_encrypt_files, m_Encryptiondata.GetOutputFileListOkCount(), m_Encryptiondata.GetOutputFileListOkSize());
                     }
 
-                    if (!m_Encryptiondata.IsAborted && m_Encryptiondata.DeleteOriginalFiles && !m_dontDeleteAnyFiles)
+                    if (!m_Encryptiondata.IsAborted && m_Encryptiondata.LastError > 0 && m_Encryptiondata.DeleteOriginalFiles && !m_dontDeleteAnyFiles)
                     {
                         bool wipe = m_Encryptiondata.WipeFilesChecked;
                         bool reboot = m_Encryptiondata.RebootChecked;
