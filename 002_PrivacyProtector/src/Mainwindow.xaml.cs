@@ -17,19 +17,17 @@ using PrivacyProtector.Interop.classes;
 using System.Windows.Media.Animation;
 using System.Windows.Input;
 using PrivacyProtector.wizard.pages;
-using PrivacyProtector.wizard.pages.controls;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using System.Diagnostics;
 
-using PrivacyProtectorMessageBox;
+using static PrivacyProtector.PrivacyProtectorMessageBox;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media.Effects;
 using System.Runtime.InteropServices;
-using PrivacyProtector.wizard.classes.impl;
-using MessageBoxButton = PrivacyProtectorMessageBox.MessageBoxButton;
+using MessageBoxButton = PrivacyProtector.PrivacyProtectorMessageBox.MessageBoxButton;
 
 namespace PrivacyProtector
 {
@@ -167,7 +165,7 @@ namespace PrivacyProtector
 					buttons.Add(MessageBoxButton.Yes);
 					buttons.Add(MessageBoxButton.No);
 
-					PrivacyProtectorMessageBox.PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox.PrivacyProtectorMessageBox()
+					PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox()
 					{
 						Caption = caption,
 						Message = text,
@@ -501,7 +499,7 @@ namespace PrivacyProtector
 			{
 				xx = Ash_Lang2.Interop.Lang._("PrivacyProtector.MainWindow.RememberDecision", "Remember decision");
 			}
-			PrivacyProtectorMessageBox.PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox.PrivacyProtectorMessageBox()
+			PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox()
 			{
 				OpenFolderUri = Folder,
 				Icon = myMessageBoxIcon,
@@ -552,6 +550,8 @@ namespace PrivacyProtector
 				case MessageBoxButton.Continue:
 					// Continue is reported as Retry.
 					return System.Windows.Forms.DialogResult.Retry;
+				case MessageBoxButton.OpenFolder:
+					return System.Windows.Forms.DialogResult.OK;
 				default:
 					throw new ArgumentOutOfRangeException();
 			}
@@ -1096,7 +1096,9 @@ namespace PrivacyProtector
 
 		void ShortCutsExecuted(object sender, ExecutedRoutedEventArgs e)
 		{
-
+			// F1: help on the wizard page shown, else the welcome topic.
+			Common.Wizard.DefaultWizard wizard = toolWindowParent.Child as Common.Wizard.DefaultWizard;
+			ShowHelp(wizard != null ? wizard.NavigationControl.HelpTopic : Globals.HelpIDWelcome);
 		}
 
 		private void LogoImageTopLeft_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 
@@ -196,7 +197,7 @@ namespace PrivacyProtector
                 // member, ignoring case; otherwise StartupCommand stays main_none.
                 if (e.Args[0].ToLower().Equals("-startmodule"))
                 {
-                    if (Enum.TryParse(e.Args[1], true, out newCommand))
+                    if (System.Enum.TryParse(e.Args[1], true, out newCommand))
                         StartupCommand = newCommand;
                 }
             }

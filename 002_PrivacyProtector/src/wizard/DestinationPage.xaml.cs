@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Windows.Media.Animation;
 using PrivacyProtector.classes;
 using Common.Wizard.Interfaces;
-using PrivacyProtector.spanning_disks.classes;
 using PrivacyProtector.wizard.classes;
 using PrivacyProtector.Interop.classes;
 using PrivacyProtector.classes.utils;
@@ -15,7 +14,6 @@ using Peru;
 using Common;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using Common.Wizard.Classes;
 
 namespace PrivacyProtector.wizard
 {
@@ -383,8 +381,8 @@ namespace PrivacyProtector.wizard
 
             log.Info("FileCollectorWorker fileokcount: " + m_data.GetOutputFileListOkCount());
             log.Info("FileCollectorWorker folderokcount: " + m_data.GetOutputFolderListOkCount());
-            log.Info("FileCollectorWorker osfilecount: " + m_data.GetOutputFolderListOkCount());
-            log.Info("FileCollectorWorker keyfilescount: " + m_data.GetOutputFolderListOsCount());
+            log.Info("FileCollectorWorker osfilecount: " + m_data.GetOutputFileListOsCount());
+            log.Info("FileCollectorWorker keyfilescount: " + m_data.GetOutputFileListKeyFilesCount());
             log.Info("FileCollectorWorker encryptedcount: " + m_data.GetOutputFileListEncryptedCount());
 
             // check if result is ok

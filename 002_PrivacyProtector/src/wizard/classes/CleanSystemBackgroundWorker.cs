@@ -5,7 +5,6 @@ using Common;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using Peru;
-using Peru.Interop.classes;
 using PrivacyProtector.Interop.classes;
 using PrivacyProtector.Interop.classes.adminTasksCallbacks;
 using PrivacyProtector.Interop.classes.tasks;
@@ -34,6 +33,7 @@ namespace PrivacyProtector.wizard.classes
 			m_data = data;
 			WorkerSupportsCancellation = true;
 			DoWork += CleanSystemBackgroundWorker_DoWork;
+			m_data.PropertyChanged += data_PropertyChanged;
 		}
 
 		public struct StartParams
@@ -113,7 +113,7 @@ namespace PrivacyProtector.wizard.classes
 					// returned an error.
 					if (nCleanedObjects > 0)
 					{
-						MainWindow.Instance.GetStatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_clean_system,
+						new StatisticsManager().UpdateStatistic(StatisticsManager.StatisticType.st_clean_system,
 						                                                         nCleanedObjects, 0);						
 					}
 				}

@@ -4,9 +4,7 @@ using Common;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
 using Peru;
-using Peru.Interop.classes;
 using PrivacyProtector.Interop.classes;
-using PrivacyProtector.Interop.classes.adminTasksCallbacks;
 using PrivacyProtector.Interop.classes.tasks;
 using System.Windows.Forms;
 
@@ -30,10 +28,16 @@ namespace PrivacyProtector.wizard.classes
 		public event WrongPasswordEventHandler WrongPasswordHandler;
 
 		private WizardBaseData m_data;
+		/// <summary>
+		/// StatisticsManager keeps nothing itself (its totals live in PPApp), so the worker has its own
+		/// and runs without the main window.
+		/// </summary>
+		protected readonly StatisticsManager m_Statistics = new StatisticsManager();
 
 		public CryptingBackgroundWorker(WizardBaseData data)
 		{
 			m_data = data;
+			m_data.PropertyChanged += data_PropertyChanged;
 			// Needed so that CancelAsync can set CancellationPending, which DoWork checks before
 			// starting.
 			WorkerSupportsCancellation = true;

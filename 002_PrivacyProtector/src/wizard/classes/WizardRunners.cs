@@ -11,7 +11,7 @@ namespace PrivacyProtector.wizard.classes {
     using Common.Wizard;
     using PrivacyProtector;
     using PrivacyProtector.classes;
-    using Wizard.pages;
+    using PrivacyProtector.wizard.pages;
     using Peru;
     using System.Resources;
 
@@ -105,7 +105,7 @@ namespace PrivacyProtector.wizard.classes {
                     Lang._("PrivacyProtector.NoDiscRecorderDetected.Text", "No compatible disc recorder found in your system");
                 var caption = Lang._("PrivacyProtector.NoDiscRecorderDetected.Caption", "No disc recorder found");
                 MainWindow.Instance.ShowMessage(msg, caption, MessageBoxButton.OK, MessageBoxImage.Stop,
-                    MessageBoxResult.None);
+                    0);
                 MainWindow.Instance.HandleMainCommand(MainCommands.menu_startpage);
                 return;
             }
@@ -203,6 +203,8 @@ namespace PrivacyProtector.wizard.classes {
             wizard.NavigationControl = new NavigationControl(helpId);
             wizard.CurrentPage = firstPage;
             wizard.AbortClick += wizard_AbortClick;
+            // Finish on the last page goes back to the start page.
+            wizard.FinishClick += (s, e) => MainWindow.Instance.HandleCloseWizard();
             wizard.SbNextIn = (Storyboard)MainWindow.Instance.Resources["wizardNextIn"];
             wizard.SbPrevIn = (Storyboard)MainWindow.Instance.Resources["wizardPrevIn"];
             // Both directions use the same outgoing storyboard; only the incoming animation
@@ -267,7 +269,7 @@ namespace PrivacyProtector.wizard.classes {
                 var caption = Lang._("PrivacyProtector.NoMailClientDetected.Caption", 
                     "Mail client error");
                 MainWindow.Instance.ShowMessage(msg, caption, MessageBoxButton.OK, 
-                    MessageBoxImage.Stop, MessageBoxResult.None);
+                    MessageBoxImage.Stop, 0);
                 MainWindow.Instance.HandleMainCommand(MainCommands.menu_startpage);
                 return;
             }

@@ -3,13 +3,9 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using PrivacyProtector.classes;
-using Ash.Windows;
 using PrivacyProtector.Interop.classes;
 using Common.Logging.Interfaces;
-using Common.Logging.Factories;
-using Common.Logging.Configuration;
 using Ash_Lang2.Interop;
-using Peru.Interop.classes;
 using Common.Logging.Classes;
 
 namespace PrivacyProtector.wizard.classes
@@ -45,6 +41,7 @@ namespace PrivacyProtector.wizard.classes
             this.WorkerSupportsCancellation = true;
 
             DoWork += new DoWorkEventHandler(ScanSystemBackgroundWorker_DoWork);
+            m_data.PropertyChanged += data_PropertyChanged;
         }
 
         //######################################################################
@@ -102,7 +99,7 @@ namespace PrivacyProtector.wizard.classes
                     // to the scan total. For example, a stored 12 plus a result of 3 gives 15.
                     if (m_data.LastError >= 0)
                     {
-                        MainWindow.Instance.GetStatisticsManager().UpdateStatistic(
+                        new StatisticsManager().UpdateStatistic(
                             StatisticsManager.StatisticType.st_scan_system, m_data.LastError, 0);
                     }
                 }
