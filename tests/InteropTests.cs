@@ -19,24 +19,10 @@ namespace Tests
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "interop tests " + Guid.NewGuid().ToString("N"));
 
-        [DllImport("libc", EntryPoint = "setenv")]
-        private static extern int unix_setenv(string name, string value, int overwrite);
-
-        /// <summary>Sets a variable for the native library only (on Linux the managed environment stays apart).</summary>
-        private static void SetNativeEnvironment(string name, string value)
-        {
-            if (OperatingSystem.IsWindows())
-                Environment.SetEnvironmentVariable(name, value);
-            else
-                unix_setenv(name, value, 1);
-        }
-
         public InteropTests()
         {
             Directory.CreateDirectory(dir);
-            // the stand-in keeps its settings under the user's configuration folder: here a test folder
-            SetNativeEnvironment("XDG_CONFIG_HOME", Path.Combine(dir, "config"));
-            SetNativeEnvironment("APPDATA", Path.Combine(dir, "config"));
+            NativeEnvironment.SetConfigFolder(Path.Combine(dir, "config"));
         }
 
         public void Dispose()
@@ -235,7 +221,7 @@ namespace Tests
         {
             string[] files = { NewFile("temp/1.tmp", "1"), NewFile("temp/2.tmp", "2"), NewFile("temp/3.tmp", "3") };
             Directory.CreateDirectory(Path.Combine(dir, "temp", "a folder"));
-            SetNativeEnvironment("PRIVPROT_CLEANER_FOLDER", Path.Combine(dir, "temp"));
+            NativeEnvironment.Set("PRIVPROT_CLEANER_FOLDER", Path.Combine(dir, "temp"));
             PPCleanerAppObject cleaner = PPApp.Instance.CreateCleanerAppObject();
             Handler h = new Handler();
 

@@ -22,27 +22,14 @@ namespace Tests
         private readonly string dir = Path.Combine(Path.GetTempPath(), "cleaner tests " + Guid.NewGuid().ToString("N"));
         private readonly string[] files;
 
-        [DllImport("libc", EntryPoint = "setenv")]
-        private static extern int unix_setenv(string name, string value, int overwrite);
-
-        /// <summary>On Linux the native library doesn't see the managed environment.</summary>
-        private static void SetNativeEnvironment(string name, string value)
-        {
-            if (OperatingSystem.IsWindows())
-                Environment.SetEnvironmentVariable(name, value);
-            else
-                unix_setenv(name, value, 1);
-        }
-
         public PrivacyProtectorCleanerTests()
         {
             Directory.CreateDirectory(Path.Combine(dir, "temp"));
             files = new[] { "1.tmp", "2.tmp", "3.tmp" }.Select(name => Path.Combine(dir, "temp", name)).ToArray();
             foreach (string file in files)
                 File.WriteAllText(file, file);
-            SetNativeEnvironment("PRIVPROT_CLEANER_FOLDER", Path.Combine(dir, "temp"));
-            SetNativeEnvironment("XDG_CONFIG_HOME", Path.Combine(dir, "config"));
-            SetNativeEnvironment("APPDATA", Path.Combine(dir, "config"));
+            NativeEnvironment.Set("PRIVPROT_CLEANER_FOLDER", Path.Combine(dir, "temp"));
+            NativeEnvironment.SetConfigFolder(Path.Combine(dir, "config"));
         }
 
         public void Dispose()

@@ -22,17 +22,10 @@ namespace Tests
         private readonly string dir = Path.Combine(Path.GetTempPath(), "frame tests " + Guid.NewGuid().ToString("N"));
         private readonly ManualResetEventSlim stateChanged = new ManualResetEventSlim();
 
-        [DllImport("libc", EntryPoint = "setenv")]
-        private static extern int unix_setenv(string name, string value, int overwrite);
-
         public PrivacyProtectorFrameTests()
         {
             Directory.CreateDirectory(Path.Combine(dir, "drive"));
-            string config = Path.Combine(dir, "config");
-            if (OperatingSystem.IsWindows())
-                Environment.SetEnvironmentVariable("APPDATA", config);
-            else
-                unix_setenv("XDG_CONFIG_HOME", config, 1);
+            NativeEnvironment.SetConfigFolder(Path.Combine(dir, "config"));
         }
 
         public void Dispose()

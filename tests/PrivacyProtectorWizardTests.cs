@@ -54,19 +54,12 @@ namespace Tests
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "wizard tests " + Guid.NewGuid().ToString("N"));
 
-        [DllImport("libc", EntryPoint = "setenv")]
-        private static extern int unix_setenv(string name, string value, int overwrite);
-
         public PrivacyProtectorWizardTests()
         {
             Directory.CreateDirectory(Path.Combine(dir, "in", "sub"));
             File.WriteAllText(Path.Combine(dir, "in", "report.txt"), "report");
             File.WriteAllText(Path.Combine(dir, "in", "sub", "notes.txt"), "notes");
-            string config = Path.Combine(dir, "config");
-            if (OperatingSystem.IsWindows())
-                Environment.SetEnvironmentVariable("APPDATA", config);
-            else
-                unix_setenv("XDG_CONFIG_HOME", config, 1);
+            NativeEnvironment.SetConfigFolder(Path.Combine(dir, "config"));
         }
 
         public void Dispose()
