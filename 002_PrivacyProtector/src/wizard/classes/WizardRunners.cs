@@ -409,6 +409,8 @@ namespace PrivacyProtector.wizard.classes {
                 data.SourceFileUri = uri;
 
                 wizard.CurrentPage = page2;
+                // The page controller enters only the first page it is given (page1).
+                page2.OnEnter(true);
                 // Lets the password page react to Enter as soon as it is shown, since it is the
                 // first page the user sees in this case.
                 page2.HandleEnterEventsOnLoading = true;
