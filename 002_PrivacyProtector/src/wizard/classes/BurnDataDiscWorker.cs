@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using Adav2.Interop;
@@ -34,6 +35,7 @@ namespace PrivacyProtector.wizard.classes
 		{
 			m_data.IsAborted = false;
 			m_data.LastError = 0;
+			m_data.CleanTasksAndDeletedFiles();
 			DriveItem drive = m_data.SelectedDestinationDrive;
 			try
 			{
@@ -65,6 +67,23 @@ namespace PrivacyProtector.wizard.classes
 				{
 					foreach (Peru.Uri file in m_data.FilesToBurn)
 						PPApp.Instance.HandleDeleteFile(file, false, false, this);
+				}
+				// The encryption kept the originals for the burn; they go once they are on the disc:
+				// the files, then the folders from the deepest one up.
+				if (m_data.DeleteOriginalFiles)
+				{
+					List<Peru.Uri> items = m_data.GetOutputFileListOk().Concat(Enumerable.Reverse(m_data.GetOutputFolderListOk())).ToList();
+					for (int i = 0; i < items.Count; i++)
+					{
+						int result = i < m_data.GetOutputFileListOkCount()
+							? PPApp.Instance.HandleDeleteFile(items[i], m_data.WipeFilesChecked, m_data.RebootChecked, this)
+							: PPApp.Instance.HandleDeleteFolder1(items[i], false, true, m_data.RebootChecked, this);
+						if (result < 0 && result != -2)
+							m_data.AddDeleteProblemFileUri(items[i], m_data.RebootChecked);
+					}
+					m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_data.GetOutputFileListOkCount(), m_data.GetOutputFileListOkSize());
+					int nDeletedFiles;
+					m_data.HandleAdminTasks(out nDeletedFiles);
 				}
 			}
 		}

@@ -108,6 +108,7 @@ namespace PrivacyProtector.wizard.pages
 			else
 				StatusText.Text = Lang._("PrivacyProtector.wizard.Burn.FinishedError", "The disc could not be burned.");
 			raiseProgress(Constants.ProgressState.Finished);
+			m_data.HandleDeleteProblemFiles();
 			if (m_data.LastError == 0)
 				MainWindow.Instance.ShowMessage(m_data.FinishedSuccessMessage, m_data.FinishedSuccessCaption,
 					System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information, 0);
