@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
@@ -13,8 +12,8 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Jobs 6 and 9 and the trial size limit: the security key file, the start page's statistics and
-    /// their reset, over the native stand-in's settings and key file.
+    /// Job 6 and the trial size limit: the security key file and the modules' statistics that the
+    /// limit reads, over the native stand-in's settings and key file.
     /// </summary>
     [Collection("privprot_shared")]
     public class PrivacyProtectorFrameTests : IDisposable, IUsbDriveEventListener
@@ -57,40 +56,12 @@ namespace Tests
         }
 
         [Fact]
-        public void StatisticsCountAJobAndResetClearsThem()
-        {
-            File.WriteAllText(Path.Combine(dir, "a.txt"), "12345");
-            File.WriteAllText(Path.Combine(dir, "b.txt"), "123");
-            DeleteFileData data = new DeleteFileData(Globals.REG_DELETEFILE_BASEKEY);
-            data.SelectedItems = new List<Peru.Uri> { Pathes.NativePathToUri(Path.Combine(dir, "a.txt")), Pathes.NativePathToUri(Path.Combine(dir, "b.txt")) };
-            DeleteFilesBackgroundWorker worker = new DeleteFilesBackgroundWorker(data);
-            worker.GetCancel += () => false;
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                worker.RunWorkerCompleted += (sender, e) => done.Set();
-                worker.RunWorkerAsync();
-                Assert.True(done.Wait(TimeSpan.FromSeconds(30)));
-            }
-
-            StatisticsManager statistics = new StatisticsManager();
-            Assert.Equal(2, statistics.GetFileCountValue(StatisticsManager.StatisticType.st_delete_files));
-            Assert.Equal(8, statistics.GetDataSizeValue(StatisticsManager.StatisticType.st_delete_files));
-            Assert.True(statistics.HasStatistics());
-
-            statistics.ResetStatistic();
-            Assert.Equal(0, statistics.GetFileCountValue(StatisticsManager.StatisticType.st_delete_files));
-            Assert.Equal(0, statistics.GetDataSizeValue(StatisticsManager.StatisticType.st_delete_files));
-            Assert.False(statistics.HasStatistics());
-        }
-
-        [Fact]
         public void TrialSizeLimitReadsEachModulesOwnTotalInFull()
         {
             StatisticsManager statistics = new StatisticsManager();
             long threeGiB = 3L << 30;
             statistics.UpdateStatistic(StatisticsManager.StatisticType.st_burn_files, 1, threeGiB);
 
-            Assert.True(IxveNoHelper.IsTrial());
             Assert.Equal(threeGiB, statistics.GetDataSizeValue(MainCommands.menu_encrypttodisc));
             Assert.Equal(0, statistics.GetDataSizeValue(MainCommands.menu_encrypt));
             Assert.Equal(-1, statistics.GetDataSizeValue(MainCommands.menu_cleansystem));

@@ -246,6 +246,7 @@ namespace Tests
                 Assert.Equal(0, data.LastError);
                 Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(drive.Path, "report.pprot")));
                 Assert.False(File.Exists(container));
+                Assert.False(File.Exists(In("report.txt")));
             }
             finally
             {
@@ -257,7 +258,7 @@ namespace Tests
         }
 
         [Fact]
-        public void SecureDeleteRemovesTheSelectedFilesAndFolders()
+        public void SecureDeleteRemovesTheSelectedFilesAndFoldersAndCountsThemForTheStartPage()
         {
             DeleteFileData data = new DeleteFileData(Globals.REG_DELETEFILE_BASEKEY);
             data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")) };
@@ -266,6 +267,16 @@ namespace Tests
 
             Assert.Equal(0, data.LastError);
             Assert.Equal(new string[0], Directory.GetFileSystemEntries(Path.Combine(dir, "in")));
+
+            // job 9: the start page's statistics, and their reset on the settings page
+            StatisticsManager statistics = new StatisticsManager();
+            Assert.Equal(2, statistics.GetFileCountValue(StatisticsManager.StatisticType.st_delete_files));
+            Assert.Equal(11, statistics.GetDataSizeValue(StatisticsManager.StatisticType.st_delete_files));
+            Assert.True(statistics.HasStatistics());
+            statistics.ResetStatistic();
+            Assert.Equal(0, statistics.GetFileCountValue(StatisticsManager.StatisticType.st_delete_files));
+            Assert.Equal(0, statistics.GetDataSizeValue(StatisticsManager.StatisticType.st_delete_files));
+            Assert.False(statistics.HasStatistics());
         }
 
         [Fact]
