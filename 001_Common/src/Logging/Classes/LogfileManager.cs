@@ -126,7 +126,9 @@ namespace Common.Logging.Classes
         }
 
         /// <summary>
-        /// appends one entry to the actual log file; entries before Initialize are dropped
+        /// appends one entry to the actual log file; entries before Initialize are dropped, and so
+        /// is an entry that can't be written (the log file is gone or locked): logging never throws
+        /// into its caller, which may be a native callback
         /// </summary>
         internal void Write(LogLevel entryLevel, string sComponent, string sText)
         {
@@ -134,8 +136,14 @@ namespace Common.Logging.Classes
             {
                 if (logFile == null || entryLevel > level)
                     return;
-                File.AppendAllText(logFile, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1,-7} [{2}] {3}: {4}{5}",
-                    DateTime.Now, entryLevel, Environment.CurrentManagedThreadId, sComponent, sText, Environment.NewLine));
+                try
+                {
+                    File.AppendAllText(logFile, string.Format("{0:yyyy-MM-dd HH:mm:ss.fff} {1,-7} [{2}] {3}: {4}{5}",
+                        DateTime.Now, entryLevel, Environment.CurrentManagedThreadId, sComponent, sText, Environment.NewLine));
+                }
+                catch (IOException)
+                {
+                }
             }
         }
 
