@@ -58,7 +58,7 @@ namespace Tests
 
             // what the native modules write into the names they were handed
             string crash = LogfileManager.Instance.CreateCrashlogFilenameForLibrary("peru.dll");
-            string moduleLog = new AshApplicationNames().CreateLogFilenameForModule("shareddll_log");
+            string moduleLog = LogfileManager.Instance.CreateLogFilenameForModule("shareddll_log");
             File.WriteAllText(crash, "crash");
             File.WriteAllText(moduleLog, "module log");
 
@@ -89,15 +89,6 @@ namespace Tests
             Assert.Contains("Message: outer failure", text);
             Assert.Contains("Type: System.ArgumentException", text);
             Assert.Contains("Message: inner cause", text);
-        }
-
-        /// <summary>AshApplication's log-name wrapper without a WPF Application.</summary>
-        private class AshApplicationNames
-        {
-            public string CreateLogFilenameForModule(string sModuleName)
-            {
-                return LogfileManager.Instance.CreateLogFilenameForModule(sModuleName);
-            }
         }
     }
 

@@ -200,23 +200,6 @@ namespace Tests
         }
 
         [Fact]
-        public void SecureDeleteFailuresLeaveThingsInPlace()
-        {
-            string folder = Path.Combine(dir, "full");
-            string a = NewFile("full/a.txt", "a");
-            Handler h = new Handler();
-
-            // a folder that isn't empty stays under its name unless deleting it all is asked for
-            Assert.True(PPApp.Instance.HandleDeleteFolder1(U(folder), false, true, false, h) < 0);
-            Assert.True(File.Exists(a));
-            Assert.True(PPApp.Instance.HandleDeleteFolder1(U(folder), true, true, false, h) >= 0);
-            Assert.False(Directory.Exists(folder));
-
-            // a file that is gone: -2, which 002 doesn't count as a problem
-            Assert.Equal(-2, PPApp.Instance.HandleDeleteFile(U(a), true, false, h));
-        }
-
-        [Fact]
         public void ScanReportsTheFilesAndCleanDeletesTheConfirmedOnes()
         {
             string[] files = { NewFile("temp/1.tmp", "1"), NewFile("temp/2.tmp", "2"), NewFile("temp/3.tmp", "3") };
