@@ -63,9 +63,13 @@ namespace PrivacyProtector.wizard.pages
 				m_progressHandlers(wizard, this, state);
 		}
 
+		/// <summary>
+		/// Not onward while the job runs. Backward yes: the wizard asks this before it passes its
+		/// abort on to the page, and its Back button is off while the job runs.
+		/// </summary>
 		public bool CanLeavePage(bool nextPage)
 		{
-			return !m_bRunning;
+			return !m_bRunning || !nextPage;
 		}
 
 		public void OnEnter(bool nextPage)
