@@ -77,6 +77,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEntryThatCantBeWrittenIsDroppedWithoutThrowing()
+        {
+            LogfileManager.Instance.Initialize(appName, "", LogLevel.INFO);
+            Directory.Delete(LogFolder, true);
+
+            LogfileManager.Instance.GetLog("worker").Info("log folder gone");
+            LogfileManager.Instance.LogException(new InvalidOperationException("still running"));
+
+            Assert.False(Directory.Exists(LogFolder));
+        }
+
+        [Fact]
         public void ExceptionIsLoggedWithItsInnerException()
         {
             LogfileManager.Instance.Initialize(appName, "", LogLevel.ERROR);
