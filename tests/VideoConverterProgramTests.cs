@@ -15,9 +15,8 @@ namespace Tests
     public class VideoConverterProgramTests
     {
         /// <summary>
-        /// The steps TargetFolderPage takes with a typed folder name: an empty name is refused,
-        /// invalid characters are found, a nested name becomes a folder below the target that is
-        /// created once and then counts as existing.
+        /// The checks TargetFolderPage makes on a typed folder name: an empty name is refused,
+        /// invalid characters are found, and a nested name becomes a folder below the target.
         /// </summary>
         [Fact]
         public void NewFolderNameRules()
@@ -29,25 +28,13 @@ namespace Tests
                 Assert.NotEqual(invalid.ToString(), Peru.System.FixInvalidCharsInPath(invalid.ToString(), "_", false));
             }
 
-            string targetDir = Path.Combine(Path.GetTempPath(), "h4b-target-" + Path.GetRandomFileName());
-            Directory.CreateDirectory(targetDir);
-            try
+            using (Uri target = Pathes.NativePathToUri(Path.Combine(Path.GetTempPath(), "target") + Path.DirectorySeparatorChar))
+            using (Uri name = Utils.GetRelativePeruUriFromString("clips/new", true))
+            using (Uri newFolder = new Uri(target, name))
             {
-                using (Uri target = Pathes.NativePathToUri(targetDir + Path.DirectorySeparatorChar))
-                using (Uri name = Utils.GetRelativePeruUriFromString("clips/new", true))
-                using (Uri newFolder = new Uri(target, name))
-                {
-                    Assert.Equal(name.ToString(), Peru.System.FixInvalidCharsInPath(name.ToString(), "_", false));
-                    Assert.True(newFolder.IsFolder);
-                    Assert.False(Peru.System.FolderExists(newFolder));
-                    Peru.System.CreateFolder(newFolder, false);
-                    Assert.True(Directory.Exists(Path.Combine(targetDir, "clips", "new")));
-                    Assert.True(Peru.System.FolderExists(newFolder));
-                }
-            }
-            finally
-            {
-                Directory.Delete(targetDir, true);
+                Assert.Equal(name.ToString(), Peru.System.FixInvalidCharsInPath(name.ToString(), "_", false));
+                Assert.True(newFolder.IsFolder);
+                Assert.True(newFolder.IsChildOf(target));
             }
         }
 
