@@ -301,7 +301,8 @@ namespace MovieStudio.Interop.Video
         /// <summary>Adds the sound of each clip (silence for a clip without), joins all and runs ffmpeg.</summary>
         private bool Run(List<VideoItemData> clips, StringBuilder graph, bool withVideo, bool withAudio, string codec, Peru.Uri output)
         {
-            if (clips.Count == 0) return false;
+            // A source gone since it was added fails the encoding, as a failed one does.
+            if (clips.Count == 0 || !clips.All(c => File.Exists(FfTools.NativePath(c.Source)))) return false;
             string outPath = FfTools.NativePath(output);
             var inputs = new StringBuilder();
             foreach (VideoItemData clip in clips)
