@@ -3,7 +3,7 @@ using System.Windows.Media.Imaging;
 using Common.Logging.Classes;
 
 namespace Common.FilesystemTreeview{
-  class utils{
+  public class utils{
     public static bool uriHasScheme(Peru.Uri uri, string scheme){
       if (uri == null)
         return false;

@@ -46,11 +46,11 @@ namespace PrivacyProtector.classes.utils
         }
 
         /// <summary>
-        /// Ordinal comparison: a null uri or scheme gives false.
+        /// Common's folder-tree rule: ordinal comparison, a null uri or scheme gives false.
         /// </summary>
         public static bool uriHasScheme(Peru.Uri uri, string scheme)
         {
-            return uri != null && uri.Scheme != null && uri.Scheme.CompareTo(scheme) == 0;
+            return Common.FilesystemTreeview.utils.uriHasScheme(uri, scheme);
         }
     }
 }
