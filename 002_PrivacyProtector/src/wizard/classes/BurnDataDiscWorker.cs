@@ -74,13 +74,7 @@ namespace PrivacyProtector.wizard.classes
 				{
 					List<Peru.Uri> items = m_data.GetOutputFileListOk().Concat(Enumerable.Reverse(m_data.GetOutputFolderListOk())).ToList();
 					for (int i = 0; i < items.Count; i++)
-					{
-						int result = i < m_data.GetOutputFileListOkCount()
-							? PPApp.Instance.HandleDeleteFile(items[i], m_data.WipeFilesChecked, m_data.RebootChecked, this)
-							: PPApp.Instance.HandleDeleteFolder1(items[i], false, true, m_data.RebootChecked, this);
-						if (result < 0 && result != -2)
-							m_data.AddDeleteProblemFileUri(items[i], m_data.RebootChecked);
-					}
+						m_data.DeleteOutputItem(items[i], i < m_data.GetOutputFileListOkCount(), this);
 					m_Statistics.UpdateStatistic(StatisticsManager.StatisticType.st_delete_files, m_data.GetOutputFileListOkCount(), m_data.GetOutputFileListOkSize());
 					int nDeletedFiles;
 					m_data.HandleAdminTasks(out nDeletedFiles);

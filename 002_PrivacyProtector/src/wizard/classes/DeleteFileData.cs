@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using Peru;
+using PrivacyProtector.Interop.classes;
 
 namespace PrivacyProtector.wizard.classes
 {
@@ -69,6 +70,18 @@ namespace PrivacyProtector.wizard.classes
 		{
 			get { return m_bRebootChecked; }
 			set { m_bRebootChecked = value; notifyPropertyChanged("RebootChecked"); }
+		}
+
+		/// <summary>
+		/// Deletes one collected file (wiped when chosen) or folder; a failure other than -2 is kept
+		/// as a problem file, for the next restart when chosen.
+		/// </summary>
+		public void DeleteOutputItem(Uri uri, bool bFile, IDeleteProgressHandler handler)
+		{
+			int result = bFile ? PPApp.Instance.HandleDeleteFile(uri, WipeFilesChecked, RebootChecked, handler)
+				: PPApp.Instance.HandleDeleteFolder1(uri, false, true, RebootChecked, handler);
+			if (result < 0 && result != -2)
+				AddDeleteProblemFileUri(uri, RebootChecked);
 		}
 
 		/// <summary>

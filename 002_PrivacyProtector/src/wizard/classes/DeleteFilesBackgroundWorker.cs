@@ -37,8 +37,6 @@ namespace PrivacyProtector.wizard.classes
 			m_data.TransferKeyFilesToNormalFiles();
 			m_data.LastError = 0;
 
-			bool wipe = m_data.WipeFilesChecked;
-			bool reboot = m_data.RebootChecked;
 			List<Peru.Uri> files = m_data.GetOutputFileListOk();
 			List<Peru.Uri> folders = m_data.GetOutputFolderListOk();
 			int nTotal = files.Count + folders.Count;
@@ -55,12 +53,7 @@ namespace PrivacyProtector.wizard.classes
 				bool bFile = i < files.Count;
 				Peru.Uri uri = bFile ? files[i] : folders[nTotal - 1 - i];
 				handleStatusProgressMessage(Statustype.st_BeginAction, i, nTotal, uri.Filename);
-				int result = bFile ? PPApp.Instance.HandleDeleteFile(uri, wipe, reboot, this)
-					: PPApp.Instance.HandleDeleteFolder1(uri, false, true, reboot, this);
-				if (result < 0 && result != -2)
-				{
-					m_data.AddDeleteProblemFileUri(uri, reboot);
-				}
+				m_data.DeleteOutputItem(uri, bFile, this);
 			}
 
 			if (m_data.LastError == 0)
