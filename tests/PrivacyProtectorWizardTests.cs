@@ -287,13 +287,14 @@ namespace Tests
             File.WriteAllText(In(Globals.PasswordFilename), "key");
 
             DeleteFileData data = new DeleteFileData("");
-            data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")), U(In(Globals.PasswordFilename)) };
+            data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")), U(In(Globals.PasswordFilename)), U("/etc/passwd") };
             new FileCollectorBackgroundWorker(data).CollectFiles();
             Assert.Equal(new[] { In("report.txt"), In("sub/notes.txt") }, data.GetOutputFileListOk().Select(Pathes.UriToNativePath));
             Assert.Equal(11, data.GetOutputFileListOkSize());
             Assert.Equal(1, data.GetOutputFolderListOkCount());
             Assert.Equal(1, data.GetOutputFileListEncryptedCount());
             Assert.Equal(1, data.GetOutputFileListKeyFilesCount());
+            Assert.Equal(1, data.GetOutputFileListOsCount());
             Assert.Equal(U(Path.Combine(dir, "in")).ToString(), data.BaseUri.ToString().TrimEnd('/'));
 
             // the delete wizard collects encrypted files; key files join on request

@@ -19,6 +19,7 @@
 #else
 #include <dirent.h>
 #include <sys/stat.h>
+#include <sys/statvfs.h>
 #include <unistd.h>
 #define EXPORT(t) __attribute__((visibility("default"))) t
 #define CB
@@ -167,6 +168,26 @@ static void u_list(const char *dir, void (*fn)(void *, const char *, const char 
     }
     free(w); free(pat);
 }
+/* the Windows folder or an item under it */
+static int os_item(const char *p)
+{
+    wchar_t win[MAX_PATH], *w = widen(p);
+    UINT n = GetWindowsDirectoryW(win, MAX_PATH);
+    int r;
+    for (wchar_t *c = w; *c; c++) if (*c == '/') *c = '\\';
+    r = n && n < MAX_PATH && _wcsnicmp(w, win, n) == 0 && (w[n] == 0 || w[n] == '\\');
+    free(w);
+    return r;
+}
+/* the volume that holds the path is read-only */
+static int read_only(const char *p)
+{
+    wchar_t vol[MAX_PATH], *w = widen(p);
+    DWORD flags = 0;
+    int r = GetVolumePathNameW(w, vol, MAX_PATH) && GetVolumeInformationW(vol, NULL, 0, NULL, NULL, &flags, NULL, 0) && (flags & FILE_READ_ONLY_VOLUME);
+    free(w);
+    return r;
+}
 static char *temp_folder(void) { return u_getenv("TEMP"); }
 static char *settings_folder(void) { char *a = u_getenv("APPDATA"), *r = concat(a ? a : ".", "/PrivacyProtector", ""); free(a); return r; }
 #else
@@ -185,6 +206,27 @@ static void u_list(const char *dir, void (*fn)(void *, const char *, const char 
         if (strcmp(e->d_name, ".") && strcmp(e->d_name, "..")) fn(ctx, dir, e->d_name);
     if (d) closedir(d);
 }
+/* one of the system's own folders or an item under it */
+static int os_item(const char *p)
+{
+    static const char *os[] = { "/bin", "/boot", "/etc", "/lib", "/proc", "/sbin", "/sys", "/usr" };
+    for (size_t i = 0; i < sizeof os / sizeof *os; i++) {
+        size_t n = strlen(os[i]);
+        if (strncmp(p, os[i], n) == 0 && (p[n] == 0 || p[n] == '/')) return 1;
+    }
+    return 0;
+}
+/* the file system that holds the path, or the nearest existing folder above it, is mounted read-only */
+static int read_only(const char *p)
+{
+    char *q = strdup(p), *s;
+    struct statvfs v;
+    int found;
+    while (!(found = statvfs(q, &v) == 0) && (s = strrchr(q, '/')) != NULL && (s > q || q[1]))
+        s[s == q] = 0;
+    free(q);
+    return found && (v.f_flag & ST_RDONLY);
+}
 static char *temp_folder(void) { char *t = u_getenv("TMPDIR"); return t ? t : strdup("/tmp"); }
 static char *settings_folder(void)
 {
@@ -194,6 +236,9 @@ static char *settings_folder(void)
     return r;
 }
 #endif
+
+EXPORT(int32_t) PPROT_IsOsItem(const wch *uri) { char *p = uri_to_path(uri); int r = os_item(p); free(p); return r; }
+EXPORT(int32_t) PPROT_IsFileOnReadOnlyMedium(const wch *uri) { char *p = uri_to_path(uri); int r = read_only(p); free(p); return r; }
 
 static char *base_name(const char *p)
 {
@@ -380,8 +425,6 @@ EXPORT(int32_t) PPROT_ShowHelp(const wch *lang, const wch *topic) { (void)lang; 
 EXPORT(int32_t) PPROT_UpdateContextMenuEntries(const wch *caption) { (void)caption; return 0; }
 EXPORT(int32_t) PPROT_StartSystemRestore(void) { return 0; }
 EXPORT(void *) PPROT_InitAdav(int32_t extendedSearch) { (void)extendedSearch; return NULL; }
-EXPORT(int32_t) PPROT_IsOsItem(const wch *uri) { (void)uri; return 0; }
-EXPORT(int32_t) PPROT_IsFileOnReadOnlyMedium(const wch *uri) { (void)uri; return 0; }
 
 /* PassStrength: 0 weak .. 3 best, from the length and the classes of characters (lower, upper, digit, other) */
 EXPORT(int32_t) PPROT_GetPasswordStrength(const wch *pw, int32_t type)
