@@ -285,6 +285,11 @@ namespace PrivacyProtector.Interop.classes
                 }
                 return m_pDeleteProgressHandler.UpdateDeletionProgress((DeleteStatustype)nDeleteState, sFile, fValue);
             }
+            if (sFileName != IntPtr.Zero)
+            {
+                // Without a handler the name is only released.
+                PPBase.getStringFromIntPtr(sFileName);
+            }
             return -1;
         }
 

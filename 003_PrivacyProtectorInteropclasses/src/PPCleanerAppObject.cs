@@ -66,6 +66,11 @@ namespace PrivacyProtector.Interop.classes
                 }
                 return m_pUpdateStateMessageHandler.UpdateObjectProgressState((CleanerState)nStateType, nUniqueId, sMessageString, fValue, nCount);
             }
+            if (sMessage != IntPtr.Zero)
+            {
+                // Without a handler the message is only released.
+                getStringFromIntPtr(sMessage);
+            }
             return -1;
         }
 
