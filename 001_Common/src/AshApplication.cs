@@ -337,8 +337,9 @@ namespace Common
                     System.Windows.Application.Current.Resources.BeginInit();
                     Peru.Uri fullSkinPath = new Peru.Uri(this.ApplicationPathUri, new Peru.Uri(skinPath));
 
-                    FileStream skinStream = new FileStream(Peru.Pathes.UriToNativePath(fullSkinPath), FileMode.Open, FileAccess.Read);
-                    ResourceDictionary skinResource = (ResourceDictionary)System.Windows.Markup.XamlReader.Load(skinStream);
+                    ResourceDictionary skinResource;
+                    using (FileStream skinStream = new FileStream(Peru.Pathes.UriToNativePath(fullSkinPath), FileMode.Open, FileAccess.Read))
+                        skinResource = (ResourceDictionary)System.Windows.Markup.XamlReader.Load(skinStream);
                     // Clear removes every merged dictionary, not only an earlier skin.
                     System.Windows.Application.Current.Resources.MergedDictionaries.Clear();
                     System.Windows.Application.Current.Resources.MergedDictionaries.Add(skinResource);

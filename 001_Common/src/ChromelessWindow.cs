@@ -328,9 +328,8 @@ namespace Common
         {
             set
             {
-                // Only a false-to-true change saves the old bounds. Any other assignment,
-                // including setting false while already restored, restores the saved bounds, which
-                // are zero until the window has been maximized once.
+                // Only a false-to-true change saves the old bounds, and only a true-to-false change
+                // restores them; assigning the current state leaves the window as it is.
                 if (value == true && _maximized == false)
                 {
                     _maximized = true;
@@ -352,7 +351,7 @@ namespace Common
                     if (WindowMaximized != null)
                         WindowMaximized(this, EventArgs.Empty);
                 }
-                else
+                else if (value == false && _maximized == true)
                 {
                     _maximized = false;
                     Top = windowPostitionBeforeMaximized.X / dpiX;

@@ -68,7 +68,7 @@ namespace Common
             InitializeComponent();
             
             // The base class replaces or clears ContextMenu, so this Closed handler is attached
-            // only to the menu created here.
+            // here and again in dropDownImage_MouseDown to the menu made after a close.
             if (this.ContextMenu == null) this.ContextMenu = new ContextMenu();
             this.ContextMenu.Closed += new RoutedEventHandler(ContextMenu_Closed);
 
@@ -131,13 +131,18 @@ namespace Common
             // OnClick shows the pressed look, which lasts until the menu closes and its handler
             // switches to OnReleaseClick.
             VisualStateManager.GoToState(this, "OnClick", true);
+            if (this.ContextMenu == null)
+            {
+                this.ContextMenu = new ContextMenu();
+                this.ContextMenu.Closed += new RoutedEventHandler(ContextMenu_Closed);
+            }
             fireOnContextMenu();
         }
 
         private void ContextMenu_Closed(Object sender, RoutedEventArgs e)
         {
-            // After the first close the menu is dropped, so later openings use a fresh menu from
-            // fireOnContextMenu that has no Closed handler.
+            // After each close the menu is dropped; the next opening makes a fresh one with this
+            // handler.
             ClearContextMenu();
             VisualStateManager.GoToState(this, "OnReleaseClick", true);
         }

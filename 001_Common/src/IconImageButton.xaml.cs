@@ -38,15 +38,15 @@ namespace Common
                 typeof(IconImageButton),
             new PropertyMetadata(null, OnClickImageSourceChanged));
         /// <summary>
-        /// The property default is zero while the constructor sets the backing field to 4, so the
-        /// two agree only after IconBorder is first set.
+        /// The property default is the 4-unit border the constructor sets in the backing field,
+        /// so any other border set on a new button runs the changed callback.
         /// </summary>
         public static readonly DependencyProperty IconBorderProperty =
             DependencyProperty.Register(
                 "IconBorder",
                 typeof(Thickness),
                 typeof(IconImageButton),
-            new PropertyMetadata(new Thickness(0), OnIconBorderChanged));
+            new PropertyMetadata(new Thickness(4.0), OnIconBorderChanged));
 
         public BitmapSource IconImageSource
         {
@@ -174,8 +174,8 @@ namespace Common
             IconImageButton button = (IconImageButton)d;
             BitmapSource bitmapSource = (BitmapSource)e.NewValue;
             button.IconImage.Source = bitmapSource;
-            // A null source throws here, because its Width is read with no check.
-            button.m_sIconSize = new Size(bitmapSource.Width, bitmapSource.Height);
+            // Clearing the icon sets its size back to the constructor's placeholder.
+            button.m_sIconSize = (bitmapSource == null) ? new Size(4.0, 4.0) : new Size(bitmapSource.Width, bitmapSource.Height);
             HandleUpdateSize(button);
         }
         public static void OnNormalImageSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)

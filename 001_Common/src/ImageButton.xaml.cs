@@ -34,8 +34,9 @@ namespace Common
             ImageSource src = (ImageSource)e.NewValue;
             imagebutton.NormalImage.Source = src;
 
-            // The button takes the normal image's size; setting the normal image to null throws
-            // here.
+            // The button takes the normal image's size; clearing the normal image keeps the
+            // size it had.
+            if (src == null) return;
             imagebutton.Width = (double)src.Width;
             imagebutton.Height = (double)src.Height;
 

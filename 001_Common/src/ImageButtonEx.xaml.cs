@@ -218,8 +218,8 @@ namespace Common{
       BitmapSource newImageSource = (BitmapSource)e.NewValue;
       button.NormalImage.ImageSource = newImageSource;
 
-      // A null new value throws here, so the normal image cannot be cleared.
-      button.m_sImageSourceSize = new Size(newImageSource.Width, newImageSource.Height);
+      // Clearing the normal image sets its size back to zero, as in the constructor.
+      button.m_sImageSourceSize = (newImageSource == null) ? new Size(0, 0) : new Size(newImageSource.Width, newImageSource.Height);
       
       HandleUpdateSize(button);
     }

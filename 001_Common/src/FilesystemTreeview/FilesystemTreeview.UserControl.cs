@@ -198,6 +198,7 @@ namespace Common.FilesystemTreeview
                         // child containers the recursive search needs.
                         item.GetBindingExpression(ItemsControl.ItemsSourceProperty).UpdateTarget();
 
+                        bool wasExpanded = item.IsExpanded;
                         item.IsExpanded = true;
                         TreeView.UpdateLayout();
 
@@ -210,9 +211,9 @@ namespace Common.FilesystemTreeview
                             }
                             return dataItemChild;
                         }
-                        // A branch that did not lead to the target is collapsed again, so the
-                        // search only leaves the matching path expanded.
-                        item.IsExpanded = false;
+                        // A branch that did not lead to the target gets back its earlier state, so
+                        // the search expands only the matching path and keeps the user's branches.
+                        item.IsExpanded = wasExpanded;
                         TreeView.UpdateLayout();
                     }
                 }

@@ -51,8 +51,7 @@ namespace Common.FilesystemTreeview
         public TreeViewItemEx(Peru.Uri _uri, Peru.Uri _iconUri, string _name)
         {
             // For example, the third item constructed gets Id 2.
-            Actualid = globalId;
-            globalId++;
+            Actualid = Interlocked.Increment(ref globalId) - 1;
 
             this.uri = _uri;
             this.iconUri = _iconUri;
@@ -146,10 +145,11 @@ namespace Common.FilesystemTreeview
             (
                 new Action(() =>
             {
-                    // The watcher is created once, on the UI dispatcher, and only for file or
-                    // shellid URIs. If it cannot be created, the error is logged and the item
-                    // simply stops following disk changes.
-                    if ((this.watcher == null) && (this.uri != null))
+                    // The watcher is created once, on the UI dispatcher, only for file or shellid
+                    // URIs and only once the children have been loaded, since its handlers update
+                    // them. If it cannot be created, the error is logged and the item simply stops
+                    // following disk changes.
+                    if ((this.watcher == null) && (this.uri != null) && (this._children != null))
                     { 
                         if (utils.uriHasScheme(this.uri, "file") || utils.uriHasScheme(this.uri, "shellid"))
                         {
@@ -214,8 +214,9 @@ namespace Common.FilesystemTreeview
             bool __lockWasTaken = false;
             try
             {
-                // Dispatcher.Invoke runs synchronously, so i still indexes the matched child
-                // inside the lambda, and the lock is held until the UI update ends.
+                // Dispatcher.Invoke runs synchronously and this watcher raises its events one at a
+                // time, so i still indexes the matched child inside the lambda. The lock is
+                // released before it, since the UI thread may be waiting for the lock.
                 Monitor.Enter(this._childrenLock, ref __lockWasTaken);
                 
                 for (int i = 0; i < this._children.Count; i++)
@@ -224,6 +225,7 @@ namespace Common.FilesystemTreeview
 
                     if ((tmpuri != null) && (tmpuri.Equals(olduriToFind)))
                     {
+                        Monitor.Exit(this._childrenLock); __lockWasTaken = false;
                         System.Windows.Application.Current.Dispatcher.Invoke
                         (
                             new Action(() =>
@@ -269,13 +271,16 @@ namespace Common.FilesystemTreeview
 
                     if ((tmpuri != null) && (tmpuri.Equals(uriToFind)))
                     {
+                        // As in watcher_Renamed, the lock is not held while waiting on the UI
+                        // thread; the removal takes it there.
+                        Monitor.Exit(this._childrenLock); __lockWasTaken = false;
                         System.Windows.Application.Current.Dispatcher.Invoke
                         (
                             new Action(() =>
                             {
                                 // The collection is bound to the UI, so it is changed on the
                                 // dispatcher thread.
-                                this._children.RemoveAt(i);
+                                lock (this._childrenLock) this._children.RemoveAt(i);
                             }
                         ));
 
@@ -304,25 +309,17 @@ namespace Common.FilesystemTreeview
                 Peru.Uri iconUri = fo.GetIconURI(false);
                 string filename = e.FullPath.Substring(e.FullPath.LastIndexOf("\\") + 1);
 
-                bool __lockWasTaken = false;
-                try
-                {
-                    Monitor.Enter(this._childrenLock, ref __lockWasTaken);
-
-                    System.Windows.Application.Current.Dispatcher.Invoke
-                    (
-                           new Action(() =>
-                            {                            
-                                TreeViewItemEx item = new TreeViewItemEx(newUri, iconUri, filename);
-                                item.Parent = this;
-                                this._children.Add(item);
-                            }
-                    ));
-                }
-                finally
-                {
-                    if (__lockWasTaken) Monitor.Exit(this._childrenLock);
-                }
+                System.Windows.Application.Current.Dispatcher.Invoke
+                (
+                       new Action(() =>
+                        {                            
+                            TreeViewItemEx item = new TreeViewItemEx(newUri, iconUri, filename);
+                            item.Parent = this;
+                            // The lock is taken here on the UI thread, not held by this thread
+                            // while it waits for the UI thread.
+                            lock (this._childrenLock) this._children.Add(item);
+                        }
+                ));
             }
         }
         

@@ -206,9 +206,9 @@ namespace Common.Wizard
             }
             else
             {
-                // Without an override, Next is disabled on the last page even though its caption
-                // reads Finish there.
-                this.navigationControl.NextButtonEnabled = (this.wizardBase.CurrentPage.Next != null);
+                // Without an override, Next stays enabled on the last page too, where its caption
+                // reads Finish and a click raises FinishClick.
+                this.navigationControl.NextButtonEnabled = true;
             }
 
             val = true;
@@ -380,8 +380,10 @@ namespace Common.Wizard
             if (animate)
             {
                 // The title is collapsed only when the hide animation completes, so it stays
-                // visible while animating.
-                TitleControlHideStoryboard.Completed += (s, e) => { title.Visibility = System.Windows.Visibility.Collapsed; };
+                // visible while animating. The handler removes itself, so calls do not pile up.
+                EventHandler onHidden = null;
+                onHidden = (s, e) => { title.Visibility = System.Windows.Visibility.Collapsed; TitleControlHideStoryboard.Completed -= onHidden; };
+                TitleControlHideStoryboard.Completed += onHidden;
                 this.title.BeginStoryboard(this.TitleControlHideStoryboard);                
             }
             else
@@ -414,8 +416,11 @@ namespace Common.Wizard
 
             if (animate)
             {
-                // The control is collapsed only after the hide animation completes.
-                NavigationControlHideStoryboard.Completed += (s, e) => { navigationControl.Visibility = System.Windows.Visibility.Collapsed; };
+                // The control is collapsed only after the hide animation completes; the handler
+                // removes itself, as in HideTitle.
+                EventHandler onHidden = null;
+                onHidden = (s, e) => { navigationControl.Visibility = System.Windows.Visibility.Collapsed; NavigationControlHideStoryboard.Completed -= onHidden; };
+                NavigationControlHideStoryboard.Completed += onHidden;
                 (this.navigationControl as System.Windows.Controls.Control).BeginStoryboard(this.NavigationControlHideStoryboard);
             }
             else
