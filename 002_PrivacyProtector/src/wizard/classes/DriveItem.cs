@@ -671,8 +671,10 @@ namespace PrivacyProtector.wizard.classes {
             // are changed there, not on the worker thread.
             Name = m_drive.Name;
 
-            // store drivespeed selected by user to later assign again
-            DriveSpeed selectedSpeed = SelectedDriveSpeed;
+            // store drivespeed selected by user to later assign again; the loading state has
+            // cleared SelectedDriveSpeed, so it is read at its index
+            DriveSpeed selectedSpeed = (m_nSelectedDriveSpeedIndex >= 0 && m_nSelectedDriveSpeedIndex < m_driveSpeeds.Count) ?
+                m_driveSpeeds[m_nSelectedDriveSpeedIndex] : null;
             int nNewSelectedIndex = -1;
 
             // update drive speeds
@@ -743,9 +745,11 @@ namespace PrivacyProtector.wizard.classes {
         private void worker_ReloadWorkerCompleted(object sender, RunWorkerCompletedEventArgs e) {
 
             if (m_bIsDisposed) return;
+            // A newer reload is still running; it updates the controls and ends the loading state.
+            if (reloadWorker != null && reloadWorker != sender) return;
 
-            // update controls with values
-            ReloadWorkerResult result = (e.Result as ReloadWorkerResult);
+            // update controls with values (a failed worker gives no result)
+            ReloadWorkerResult result = (e.Error == null ? e.Result as ReloadWorkerResult : null);
             UpdateControls(result);
 
             // set new state of drive
@@ -756,7 +760,7 @@ namespace PrivacyProtector.wizard.classes {
         /// search for given speed and continue searching behind start index
         /// </summary>
         /// <param name="input">collection of speeds to search in</param>
-        /// <param name="fValue">speed to search (MB/s)</param>
+        /// <param name="fValue">speed to search (KB/s)</param>
         /// <param name="nStartIndex">start index (-1 for start)</param>
         /// <returns></returns>
         private int GetSpeedIndex(ReadOnlyCollection<double> input, double fValue, int nStartIndex) {
@@ -778,9 +782,9 @@ namespace PrivacyProtector.wizard.classes {
 
             List<double> output = new List<double>();
 
-            // Searches for 1, 2, 4, 8, 16 and 32 in the units of the input. Each search starts
-            // after the last hit, or at index 0 after a miss.
-            double fNextSpeed = 1; // MB/s
+            // Searches for 1x, 2x, 4x, 8x, 16x and 32x DVD speed in KB/s, the units of the input.
+            // Each search starts after the last hit, or at index 0 after a miss.
+            double fNextSpeed = 1385; // KB/s (1x DVD)
             int nFoundIndex = -1;
             for (int i = 0; i < 6; i++) {
                 // search speed in list (from start)
@@ -811,58 +815,62 @@ namespace PrivacyProtector.wizard.classes {
             // A null result makes UpdateControls clear the speeds without adding "Auto".
             e.Result = null;
 
-            // check for successfull arguments
-            if (workerParams != null && workerParams.Drive != null) {
-                Drive workDrive = workerParams.Drive;
-                ReloadWorkerResult result =
-                    new ReloadWorkerResult(workDrive.Path);
+            try {
+                // check for successfull arguments
+                if (workerParams != null && workerParams.Drive != null) {
+                    Drive workDrive = workerParams.Drive;
+                    ReloadWorkerResult result =
+                        new ReloadWorkerResult(workDrive.Path);
 
-                // reload drive by issuing system commands
-                if (workerParams.DoReloadDrive) {
-                    // Reload is only issued when requested; otherwise the drive's current state is
-                    // read.
-                    workDrive.Reload();
-                } // end if
-
-                // check whether there is a disc
-                if (workDrive.HasDisc) {
-                    // fetch write speeds to display which ones can be selected
-                    ReadOnlyCollection<double> dDriveSpeeds = null;
-                    // Only writable or erasable discs are asked for write speeds. Others get a
-                    // result with an empty list.
-                    if (workDrive.Disc.IsWritable || workDrive.Disc.IsErasable) {
-                        dDriveSpeeds =
-                            workDrive.Disc.GetWriteSpeeds(
-                                Adav2.Interop.Types.DriveSpeedUnits.ADAV_DRIVE_SPEED_KBS);
-                    }
-                    // break up got values: let the user decide from a few numbers
-                    // not many strangely looking ones
-                    if (dDriveSpeeds != null && dDriveSpeeds.Count > 0) {
-
-                        // Up to 7 speeds are kept as they are. From 8 on, the list is reduced by
-                        // CleanUpSpeedValues.
-                        if (dDriveSpeeds.Count < 8) {
-                            result.DriveSpeeds.AddRange(dDriveSpeeds);
-                        } else {
-                            result.DriveSpeeds.AddRange(
-                                CleanUpSpeedValues(dDriveSpeeds));
-                        } // end if
+                    // reload drive by issuing system commands
+                    if (workerParams.DoReloadDrive) {
+                        // Reload is only issued when requested; otherwise the drive's current state is
+                        // read.
+                        workDrive.Reload();
                     } // end if
 
-                    // finish good reload result
-                    e.Result = result; // DriveSpeeds
+                    // check whether there is a disc
+                    if (workDrive.HasDisc) {
+                        // fetch write speeds to display which ones can be selected
+                        ReadOnlyCollection<double> dDriveSpeeds = null;
+                        // Only writable or erasable discs are asked for write speeds. Others get a
+                        // result with an empty list.
+                        if (workDrive.Disc.IsWritable || workDrive.Disc.IsErasable) {
+                            dDriveSpeeds =
+                                workDrive.Disc.GetWriteSpeeds(
+                                    Adav2.Interop.Types.DriveSpeedUnits.ADAV_DRIVE_SPEED_KBS);
+                        }
+                        // break up got values: let the user decide from a few numbers
+                        // not many strangely looking ones
+                        if (dDriveSpeeds != null && dDriveSpeeds.Count > 0) {
 
+                            // Up to 7 speeds are kept as they are. From 8 on, the list is reduced by
+                            // CleanUpSpeedValues.
+                            if (dDriveSpeeds.Count < 8) {
+                                result.DriveSpeeds.AddRange(dDriveSpeeds);
+                            } else {
+                                result.DriveSpeeds.AddRange(
+                                    CleanUpSpeedValues(dDriveSpeeds));
+                            } // end if
+                        } // end if
+
+                        // finish good reload result
+                        e.Result = result; // DriveSpeeds
+
+                    } // end if
+                } else {
+                    if (workerParams == null) {
+                        log.Warning("AdavDrive.worker_DoWork: workerParams==null");
+                    } // end if
+                    if (workerParams != null && workerParams.Drive == null) {
+                        log.Warning("AdavDrive.worker_DoWork: workerParams.Drive = null");
+                    } // end if
                 } // end if
-            } else {
-                if (workerParams == null) {
-                    log.Warning("AdavDrive.worker_DoWork: workerParams==null");
-                } // end if
-                if (workerParams != null && workerParams.Drive == null) {
-                    log.Warning("AdavDrive.worker_DoWork: workerParams.Drive = null");
-                } // end if
-            } // end if
-            // Clearing the field ends the wait loop in DisposeInstance.
-            reloadWorker = null;
+            } finally {
+                // Clearing the field ends the wait loop in DisposeInstance, also when the work
+                // threw. A newer reload may have replaced the field; that worker clears it.
+                Interlocked.CompareExchange(ref reloadWorker, null, (BackgroundWorker)sender);
+            } // end try
         } // end method
         #endregion
 
@@ -906,6 +914,7 @@ namespace PrivacyProtector.wizard.classes {
                 // and OpenTray into no-ops.
                 this.m_drive = null;
                 this.m_driveSpeeds = null;
+                this.m_bIsDisposed = true;
             } // end if
 
         } // end method DisposeInstance

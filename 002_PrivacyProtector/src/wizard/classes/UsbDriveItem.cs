@@ -301,8 +301,8 @@ namespace PrivacyProtector.wizard.classes
                 return;
             }
 
-            // Now back in the UI thread
-            ReloadWorkerResult results = e.Result as ReloadWorkerResult;
+            // Now back in the UI thread; a failed scan gives no result
+            ReloadWorkerResult results = e.Error == null ? e.Result as ReloadWorkerResult : null;
             UpdateControls(results);
 
             IUsbDriveEventListener EventListener = getListener();
@@ -319,58 +319,65 @@ namespace PrivacyProtector.wizard.classes
             // Stays null when no parameter is passed or the loop returns on cancellation.
             e.Result = null;
 
-            if (parms != null)
+            try
             {
-                string sDriveLetter = parms.DriveLetter;
-                ReloadWorkerResult result = new ReloadWorkerResult(sDriveLetter);
-
-                result.ContainsPasswordFile = false;
-
-                Peru.Uri baseUri = Peru.Pathes.NativePathToUri(sDriveLetter);
-
-                using (var cursor = FileSystemManager.CreateVirtualFolderContentsCursor(baseUri))
+                if (parms != null)
                 {
-                    try
+                    string sDriveLetter = parms.DriveLetter;
+                    ReloadWorkerResult result = new ReloadWorkerResult(sDriveLetter);
+
+                    result.ContainsPasswordFile = false;
+
+                    Peru.Uri baseUri = Peru.Pathes.NativePathToUri(sDriveLetter);
+
+                    using (var cursor = FileSystemManager.CreateVirtualFolderContentsCursor(baseUri))
                     {
-                        // Stops at the first match among the entries the cursor lists for the
-                        // drive root.
-                        while (cursor.Next())
+                        try
                         {
-                            if (worker.CancellationPending)
+                            // Stops at the first match among the entries the cursor lists for the
+                            // drive root.
+                            while (cursor.Next())
                             {
-                                return;
-                            }
+                                if (worker.CancellationPending)
+                                {
+                                    return;
+                                }
 
-                            var candidate = cursor.GetURI();
+                                var candidate = cursor.GetURI();
 
-                            // Requires the file scheme, a file rather than a folder, and an exact,
-                            // case-sensitive name match.
-                            var is_a_password_file = common.uriHasScheme(candidate, "file") && cursor.IsFile() && candidate.Filename.Equals(Globals.PasswordFilename);
+                                // Requires the file scheme, a file rather than a folder, and an exact,
+                                // case-sensitive name match.
+                                var is_a_password_file = common.uriHasScheme(candidate, "file") && cursor.IsFile() && candidate.Filename.Equals(Globals.PasswordFilename);
 
-                            if (is_a_password_file)
-                            {
-                                result.ContainsPasswordFile = true;
-                                break;
+                                if (is_a_password_file)
+                                {
+                                    result.ContainsPasswordFile = true;
+                                    break;
+                                }
                             }
                         }
+                        catch (Exception ex)
+                        {
+                            Log.Exception(ex);
+                        }
                     }
-                    catch (Exception ex)
-                    {
-                        Log.Exception(ex);
-                    }
+
+                    e.Result = result;
                 }
-
-                e.Result = result;
             }
-
-            // Cleared on the worker thread. DisposeInstance polls for this.
-            m_reloadWorker = null;
+            finally
+            {
+                // Cleared on the worker thread, also when the scan threw. DisposeInstance polls for
+                // this. A newer scan may have replaced the field; that worker clears it.
+                System.Threading.Interlocked.CompareExchange(ref m_reloadWorker, null, worker);
+            }
         }
 
         protected void UpdateControls(ReloadWorkerResult result)
         {
-            // Any completed result settles the state as pw_HasPassword or pw_NoPassword.
-            m_state = result.ContainsPasswordFile ? PasswordState.pw_HasPassword : PasswordState.pw_NoPassword;
+            // Any completed scan settles the state as pw_HasPassword or pw_NoPassword; a scan that
+            // gave no result found no password file.
+            m_state = result != null && result.ContainsPasswordFile ? PasswordState.pw_HasPassword : PasswordState.pw_NoPassword;
 
             notifyPropertyChanged("DriveIcon");
             notifyPropertyChanged("State");
@@ -398,6 +405,7 @@ namespace PrivacyProtector.wizard.classes
                     }
                     m_bIsLoading = false;
                 }
+                m_bIsDisposed = true;
             }
         }
 
