@@ -83,12 +83,13 @@ namespace Tests
         }
 
         /// <summary>The encrypt wizard up to its status page: selection, destination, password.</summary>
-        private EncryptionData Encrypt(bool deleteOriginals, bool abort = false, string destination = "out")
+        private EncryptionData Encrypt(bool deleteOriginals, bool abort = false, string destination = "out", string name = "")
         {
             EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
             data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")) };
             data.DestinationFolderUri = U(Path.Combine(dir, destination));
             Assert.True(new FileCollectorBackgroundWorker(data).CollectFiles());
+            data.OutputFilename = name;
             data.AutoInitDefaultName();
             data.ResultPassword = "secret";
             data.DeleteOriginalFiles = deleteOriginals;
@@ -126,6 +127,23 @@ namespace Tests
             Assert.True(failed.LastError < 0);
             Assert.True(File.Exists(In("report.txt")));
             Assert.True(File.Exists(In("sub/notes.txt")));
+
+            // the mail job as well
+            EncryptionMailData mailed = new EncryptionMailData(Globals.REG_ENCRYPTMAIL_BASEKEY);
+            mailed.SelectedItems = new List<Peru.Uri> { U(In("report.txt")) };
+            mailed.DestinationFolderUri = U(Path.Combine(dir, "in/report.txt/out"));
+            Assert.True(new FileCollectorBackgroundWorker(mailed).CollectFiles());
+            mailed.AutoInitDefaultName();
+            mailed.ResultPassword = "secret";
+            mailed.DeleteOriginalFiles = true;
+            Run(new EncryptingAndMailBackgroundWorker(mailed), mailed);
+            Assert.True(mailed.LastError < 0);
+            Assert.True(File.Exists(In("report.txt")));
+
+            // a container name that makes no path (NUL here, "a|b" on Windows) throws in the job,
+            // which then ends with an error
+            EncryptionData unnamed = Encrypt(true, false, "out", "a\0b.pprot");
+            Assert.True(unnamed.LastError < 0);
 
             EncryptionData nothing = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
             nothing.DestinationFolderUri = U(Path.Combine(dir, "out"));

@@ -246,15 +246,20 @@ namespace PrivacyProtector.wizard.classes
 
                             log.Info("Result of sending email: " + m_Encryptiondata.LastError);
                         }
+                        else
+                        {
+                            finishmsg = Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.AbortedByUser", "Process aborted by user.");
+                            m_Encryptiondata.LastError = (int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_USER_ABORTED;
+                        }
                     }
                 }
             }
             catch (Exception ex)
             {
-                // Exceptions are only logged. LastError keeps what the last completed step set,
-                // and the admin tasks below still run.
+                // Logged and taken as an error. The admin tasks below still run.
                 log.Exception(ex);
-
+                finishmsg = Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.EncryptAndSendMail.FinishedError", "Data encryption has ended with an error.");
+                m_Encryptiondata.LastError = -100;
             }
 
             // Placed outside the try so that tasks gathered through HandleTask are still handled

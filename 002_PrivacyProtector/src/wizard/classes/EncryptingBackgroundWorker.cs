@@ -172,8 +172,10 @@ namespace PrivacyProtector.wizard.classes
             }
             catch (Exception ex)
             {
-                // Only logged; execution continues to the admin tasks and the final message.
+                // Logged and taken as an error; execution continues to the admin tasks and the
+                // final message.
                 log.Exception(ex);
+                m_Encryptiondata.LastError = -100;
             }
 
             // Placed outside the try so that tasks collected through HandleTask still run after an
@@ -192,7 +194,7 @@ namespace PrivacyProtector.wizard.classes
             // user abort gets its own text.
             string finishmsg = Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.Encryption.YourDataIsSecurelyEncrypted", "Your data is now encrypted securely.");
 
-            if (m_Encryptiondata.LastError < 0)
+            if (m_Encryptiondata.LastError < 1)
             {
                 finishmsg = Ash_Lang2.Interop.Lang._("PrivacyProtector.wizard.Encryption.FinishedError", "Encryption finished with error.");
                 if (m_Encryptiondata.LastError == (int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_USER_ABORTED)
