@@ -238,6 +238,7 @@ namespace PrivacyProtector
             {
                 log.Warning("initCrashhandler error: " + initErr.ToString());
                 Shutdown();
+                return;
             }
 
             initPODllMainApp();

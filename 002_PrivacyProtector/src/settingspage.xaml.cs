@@ -18,6 +18,7 @@ namespace PrivacyProtector
         {
             this.InitializeComponent();
             this.Loaded += new RoutedEventHandler(SettingsPage_Loaded);
+            this.Unloaded += new RoutedEventHandler(SettingsPage_Unloaded);
             DataContext = this;
         }
 
@@ -43,6 +44,14 @@ namespace PrivacyProtector
             // DeleteButton_Click checks the same IsTrial() call to choose between the purchase
             // prompt and the reset.
             LockItemGrid.Visibility = wizard.classes.IxveNoHelper.IsTrial() ? Visibility.Visible : Visibility.Collapsed;
+        }
+
+        /// <summary>
+        /// The language handler is detached when the page leaves; Loaded attaches it again.
+        /// </summary>
+        void SettingsPage_Unloaded(object sender, RoutedEventArgs e)
+        {
+            Ash_Lang2.AshLangManager.LanguageChanged -= new EventHandler(AshLangManager_LanguageChanged);
         }
     
         /// <summary>

@@ -160,10 +160,12 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
                     if (child.ObjectId == nObjectId)
                     {
                         m_children.Remove(child);
-                        return;
+                        break;
                     }
                 }
             }
+            // The root's counts are derived from its children, so its text must refresh too.
+            notifyPropertyChanged("AdditionalText");
         }
 
         public CleanerScanTreeviewItem AddChild(int nObjectId, string sCaption, PrivacyProtector.Interop.classes.PrivacyLevel privacyLevel, int nTrialUsage)
