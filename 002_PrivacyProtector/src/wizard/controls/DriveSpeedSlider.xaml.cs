@@ -112,9 +112,9 @@ namespace PrivacyProtector.wizard.controls
 			if (e.NewValue is ObservableCollection<DriveSpeed> _new)
 			{
 				_new.CollectionChanged += _sender.SpeedsCollection_CollectionChanged;
-				_sender.Dispatcher.BeginInvoke(new Action<DriveSpeedSlider>(
-					_ctrl => _ctrl.UpdateTickLabels()), _sender);
 			}
+			_sender.Dispatcher.BeginInvoke(new Action<DriveSpeedSlider>(
+				_ctrl => _ctrl.UpdateTickLabels()), _sender);
 		}
 
 		private void SpeedsCollection_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)

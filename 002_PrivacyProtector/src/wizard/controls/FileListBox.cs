@@ -335,7 +335,8 @@ namespace PrivacyProtector.wizard.controls
                 return; //deletes triggered by proper file operations are ignored
             }
 
-            foreach (FileListboxItem item in listBoxItems)
+            // A copy taken on the UI thread, where the list is changed; this runs on a watcher thread.
+            foreach (FileListboxItem item in m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList()))
             {
                 if (item.uri.Equals(uriFile))
                 {
@@ -371,7 +372,8 @@ namespace PrivacyProtector.wizard.controls
             }
             if (bFound == true)
             {
-                foreach (FileListboxItem item in listBoxItems)
+                // A copy taken on the UI thread, where the list is changed; this runs on a watcher thread.
+                foreach (FileListboxItem item in m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList()))
                 {
                     if (item.uri.Equals(newUri))
                     {
@@ -454,7 +456,8 @@ namespace PrivacyProtector.wizard.controls
             string changedDirectory = e.FullPath;
             Uri uriFile = Pathes.NativePathToUri(changedDirectory);
 
-            foreach (FileListboxItem item in listBoxItems)
+            // A copy taken on the UI thread, where the list is changed; this runs on a watcher thread.
+            foreach (FileListboxItem item in m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList()))
             {
                 if (item.uri.Equals(uriFile))
                 {
@@ -473,7 +476,8 @@ namespace PrivacyProtector.wizard.controls
 
             bool bFound = false;
 
-            foreach (FileListboxItem item in listBoxItems)
+            // A copy taken on the UI thread, where the list is changed; this runs on a watcher thread.
+            foreach (FileListboxItem item in m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList()))
             {
                 if (item.uri.Equals(oldUri))
                 {

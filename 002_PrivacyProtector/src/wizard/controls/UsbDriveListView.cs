@@ -219,7 +219,13 @@ namespace PrivacyProtector.wizard.controls
 
             if (bRemoved)
             {
-                foreach (UsbDriveItem item in m_listViewItems)
+                // This runs off the UI thread, so it looks through a copy taken under the lock.
+                List<UsbDriveItem> items;
+                lock (m_DrivesListLock)
+                {
+                    items = new List<UsbDriveItem>(m_listViewItems);
+                }
+                foreach (UsbDriveItem item in items)
                 {
                     // Only the first item with the matching letter is removed.
                     if (item.DriveLetter.Equals(sDriveLetter))
