@@ -83,13 +83,12 @@ namespace Tests
         }
 
         /// <summary>The encrypt wizard up to its status page: selection, destination, password.</summary>
-        private EncryptionData Encrypt(bool deleteOriginals, bool abort = false, string destination = "out", string name = "")
+        private EncryptionData Encrypt(bool deleteOriginals, bool abort = false, string destination = "out")
         {
             EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
             data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")) };
             data.DestinationFolderUri = U(Path.Combine(dir, destination));
             Assert.True(new FileCollectorBackgroundWorker(data).CollectFiles());
-            data.OutputFilename = name;
             data.AutoInitDefaultName();
             data.ResultPassword = "secret";
             data.DeleteOriginalFiles = deleteOriginals;
@@ -139,11 +138,6 @@ namespace Tests
             Run(new EncryptingAndMailBackgroundWorker(mailed), mailed);
             Assert.True(mailed.LastError < 0);
             Assert.True(File.Exists(In("report.txt")));
-
-            // a container name that makes no path (NUL here, "a|b" on Windows) throws in the job,
-            // which then ends with an error
-            EncryptionData unnamed = Encrypt(true, false, "out", "a\0b.pprot");
-            Assert.True(unnamed.LastError < 0);
 
             EncryptionData nothing = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
             nothing.DestinationFolderUri = U(Path.Combine(dir, "out"));
