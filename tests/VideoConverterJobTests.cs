@@ -164,7 +164,8 @@ namespace Tests
         /// <summary>
         /// The update at start: the checker asks the server for the versions, downloads the new
         /// profile.xml into the user's folder, which the format lists then read, and unpacks the
-        /// resources beside it. A file the server lacks, or no server, gives no update.
+        /// resources beside it. A file the server lacks, or no server, gives no update, and a
+        /// download that breaks off keeps the profile the user has.
         /// </summary>
         [Fact]
         public void ProfileUpdateFromServer()
@@ -200,6 +201,27 @@ namespace Tests
                 }
                 Assert.Null(checker.CheckForResourceUpdate().Result);
                 Assert.False(checker.DownloadProfileUpdate(userFolder));
+
+                var broken = new TcpListener(IPAddress.Loopback, 0);
+                broken.Start();
+                PointUpdateCheckerAt("http://127.0.0.1:" + ((IPEndPoint)broken.LocalEndpoint).Port + "/");
+                var answer = System.Threading.Tasks.Task.Run(() =>
+                {
+                    using (TcpClient client = broken.AcceptTcpClient())
+                    {
+                        var request = new System.Text.StringBuilder();
+                        var buffer = new byte[4096];
+                        int read;
+                        while (!request.ToString().EndsWith("}") && (read = client.GetStream().Read(buffer, 0, buffer.Length)) > 0)
+                            request.Append(System.Text.Encoding.ASCII.GetString(buffer, 0, read));
+                        byte[] part = System.Text.Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 100000\r\n\r\n<profiles>");
+                        client.GetStream().Write(part, 0, part.Length);
+                    }
+                });
+                Assert.False(checker.DownloadProfileUpdate(userFolder));
+                broken.Stop();
+                answer.Wait();
+                Assert.Equal(xml, File.ReadAllText(UserCopy));
             }
             finally
             {

@@ -65,8 +65,8 @@ namespace VideoConverter.Classes
                     dataStream.Write(postData, 0, postData.Length);
                 }
 
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     if (response.StatusCode != HttpStatusCode.OK)
                         return null;
 
@@ -115,8 +115,8 @@ namespace VideoConverter.Classes
                     dataStream.Write(postData, 0, postData.Length);
                 }
 
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     if (response.StatusCode != HttpStatusCode.OK)
                         return false;
 
@@ -125,7 +125,7 @@ namespace VideoConverter.Classes
                         if (responseStream == null)
                             return false;
 
-                        using (FileStream fileStream = File.Create(Pathes.UriToNativePath(AppInfo.Instance.ProfileUserPath)))
+                        using (MemoryStream fileStream = new MemoryStream())
                         {
                             // Read the content.
                             byte[] buffer = new byte[0xFFFF];
@@ -138,6 +138,9 @@ namespace VideoConverter.Classes
                                 fileStream.Write(buffer, 0, read);
                             }
 
+                            // Written only once the whole file has arrived, so a broken download
+                            // leaves the profile as it was.
+                            File.WriteAllBytes(Pathes.UriToNativePath(AppInfo.Instance.ProfileUserPath), fileStream.ToArray());
                             return true;
                         }
                     }
@@ -151,6 +154,7 @@ namespace VideoConverter.Classes
 
         public bool DownloadResourceUpdate(Peru.Uri parentFolderUri)
         {
+            Peru.Uri tempUri = null;
             try
             {
                 HttpWebRequest request = (HttpWebRequest)WebRequest.Create(ServerUri + "download");
@@ -173,8 +177,8 @@ namespace VideoConverter.Classes
                     dataStream.Write(postData, 0, postData.Length);
                 }
 
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                 {
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
                     if (response.StatusCode != HttpStatusCode.OK)
                         return false;
 
@@ -183,7 +187,7 @@ namespace VideoConverter.Classes
                         if (responseStream == null)
                             return false;
 
-                        Peru.Uri tempUri = Peru.System.CreateTempFile("profile", ".zip");
+                        tempUri = Peru.System.CreateTempFile("profile", ".zip");
                         using (FileStream fileStream = File.OpenWrite(Pathes.UriToNativePath(tempUri)))
                         {
                             // Read the content.
@@ -224,6 +228,8 @@ namespace VideoConverter.Classes
             }
             catch (Exception)
             {
+                if (tempUri != null)
+                    File.Delete(Pathes.UriToNativePath(tempUri));
                 return false;
             }
         }        
