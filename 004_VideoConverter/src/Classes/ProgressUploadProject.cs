@@ -99,12 +99,12 @@ namespace VideoConverter.Classes
 		}
 
 		/// <summary>
-		/// Returns the result of the last item processed, not of all items; in the parallel branch
-		/// that is whichever item finished last.
+		/// Returns success only if every item was converted and uploaded: each item keeps its own
+		/// result, and a failed item clears the run's result, which no item sets again.
 		/// </summary>
 		public bool Run(DoWorkEventArgs e)		//returns success
 		{
-			bool bResult = false;
+			bool bResult = true;
 
 			// encoding engine supports parallel execution
 			if (Moviestudio.Instance.IsBoxedEncoder)
@@ -129,23 +129,25 @@ namespace VideoConverter.Classes
 						}
 						string									strRelativMovieUri;
 						// The converted file's path is the file the upload below sends.
-						bResult = progress.Convert(m_profile, targetUri, out strRelativMovieUri);
+						bool									bItemResult = progress.Convert(m_profile, targetUri, out strRelativMovieUri);
 						Peru.Uri								movieUri = new Peru.Uri(strRelativMovieUri);
 
-						if (bResult)
+						if (bItemResult)
 						{
 							progress.Phase = EncoderPhases.EncoderPhase.Uploading;
 							// Portal names other than these two convert without uploading, and
-							// bResult keeps the conversion result.
+							// bItemResult keeps the conversion result.
 							if (m_portal.Equals("youtube"))
 							{
-								DoYoutubeUpload(ref bResult, progress, movieUri);
+								DoYoutubeUpload(ref bItemResult, progress, movieUri);
 							}
 							else if (m_portal.Equals("dailymotion"))
 							{
-								DoDailymotionUpload(ref bResult, progress, movieUri);
+								DoDailymotionUpload(ref bItemResult, progress, movieUri);
 							}
 						}
+						if (!bItemResult)
+							bResult = false;
 
 						// delete temp folder if target is not set
 						if (bDeleteTempFolder)
@@ -167,8 +169,24 @@ namespace VideoConverter.Classes
 						e.Cancel = true;
 						break;
 					}
-					// Non-parallel branch converts only; no upload takes place here.
-					bResult = progress.Convert(m_profile, m_targetUri);
+					// Each movie is converted and then uploaded, as in the parallel branch.
+					string									strRelativMovieUri;
+					bool									bItemResult = progress.Convert(m_profile, m_targetUri, out strRelativMovieUri);
+					Peru.Uri								movieUri = new Peru.Uri(strRelativMovieUri);
+					if (bItemResult)
+					{
+						progress.Phase = EncoderPhases.EncoderPhase.Uploading;
+						if (m_portal.Equals("youtube"))
+						{
+							DoYoutubeUpload(ref bItemResult, progress, movieUri);
+						}
+						else if (m_portal.Equals("dailymotion"))
+						{
+							DoDailymotionUpload(ref bItemResult, progress, movieUri);
+						}
+					}
+					if (!bItemResult)
+						bResult = false;
 				
 					Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal
 						, new Action(() =>
@@ -222,13 +240,14 @@ namespace VideoConverter.Classes
 					{
 						bLoginSuccessful = portal.Login(new IntPtr(0));
 					}));
-			// A failed login leaves bResult as the conversion result, so the item still reports
-			// success.
+			// A failed or cancelled login uploads nothing, so the item fails.
+			bResult = bLoginSuccessful;
 			if (bLoginSuccessful)
 			{
 				List<string>		tags = new List<string>(){Codeman.ApplicationName};
-				m_uploadedVideo = portal.uploadVideo(movieUri, progress.Label, "", tags);
-				bResult = m_uploadedVideo != null;
+				Portal.Video		uploadedVideo = portal.uploadVideo(movieUri, progress.Label, "", tags);
+				m_uploadedVideo = uploadedVideo;
+				bResult = uploadedVideo != null;
 			}	
 		}
 
@@ -256,6 +275,7 @@ namespace VideoConverter.Classes
 					{
 						bLoginSuccessful = portal.Login(new IntPtr(0));
 					}));
+			bResult = bLoginSuccessful;
 			if (bLoginSuccessful)
 			{
 				bResult = portal.uploadVideo(movieUri, progress.Label, "");

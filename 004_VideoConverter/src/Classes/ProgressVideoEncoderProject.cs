@@ -113,7 +113,9 @@ namespace VideoConverter.Classes
 
 		public bool Run(DoWorkEventArgs e)		//returns success
 		{
-			bool bResult = false;
+			// Success only if every item converts: a failed item clears it and no item sets it
+			// again, so the parallel workers can't overwrite a failure.
+			bool bResult = true;
 
 			// encoding engine supports parallel execution
 			if (Moviestudio.Instance.IsBoxedEncoder)
@@ -150,7 +152,8 @@ namespace VideoConverter.Classes
 						return;
 					}
 					string strRelativMovieUri;
-					bResult = progress.Convert(progress.Profile, m_targetUri, out strRelativMovieUri, this.m_nSelectedAudioQuality);
+					if (!progress.Convert(progress.Profile, m_targetUri, out strRelativMovieUri, this.m_nSelectedAudioQuality))
+						bResult = false;
 					Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal
 						, new Action(progress.RunFinish));
 				});
@@ -165,7 +168,8 @@ namespace VideoConverter.Classes
 						break;
 					}
 					string strRelativMovieUri;
-					bResult = progress.Convert(progress.Profile, m_targetUri, out strRelativMovieUri, this.m_nSelectedAudioQuality);
+					if (!progress.Convert(progress.Profile, m_targetUri, out strRelativMovieUri, this.m_nSelectedAudioQuality))
+						bResult = false;
 					Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal
 						, new Action(progress.RunFinish));
 				}
