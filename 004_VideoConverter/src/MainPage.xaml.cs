@@ -681,8 +681,8 @@ namespace VideoConverter
 
 
         /// <summary>
-        /// During plain playback, the first tick that finds the preview no longer playing saves the
-        /// volume and returns to the list, then stops this timer.
+        /// During plain playback, the first tick that finds the preview at the end of the clip saves
+        /// the volume and returns to the list, then stops this timer.
         /// </summary>
         private void StartPreviewStoppedTimer()
         {
@@ -695,6 +695,12 @@ namespace VideoConverter
                                                      // Could cause an endless loop, since the next tick can happen before the play command
                                                      // has been distributed in the VideoPreviewStream thread
 
+                                                     return;
+                                                 }
+
+                                                 if (!m_preview.Preview.QueryBoolAttribute(VideoPreview.VideoPreview.Attribute.Preview_EofReached))
+                                                 {
+                                                     // Still playing
                                                      return;
                                                  }
 
@@ -917,9 +923,9 @@ namespace VideoConverter
                         using (AudioQuality audioQuality = audio.GetAudioQuality(nAudioQualityIndex))
                         {
                             int nBitrate = audioQuality.Bitrate; // kBit per second
-                            // Duration in ms times kbit/s divided by 8 gives bytes, not KByte:
-                            // 60000 ms at 128 kbit/s gives 960000. Dividing by 1024 then gives
-                            // 937, so this shows about 937MB for a one-minute clip.
+                            // Duration in seconds (despite the variable's name) times kbit/s
+                            // divided by 8 gives KByte: 60 s at 128 kbit/s gives 960, so this
+                            // shows 1MB for a one-minute clip.
                             double fSize = fTotalTimemsec*nBitrate/8; // KByte
                             int nSizeInMB = (int) (fSize/1024);
                             // Any result below 1 is shown as 1MB, so a short clip never reads 0MB.

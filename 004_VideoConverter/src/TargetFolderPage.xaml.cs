@@ -182,6 +182,8 @@ namespace VideoConverter
           }
           finally
           {
+            // A refresh that threw must not leave tree selections ignored.
+            m_bDoUpdateProjectFolderOnSelect = true;
             // newTargetUri stays null if building it threw, so it is only disposed when it was
             // created.
             if( newTargetUri != null )

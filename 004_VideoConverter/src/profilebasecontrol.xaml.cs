@@ -86,12 +86,12 @@ namespace VideoConverter
     public FormatProfile SelectedProfile
     {
       get { return m_selectedProfile; }
-      // Setting the list item also raises SelectionChanged, which updates the icons; that handler
-      // sees the field already set and leaves the icon flags alone.
+      // Setting the list item also raises SelectionChanged, which updates the icons while the
+      // field still holds the old profile; the field is set afterwards.
       set
       {
+        profileListBox.SelectedItem = value;
         m_selectedProfile = value;
-        profileListBox.SelectedItem = m_selectedProfile;
       }
     }
 
