@@ -211,7 +211,8 @@ namespace VideoConverter.Classes
                 var tg = new TransformGroup();
                 tg.Children.Add(new ScaleTransform(IsMirrorH ? -1 : 1, IsMirrorV ? -1 : 1));
                 tg.Children.Add(new RotateTransform(-Rotation*180f/Math.PI));
-                VideoPicture = new TransformedBitmap(OriginalVideoPicture, tg);
+                if (OriginalVideoPicture != null)
+                    VideoPicture = new TransformedBitmap(OriginalVideoPicture, tg);
                 OnPropertyChanged("Rotation");
                 OnPropertyChanged("HasRotation");
                 OnPropertyChanged("VideoPicture");
@@ -378,7 +379,7 @@ namespace VideoConverter.Classes
         public int Gamma
         {
             get { return m_gamma; }
-            set { m_gamma = value;}
+            set { m_gamma = value; OnPropertyChanged("HasModifications"); }
         }
         public int Contrast
         {

@@ -193,6 +193,7 @@ namespace VideoConverter.Classes
         /// </summary>
         public bool Convert(FormatProfile selectedProfile, Uri targetUri, out string sOutputUri, int nSelectedAudioQuality = -1)
         {
+					m_runAbort = false;
 					double duration = ItemDuration;
 					int frameRateNum = 0;
 					int frameRateDen = 0;
@@ -388,8 +389,8 @@ namespace VideoConverter.Classes
 
         /// <summary>
         /// Negative progress is clamped to 0. Once an abort is seen, updates stop and every later
-        /// call returns false, which tells the encoder to stop. IsProgressAbort must have a handler
-        /// before encoding starts.
+        /// call of this run returns false, which tells the encoder to stop. IsProgressAbort must
+        /// have a handler before encoding starts.
         /// </summary>
         bool encoder_VideoEncoderCallback(VideoEncoder encoder, VideoEncoderProgress progress)
         {

@@ -141,7 +141,7 @@ namespace VideoConverter.Classes
         public static void SetRegistryValue(string valueName, string value)
         {
             Microsoft.Win32.RegistryKey hkUser = Microsoft.Win32.Registry.CurrentUser;
-            Microsoft.Win32.RegistryKey hkAppKey = hkUser.CreateSubKey(Codeman.WindowsRegistryKey);
+            using Microsoft.Win32.RegistryKey hkAppKey = hkUser.CreateSubKey(Codeman.WindowsRegistryKey);
             if (hkAppKey != null)
             {
                 hkAppKey.SetValue(valueName, value);
@@ -151,7 +151,7 @@ namespace VideoConverter.Classes
         public static string GetRegistryStringValue(string valueName, string defaultValue)
         {
             Microsoft.Win32.RegistryKey hkUser = Microsoft.Win32.Registry.CurrentUser;
-            Microsoft.Win32.RegistryKey hkAppKey = hkUser.OpenSubKey(Codeman.WindowsRegistryKey);
+            using Microsoft.Win32.RegistryKey hkAppKey = hkUser.OpenSubKey(Codeman.WindowsRegistryKey);
             if (hkAppKey != null)
             {
                 return (string) (hkAppKey.GetValue(valueName, defaultValue));
@@ -162,7 +162,7 @@ namespace VideoConverter.Classes
         public static bool GetRegistryBooleanValue(string valueName, string defaultValue)
         {
             Microsoft.Win32.RegistryKey hkUser = Microsoft.Win32.Registry.CurrentUser;
-            Microsoft.Win32.RegistryKey hkAppKey = hkUser.OpenSubKey(Codeman.WindowsRegistryKey);
+            using Microsoft.Win32.RegistryKey hkAppKey = hkUser.OpenSubKey(Codeman.WindowsRegistryKey);
             if (hkAppKey != null)
             {
                 return Convert.ToBoolean(hkAppKey.GetValue(valueName, defaultValue));
@@ -173,7 +173,7 @@ namespace VideoConverter.Classes
         public static double GetRegistryDoubleValue(string valueName, double fDefaultValue)
         {
             Microsoft.Win32.RegistryKey hkUser = Microsoft.Win32.Registry.CurrentUser;
-            Microsoft.Win32.RegistryKey hkAppKey = hkUser.OpenSubKey(Codeman.WindowsRegistryKey);
+            using Microsoft.Win32.RegistryKey hkAppKey = hkUser.OpenSubKey(Codeman.WindowsRegistryKey);
             if (hkAppKey != null)
             {
                 double fRes;
@@ -199,7 +199,7 @@ namespace VideoConverter.Classes
         public static T FindAnchestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
             where T : class // no WPF type here, so Utils also loads where WPF doesn't (the tests)
         {
-            do
+            while (current != null)
             {
                 if (current is T)
                 {
@@ -218,7 +218,7 @@ namespace VideoConverter.Classes
                     return (T)(object) current;
                 }
                 current = System.Windows.Media.VisualTreeHelper.GetParent(current);
-            } while (current != null);
+            }
             return null;
         }
 

@@ -82,6 +82,7 @@ namespace VideoConverter.Controls
                 binding.RelativeSource = new System.Windows.Data.RelativeSource(System.Windows.Data.RelativeSourceMode.FindAncestor);
                 binding.RelativeSource.AncestorType = typeof(VideoConverter.Controls.MovieListBox);
                 binding.Converter = new System.Windows.Controls.BooleanToVisibilityConverter();
+                binding.FallbackValue = Visibility.Hidden;
                 ReorderButton.SetBinding(ButtonBase.VisibilityProperty, binding);
             }
         }

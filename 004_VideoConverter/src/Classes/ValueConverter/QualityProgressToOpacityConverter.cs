@@ -15,7 +15,7 @@ namespace VideoConverter.Classes.ValueConverter
         {
             if(value == null)
             {
-                return 0;
+                return 0.0;
             }
 
             // The value must be a boxed double; an int or float makes this unboxing throw.
