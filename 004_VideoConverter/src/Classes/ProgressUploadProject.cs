@@ -134,17 +134,7 @@ namespace VideoConverter.Classes
 
 						if (bItemResult)
 						{
-							progress.Phase = EncoderPhases.EncoderPhase.Uploading;
-							// Portal names other than these two convert without uploading, and
-							// bItemResult keeps the conversion result.
-							if (m_portal.Equals("youtube"))
-							{
-								DoYoutubeUpload(ref bItemResult, progress, movieUri);
-							}
-							else if (m_portal.Equals("dailymotion"))
-							{
-								DoDailymotionUpload(ref bItemResult, progress, movieUri);
-							}
+							DoUpload(ref bItemResult, progress, movieUri);
 						}
 						if (!bItemResult)
 							bResult = false;
@@ -175,15 +165,7 @@ namespace VideoConverter.Classes
 					Peru.Uri								movieUri = new Peru.Uri(strRelativMovieUri);
 					if (bItemResult)
 					{
-						progress.Phase = EncoderPhases.EncoderPhase.Uploading;
-						if (m_portal.Equals("youtube"))
-						{
-							DoYoutubeUpload(ref bItemResult, progress, movieUri);
-						}
-						else if (m_portal.Equals("dailymotion"))
-						{
-							DoDailymotionUpload(ref bItemResult, progress, movieUri);
-						}
+						DoUpload(ref bItemResult, progress, movieUri);
 					}
 					if (!bItemResult)
 						bResult = false;
@@ -211,6 +193,23 @@ namespace VideoConverter.Classes
 
 
 			return bResult;
+		}
+
+		/// <summary>
+		/// Uploads a converted movie to the chosen portal. Portal names other than these two convert
+		/// without uploading, and bResult keeps the conversion result.
+		/// </summary>
+		private void DoUpload(ref bool bResult, IProgressBaseItem progress, Peru.Uri movieUri)
+		{
+			progress.Phase = EncoderPhases.EncoderPhase.Uploading;
+			if (m_portal.Equals("youtube"))
+			{
+				DoYoutubeUpload(ref bResult, progress, movieUri);
+			}
+			else if (m_portal.Equals("dailymotion"))
+			{
+				DoDailymotionUpload(ref bResult, progress, movieUri);
+			}
 		}
 
 		private void DoYoutubeUpload(ref bool bResult, IProgressBaseItem progress, Peru.Uri movieUri)

@@ -88,6 +88,15 @@ namespace PrivacyProtector.wizard.controls
             InitInitial();
         }
 
+        /// <summary>
+        /// A copy of the items, taken on the UI thread, where the list is changed; the watcher's
+        /// handlers run on another thread and look through this copy.
+        /// </summary>
+        private List<FileListboxItem> CopyOfItems()
+        {
+            return m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList());
+        }
+
         private void listBoxItems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
             if (CollectionChanged != null)
@@ -335,8 +344,7 @@ namespace PrivacyProtector.wizard.controls
                 return; //deletes triggered by proper file operations are ignored
             }
 
-            // A copy taken on the UI thread, where the list is changed; this runs on a watcher thread.
-            foreach (FileListboxItem item in m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList()))
+            foreach (FileListboxItem item in CopyOfItems())
             {
                 if (item.uri.Equals(uriFile))
                 {
@@ -372,8 +380,7 @@ namespace PrivacyProtector.wizard.controls
             }
             if (bFound == true)
             {
-                // A copy taken on the UI thread, where the list is changed; this runs on a watcher thread.
-                foreach (FileListboxItem item in m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList()))
+                foreach (FileListboxItem item in CopyOfItems())
                 {
                     if (item.uri.Equals(newUri))
                     {
@@ -456,8 +463,7 @@ namespace PrivacyProtector.wizard.controls
             string changedDirectory = e.FullPath;
             Uri uriFile = Pathes.NativePathToUri(changedDirectory);
 
-            // A copy taken on the UI thread, where the list is changed; this runs on a watcher thread.
-            foreach (FileListboxItem item in m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList()))
+            foreach (FileListboxItem item in CopyOfItems())
             {
                 if (item.uri.Equals(uriFile))
                 {
@@ -476,8 +482,7 @@ namespace PrivacyProtector.wizard.controls
 
             bool bFound = false;
 
-            // A copy taken on the UI thread, where the list is changed; this runs on a watcher thread.
-            foreach (FileListboxItem item in m_ListBox.Dispatcher.Invoke(() => listBoxItems.ToList()))
+            foreach (FileListboxItem item in CopyOfItems())
             {
                 if (item.uri.Equals(oldUri))
                 {
