@@ -82,16 +82,21 @@ namespace Tests
             }
         }
 
-        /// <summary>The encrypt wizard up to its status page: selection, destination, password.</summary>
-        private EncryptionData Encrypt(bool deleteOriginals, bool abort = false, string destination = "out")
+        /// <summary>An encrypt wizard up to its status page: selection, destination, password.</summary>
+        private T Prepare<T>(T data, string destination, bool deleteOriginals, params string[] items) where T : EncryptionData
         {
-            EncryptionData data = new EncryptionData(Globals.REG_ENCRYPT_BASEKEY);
-            data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")), U(In("sub")) };
+            data.SelectedItems = items.Select(item => U(In(item))).ToList();
             data.DestinationFolderUri = U(Path.Combine(dir, destination));
             Assert.True(new FileCollectorBackgroundWorker(data).CollectFiles());
             data.AutoInitDefaultName();
             data.ResultPassword = "secret";
             data.DeleteOriginalFiles = deleteOriginals;
+            return data;
+        }
+
+        private EncryptionData Encrypt(bool deleteOriginals, bool abort = false, string destination = "out")
+        {
+            EncryptionData data = Prepare(new EncryptionData(Globals.REG_ENCRYPT_BASEKEY), destination, deleteOriginals, "report.txt", "sub");
             EncryptingBackgroundWorker worker = new EncryptingBackgroundWorker(data, false);
             // the user aborts as soon as the encoder runs
             if (abort)
@@ -128,13 +133,7 @@ namespace Tests
             Assert.True(File.Exists(In("sub/notes.txt")));
 
             // the mail job as well
-            EncryptionMailData mailed = new EncryptionMailData(Globals.REG_ENCRYPTMAIL_BASEKEY);
-            mailed.SelectedItems = new List<Peru.Uri> { U(In("report.txt")) };
-            mailed.DestinationFolderUri = U(Path.Combine(dir, "in/report.txt/out"));
-            Assert.True(new FileCollectorBackgroundWorker(mailed).CollectFiles());
-            mailed.AutoInitDefaultName();
-            mailed.ResultPassword = "secret";
-            mailed.DeleteOriginalFiles = true;
+            EncryptionMailData mailed = Prepare(new EncryptionMailData(Globals.REG_ENCRYPTMAIL_BASEKEY), "in/report.txt/out", true, "report.txt");
             Run(new EncryptingAndMailBackgroundWorker(mailed), mailed);
             Assert.True(mailed.LastError < 0);
             Assert.True(File.Exists(In("report.txt")));
@@ -189,12 +188,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("PATH", bin + ":" + path);
             try
             {
-                EncryptionMailData data = new EncryptionMailData(Globals.REG_ENCRYPTMAIL_BASEKEY);
-                data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")) };
-                data.DestinationFolderUri = U(Path.Combine(dir, "out"));
-                new FileCollectorBackgroundWorker(data).CollectFiles();
-                data.AutoInitDefaultName();
-                data.ResultPassword = "secret";
+                EncryptionMailData data = Prepare(new EncryptionMailData(Globals.REG_ENCRYPTMAIL_BASEKEY), "out", false, "report.txt");
                 data.ReceipientString = "friend@example.org";
                 data.SubjectString = "Report";
                 Run(new EncryptingAndMailBackgroundWorker(data), data);
@@ -227,13 +221,7 @@ namespace Tests
             DriveItem drive = null;
             try
             {
-                EncryptionBurnDiscData data = new EncryptionBurnDiscData(Globals.REG_ENCRYPTTODISC_BASEKEY);
-                data.SelectedItems = new List<Peru.Uri> { U(In("report.txt")) };
-                data.DestinationFolderUri = U(Path.Combine(dir, "out"));
-                new FileCollectorBackgroundWorker(data).CollectFiles();
-                data.AutoInitDefaultName();
-                data.ResultPassword = "secret";
-                data.DeleteOriginalFiles = true;
+                EncryptionBurnDiscData data = Prepare(new EncryptionBurnDiscData(Globals.REG_ENCRYPTTODISC_BASEKEY), "out", true, "report.txt");
                 Run(new EncryptingBackgroundWorker(data, true), data);
                 Assert.True(File.Exists(In("report.txt")));
 
