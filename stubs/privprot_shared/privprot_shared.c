@@ -1,5 +1,5 @@
 /* Stand-in for privprot_shared.dll, the native PrivacyProtector engine (see README.md).
- * Written from the DllImports, structs and callbacks of 003_PrivacyProtectorInteropclasses. It does the
+ * Written from the DllImports, structs and callbacks of PrivacyProtector.Interop. It does the
  * work plainly: settings in one text file of the user's, a container file whose contents are keyed to
  * the password (a simple keystream, not real cryptography), secure delete, a cleaner of one folder.
  * Strings are UTF-16 (uint16_t); strings handed to the caller are freed through PPROT_ReleaseString.
