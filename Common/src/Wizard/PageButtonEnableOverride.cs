@@ -1,29 +1,7 @@
 using System;
-using System.Windows;
-using System.Windows.Controls;
-
-using System.Windows.Markup;
 
 namespace Common.Wizard
 {
-    /// <summary>
-    /// Delegates, which are also part of the WizardPageHost interface
-    /// for event delivery.
-    /// </summary>
-    public class Delegates
-    {
-        /// <summary>
-        /// Fired when the abort-button is hit.
-        /// </summary>
-        public delegate void AbortClickHandler(Object sender, IWizardPage currentPage);
-
-        /// <summary>
-        /// Fired when help-button is clicked.
-        /// </summary>
-        public delegate void HelpClickHandler(object sender, string sHelpTopic);
-
-    }
-
     /// <summary>
     /// Attribute placed on properties, naming the page button whose
     /// enabled state the property overrides.
@@ -50,5 +28,4 @@ namespace Common.Wizard
             ButtonType = type;
         }
     }
-
 }
