@@ -1,5 +1,5 @@
 using System.Windows;
-using static Common.Wizard.Delegates;
+using Common.Wizard.Delegates;
 
 namespace Common{
   /// <summary>

@@ -1,7 +1,7 @@
 using System.Windows;
 using System.Windows.Controls;
 using Ash_Lang2.Interop;
-using static Common.Wizard.Delegates;
+using Common.Wizard.Delegates;
 
 namespace Common.Wizard
 {

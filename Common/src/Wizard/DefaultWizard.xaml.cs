@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using Common.Wizard;
 using Common.Wizard.Interfaces;
-using static Common.Wizard.Delegates;
+using Common.Wizard.Delegates;
 
 
 namespace Common.Wizard

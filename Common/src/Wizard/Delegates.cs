@@ -6,11 +6,9 @@ using System.Windows.Markup;
 
 namespace Common.Wizard
 {
-    /// <summary>
-    /// Delegates, which are also part of the WizardPageHost interface
-    /// for event delivery.
-    /// </summary>
-    public class Delegates
+    // Delegates, which are also part of the WizardPageHost interface
+    // for event delivery.
+    namespace Delegates
     {
         /// <summary>
         /// Fired when the abort-button is hit.

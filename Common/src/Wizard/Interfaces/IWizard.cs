@@ -1,6 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using static Common.Wizard.Delegates;
+using Common.Wizard.Delegates;
 using Common.Wizard.Interfaces;
 
 namespace Common.Wizard.Interfaces{
