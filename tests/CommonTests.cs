@@ -143,10 +143,10 @@ namespace Tests
             var page = new Page();
             bool prev = true, abort = true, next = true, help = true;
 
-            Assert.True(AnnotationOverrideHandler.TryGetOverriageButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonPrev, ref prev));
-            Assert.True(AnnotationOverrideHandler.TryGetOverriageButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonAbort, ref abort));
-            Assert.False(AnnotationOverrideHandler.TryGetOverriageButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext, ref next));
-            Assert.False(AnnotationOverrideHandler.TryGetOverriageButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonHelp, ref help));
+            Assert.True(AnnotationOverrideHandler.TryGetOverrideButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonPrev, ref prev));
+            Assert.True(AnnotationOverrideHandler.TryGetOverrideButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonAbort, ref abort));
+            Assert.False(AnnotationOverrideHandler.TryGetOverrideButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext, ref next));
+            Assert.False(AnnotationOverrideHandler.TryGetOverrideButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonHelp, ref help));
 
             Assert.False(prev);
             Assert.False(abort);

@@ -46,7 +46,7 @@ namespace Common.Wizard
         /// <summary>
         /// true and the enabled state in value when the page overrides it by a bool property
         /// </summary>
-        public static bool TryGetOverriageButtonEnabled(IWizardPage page, PageButtonEnableOverride.PageButtonTypeEnum buttonType, ref bool value)
+        public static bool TryGetOverrideButtonEnabled(IWizardPage page, PageButtonEnableOverride.PageButtonTypeEnum buttonType, ref bool value)
         {
             object enabled;
             if (TryGetAnnotatedValue<PageButtonEnableOverride>(page, a => a.ButtonType == buttonType, out enabled) && enabled is bool)

@@ -190,7 +190,7 @@ namespace Common.Wizard
             // each query so each query starts from the same value.
             bool val=true; 
 
-            if (AnnotationOverrideHandler.TryGetOverriageButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonHelp, ref val) == true)
+            if (AnnotationOverrideHandler.TryGetOverrideButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonHelp, ref val) == true)
             {
                 this.navigationControl.HelpButtonEnabled = val;
             }
@@ -200,7 +200,7 @@ namespace Common.Wizard
             }
 
             val = true;
-            if (AnnotationOverrideHandler.TryGetOverriageButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext, ref val) == true)
+            if (AnnotationOverrideHandler.TryGetOverrideButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonNext, ref val) == true)
             {
                 this.navigationControl.NextButtonEnabled = val;
             }
@@ -212,7 +212,7 @@ namespace Common.Wizard
             }
 
             val = true;
-            if (AnnotationOverrideHandler.TryGetOverriageButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonPrev, ref val) == true)
+            if (AnnotationOverrideHandler.TryGetOverrideButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonPrev, ref val) == true)
             {
                 this.navigationControl.PreviousButtonEnabled = val;
             }
@@ -222,7 +222,7 @@ namespace Common.Wizard
             }
 
             val = true;
-            if (AnnotationOverrideHandler.TryGetOverriageButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonAbort, ref val) == true)
+            if (AnnotationOverrideHandler.TryGetOverrideButtonEnabled(page, PageButtonEnableOverride.PageButtonTypeEnum.ButtonAbort, ref val) == true)
             {
                 this.navigationControl.AbortButtonEnabled = val;
             }
