@@ -164,13 +164,13 @@ namespace Common.Wizard
                 // constructor sets it to "" for that reason.
                 if (this.LastPageNextButtonCaption == "")
                 {
-                    this.navigationControl.NextButtonText = Ash_Lang2.Interop.Lang.@_("Common.Wizard.DefaultWizard.NextButton.Finish", "Finish");
+                    this.navigationControl.NextButtonText = Ash_Lang2.Interop.Lang._("Common.Wizard.DefaultWizard.NextButton.Finish", "Finish");
                 } else {
                     this.navigationControl.NextButtonText = this.LastPageNextButtonCaption;
                 }
             }
             else
-                this.navigationControl.NextButtonText = Ash_Lang2.Interop.Lang.@_("Common.Wizard.DefaultWizard.NextButton.Next", "Next");
+                this.navigationControl.NextButtonText = Ash_Lang2.Interop.Lang._("Common.Wizard.DefaultWizard.NextButton.Next", "Next");
 
             //http://www.codeproject.com/Tips/80608/Creating-annotations-_-modify-the-way-how-instance
             string overrideButtonCaptionNext = AnnotationOverrideHandler.TryGetOverrideButtonCaption(page, PageButtonCaptionOverride.PageButtonTypeEnum.ButtonNext);
