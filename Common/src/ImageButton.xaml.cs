@@ -37,8 +37,8 @@ namespace Common
             // The button takes the normal image's size; clearing the normal image keeps the
             // size it had.
             if (src == null) return;
-            imagebutton.Width = (double)src.Width;
-            imagebutton.Height = (double)src.Height;
+            imagebutton.Width = src.Width;
+            imagebutton.Height = src.Height;
 
         }
 

@@ -101,7 +101,7 @@ namespace Common{
 
     public Object Content{
       get{
-        return (Object)GetValue(ContentProperty);
+        return GetValue(ContentProperty);
       }
       set{
         SetValue(ContentProperty, value);
