@@ -139,7 +139,6 @@ namespace Common{
 
     public static void OnTextBorderChanged(DependencyObject d, DependencyPropertyChangedEventArgs e) {
       ImageButtonEx button = (ImageButtonEx)d;
-      Thickness thickness = (Thickness)e.NewValue;
 
       HandleUpdateSize(button);
     }
@@ -193,7 +192,6 @@ namespace Common{
 
     public static void OnTextColorChanged(DependencyObject d, DependencyPropertyChangedEventArgs e){
       ImageButtonEx button = (ImageButtonEx)d;
-      Color retValue = (Color)e.NewValue;
       // Reads the property rather than e.NewValue; both hold the new colour once the callback
       // runs.
       button.Label.Foreground = new SolidColorBrush(button.TextColor);
