@@ -302,8 +302,7 @@ namespace Common
             get
             {
                 Peru.Uri u = Peru.System.GetMainExecutableFile();
-                Peru.Uri uPath = Peru.Pathes.GetParentFolderUri(u);
-                return uPath;
+                return Peru.Pathes.GetParentFolderUri(u);
             }
         }
 

@@ -164,8 +164,7 @@ namespace Common
 
             foreach (double d in itemMeasures)
             {
-                double itemWidth = d;
-                itemsWidth += itemWidth;
+                itemsWidth += d;
             }
             // The work is done on copies so that the cached items and their measures keep the full
             // path.
@@ -177,8 +176,7 @@ namespace Common
             List<double> itemMeasuresList = new List<double>();
             foreach (double d in itemMeasures)
             {
-                double itemMeasure = d;
-                itemMeasuresList.Add(itemMeasure);
+                itemMeasuresList.Add(d);
             }
             bool addedOverflow = false;
             while (itemsWidth > availableWidth)

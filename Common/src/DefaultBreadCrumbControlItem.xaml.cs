@@ -23,8 +23,7 @@ namespace Common
             DependencyPropertyChangedEventArgs e)
         {
             var control = (DefaultBreadCrumbControlItem)d;
-            Style mystyle = (Style)e.NewValue;
-            control.mainText.Style = mystyle;
+            control.mainText.Style = (Style)e.NewValue;
         }
 
         public Style TextStyle
@@ -45,8 +44,7 @@ namespace Common
             DependencyPropertyChangedEventArgs e)
         {
             var control = (DefaultBreadCrumbControlItem)d;
-            Style mystyle = (Style)e.NewValue;
-            control.dropDownImage.Style = mystyle;
+            control.dropDownImage.Style = (Style)e.NewValue;
         }
 
         public Style DropdownStyle

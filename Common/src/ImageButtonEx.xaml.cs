@@ -145,8 +145,7 @@ namespace Common{
 
     public static void OnFontSizeChanged(DependencyObject d, DependencyPropertyChangedEventArgs e){
       ImageButtonEx button = (ImageButtonEx)d;
-      double value = (double)e.NewValue;
-      button.Label.FontSize = value;
+      button.Label.FontSize = (double)e.NewValue;
       MeasureText(button);
       HandleUpdateSize(button);
     }

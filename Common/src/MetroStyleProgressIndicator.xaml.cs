@@ -61,9 +61,7 @@ namespace Common
             element.RenderTransform = dotsPathMatrixTransform;
 
             // Random name for element that will get animation
-            byte[] random = new byte[8];
-            Guid guid = Guid.NewGuid();
-            random = guid.ToByteArray();
+            byte[] random = Guid.NewGuid().ToByteArray();
             string dotName = "MetroProgress" + BitConverter.ToInt64(random, 0);
             // RegisterName throws if the name is already taken in this scope. Loaded can run again
             // when the control re-enters the tree, so each transform gets a fresh GUID-based name.

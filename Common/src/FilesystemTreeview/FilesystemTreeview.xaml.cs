@@ -365,8 +365,7 @@ namespace Common.FilesystemTreeview
 
             // The RoutedEventArgs source is the data item, which FolderTreeControl reads back from
             // OriginalSource.
-            RoutedEventArgs ea = new RoutedEventArgs(Mouse.MouseUpEvent, Item);
-            OnTreeViewItemClicked(this, ea);
+            OnTreeViewItemClicked(this, new RoutedEventArgs(Mouse.MouseUpEvent, Item));
         }
 
     }

@@ -128,8 +128,7 @@ namespace Common.FilesystemTreeview
             // paths in the watcher events. All other URIs are returned unchanged.
             if (utils.uriHasScheme(uri, "shellid"))
             {
-                Peru.FileSystems.FileSystemWin32 tmpfs = new Peru.FileSystems.FileSystemWin32();
-                return tmpfs.ToFileUri(uri);
+                return new Peru.FileSystems.FileSystemWin32().ToFileUri(uri);
             }
 
             return uri;

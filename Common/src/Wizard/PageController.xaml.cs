@@ -253,10 +253,9 @@ namespace Common.Wizard
             // Cloned so the Completed handler is attached to a fresh copy and does not pile up on
             // the shared resource storyboard.
             Storyboard storyboard = sbOut.Clone();
-            IWizardPage localPage = page;
 
             // With a null target nothing runs and the running flag stays unchanged.
-            if (localPage != null)
+            if (page != null)
             {
                 m_bIsStoryboardRunning = true;
                     // The page is swapped only after the out animation ends, so the old page stays
@@ -264,7 +263,7 @@ namespace Common.Wizard
                     storyboard.Completed += delegate
                     {
                         // Jetzt koennen wir setzen!
-                        CurrentPage = localPage;
+                        CurrentPage = page;
 
                         Storyboard sbIn2 = sbIn.Clone();
                         sbIn2.Completed += (s, e) =>
@@ -272,7 +271,7 @@ namespace Common.Wizard
                             m_bIsStoryboardRunning = false;
                             // OnEntered comes last, after the in animation, with the direction
                             // flag.
-                            localPage.OnEntered(nextPage);
+                            page.OnEntered(nextPage);
                         };
 
                         ((Control)CurrentPage).BeginStoryboard(sbIn2);
