@@ -43,7 +43,7 @@ namespace Common.FilesystemTreeview
 
         private bool bUpdated = false;
 
-        private int Actualid;
+        private int id;
 
         /// <summary>
         /// Construct new one.
@@ -51,7 +51,7 @@ namespace Common.FilesystemTreeview
         public TreeViewItemEx(Peru.Uri _uri, Peru.Uri _iconUri, string _name)
         {
             // For example, the third item constructed gets Id 2.
-            Actualid = Interlocked.Increment(ref globalId) - 1;
+            id = Interlocked.Increment(ref globalId) - 1;
 
             this.uri = _uri;
             this.iconUri = _iconUri;
@@ -410,12 +410,12 @@ namespace Common.FilesystemTreeview
 
                 // The list is completed off the UI thread and published once through the Children
                 // setter, so bindings never see a partial list.
-                ObservableCollection<TreeViewItemEx> newcillect = new ObservableCollection<TreeViewItemEx>();
+                ObservableCollection<TreeViewItemEx> newCollection = new ObservableCollection<TreeViewItemEx>();
                
                 foreach(var v in tmpchildren)
-                    newcillect.Add(v);
+                    newCollection.Add(v);
 
-                this.Children = newcillect;
+                this.Children = newCollection;
             }
             catch (Exception ex)
             {
@@ -604,12 +604,12 @@ namespace Common.FilesystemTreeview
         {
             get
             {
-                return this.Actualid;
+                return this.id;
             }
             // This overrides the Id assigned at construction.
             set
             {
-                this.Actualid = value;
+                this.id = value;
             }
         }
        
