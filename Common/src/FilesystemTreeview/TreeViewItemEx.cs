@@ -210,13 +210,13 @@ namespace Common.FilesystemTreeview
             // The name is taken from the path without the added backslash: C:\a\new gives "new".
             string newfilename = e.FullPath.Substring( e.FullPath.LastIndexOf("\\")+1 );
 
-            bool __lockWasTaken = false;
+            bool lockTaken = false;
             try
             {
                 // Dispatcher.Invoke runs synchronously and this watcher raises its events one at a
                 // time, so i still indexes the matched child inside the lambda. The lock is
                 // released before it, since the UI thread may be waiting for the lock.
-                Monitor.Enter(this._childrenLock, ref __lockWasTaken);
+                Monitor.Enter(this._childrenLock, ref lockTaken);
                 
                 for (int i = 0; i < this._children.Count; i++)
                 {
@@ -224,7 +224,7 @@ namespace Common.FilesystemTreeview
 
                     if ((tmpuri != null) && (tmpuri.Equals(olduriToFind)))
                     {
-                        Monitor.Exit(this._childrenLock); __lockWasTaken = false;
+                        Monitor.Exit(this._childrenLock); lockTaken = false;
                         System.Windows.Application.Current.Dispatcher.Invoke
                         (
                             new Action(() =>
@@ -246,7 +246,7 @@ namespace Common.FilesystemTreeview
             }
             finally
             {
-                if (__lockWasTaken) Monitor.Exit(this._childrenLock);
+                if (lockTaken) Monitor.Exit(this._childrenLock);
             }
         }
 
@@ -259,10 +259,10 @@ namespace Common.FilesystemTreeview
             Peru.Uri uriToFind = Peru.Pathes.NativePathToUri(path);
             if (uriToFind == null) return;
 
-            bool __lockWasTaken = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(this._childrenLock, ref __lockWasTaken);
+                Monitor.Enter(this._childrenLock, ref lockTaken);
 
                 for (int i = 0; i < this._children.Count; i++)
                 {
@@ -272,7 +272,7 @@ namespace Common.FilesystemTreeview
                     {
                         // As in watcher_Renamed, the lock is not held while waiting on the UI
                         // thread; the removal takes it there.
-                        Monitor.Exit(this._childrenLock); __lockWasTaken = false;
+                        Monitor.Exit(this._childrenLock); lockTaken = false;
                         System.Windows.Application.Current.Dispatcher.Invoke
                         (
                             new Action(() =>
@@ -289,7 +289,7 @@ namespace Common.FilesystemTreeview
             }
             finally
             {
-                if (__lockWasTaken) Monitor.Exit(this._childrenLock);
+                if (lockTaken) Monitor.Exit(this._childrenLock);
             }
         }
 
@@ -435,10 +435,10 @@ namespace Common.FilesystemTreeview
             // This blocks the caller, polling every 50 ms, until DoWork has finished.
             if (this._children != null) return;
 
-            bool __lockWasTaken = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(this._childrenLock, ref __lockWasTaken);
+                Monitor.Enter(this._childrenLock, ref lockTaken);
 
                 if ((this._children == null) && (this.worker == null))
                 {
@@ -447,7 +447,7 @@ namespace Common.FilesystemTreeview
             }
             finally
             {
-                if (__lockWasTaken) Monitor.Exit(this._childrenLock);
+                if (lockTaken) Monitor.Exit(this._childrenLock);
             }
 
             // The loop ends when DoWork clears worker, which may be before the watcher exists.
@@ -470,10 +470,10 @@ namespace Common.FilesystemTreeview
                 return;
             }
 
-            bool __lockWasTaken = false;
+            bool lockTaken = false;
             try
             {
-                Monitor.Enter(this._childrenLock, ref __lockWasTaken);
+                Monitor.Enter(this._childrenLock, ref lockTaken);
 
                 if ((this._children == null) && (this.worker == null))
                 {
@@ -482,7 +482,7 @@ namespace Common.FilesystemTreeview
             }
             finally
             {
-                if (__lockWasTaken) Monitor.Exit(this._childrenLock);
+                if (lockTaken) Monitor.Exit(this._childrenLock);
             }
         }
 
@@ -492,10 +492,10 @@ namespace Common.FilesystemTreeview
             {
                 if (this.uri == null) return null;
 
-                bool __lockWasTaken = false;
+                bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter(this._childrenLock, ref __lockWasTaken);
+                    Monitor.Enter(this._childrenLock, ref lockTaken);
 
                     if (this._children == null)
                     {
@@ -508,21 +508,21 @@ namespace Common.FilesystemTreeview
                 }
                 finally
                 {
-                    if (__lockWasTaken) Monitor.Exit(this._childrenLock);
+                    if (lockTaken) Monitor.Exit(this._childrenLock);
                 }
             }
 
             set
             {
-                bool __lockWasTaken = false;
+                bool lockTaken = false;
                 try
                 {
-                    Monitor.Enter(this._childrenLock, ref __lockWasTaken);
+                    Monitor.Enter(this._childrenLock, ref lockTaken);
                     this._children = value;
                 }
                 finally
                 {
-                    if (__lockWasTaken) Monitor.Exit(this._childrenLock);
+                    if (lockTaken) Monitor.Exit(this._childrenLock);
                 }
 
                 // The notification is raised outside the lock, so handlers never run while the
