@@ -50,7 +50,7 @@ namespace Common
         private double startHeight;
         private double dpiX = 1.0;
         private double dpiY = 1.0;
-        private Point windowPostitionBeforeMaximized;
+        private Point windowPositionBeforeMaximized;
         private Size windowSizeBeforeMaximized;
 
         public event EventHandler WindowMaximized;
@@ -72,7 +72,7 @@ namespace Common
             TopMovableArea = 0;
             mouseDownMode = MouseDownMode.None;
 
-            windowPostitionBeforeMaximized = new Point(0, 0);
+            windowPositionBeforeMaximized = new Point(0, 0);
             windowSizeBeforeMaximized = new Size(0, 0);
             ResizeBorderSize = 20;
         }
@@ -228,13 +228,13 @@ namespace Common
         }
 
         /// <summary>
-        /// dif is the screen-pixel offset from the press point; pos4 is where the window origin
+        /// dif is the screen-pixel offset from the press point; movedOrigin is where the window origin
         /// would be if moved by the same amount.
         /// </summary>
         private void handleResize(Point position, CursorResizePosition pos)
         {
             Vector dif = Point.Subtract(this.PointToScreen(position), mouseDownPoint);
-            Point pos4 = Point.Add(startWindowPosition, dif);
+            Point movedOrigin = Point.Add(startWindowPosition, dif);
             switch (pos)
             {
                 case CursorResizePosition.Right:
@@ -256,7 +256,7 @@ namespace Common
                         // the step is skipped and the opposite edge stays put.
                         if (MinHeight * dpiY < startHeight - dif.Y)
                         {
-                            Top = pos4.Y / dpiX;
+                            Top = movedOrigin.Y / dpiX;
                             Height = ((startHeight - dif.Y)) / dpiY;
                         }
                     }
@@ -265,7 +265,7 @@ namespace Common
                     {
                         if (MinWidth * dpiX < startWidth - dif.X)
                         {
-                            Left = pos4.X / dpiX;
+                            Left = movedOrigin.X / dpiX;
                             Width = ((startWidth - dif.X)) / dpiY;
                         }
                     }
@@ -336,7 +336,7 @@ namespace Common
                     windowSizeBeforeMaximized = new Size(Width * dpiX, Height * dpiY);
                     // The point stores Top in X and Left in Y, and the restore branch reads them
                     // back in the same swapped order.
-                    windowPostitionBeforeMaximized = new Point(Top * dpiX, Left * dpiY);
+                    windowPositionBeforeMaximized = new Point(Top * dpiX, Left * dpiY);
 
                     Forms.Screen screen = getScreenForMousePosition();
                     // Fills the working area rather than the full bounds, so the taskbar stays
@@ -354,8 +354,8 @@ namespace Common
                 else if (value == false && _maximized == true)
                 {
                     _maximized = false;
-                    Top = windowPostitionBeforeMaximized.X / dpiX;
-                    Left = windowPostitionBeforeMaximized.Y / dpiY;
+                    Top = windowPositionBeforeMaximized.X / dpiX;
+                    Left = windowPositionBeforeMaximized.Y / dpiY;
                     Width = windowSizeBeforeMaximized.Width / dpiX;
                     Height = windowSizeBeforeMaximized.Height / dpiY;
 
