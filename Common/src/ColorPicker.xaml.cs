@@ -50,7 +50,7 @@ namespace Common
             }
         }
 
-        private void updateCrossByColor(System.Drawing.Color m_selectedColor)
+        private void updateCrossByColor(System.Drawing.Color color)
         {
             BitmapSource source = getBitmapSource();
             if (source == null)
@@ -69,10 +69,10 @@ namespace Common
             for (int i = 0; i < bits.Length; i += 4)
             {
                 double diff = 
-                    (m_selectedColor.B - bits[i + 0]) * (m_selectedColor.B - bits[i + 0]) +
-                    (m_selectedColor.G - bits[i + 1]) * (m_selectedColor.G - bits[i + 1]) +
-                    (m_selectedColor.R - bits[i + 2]) * (m_selectedColor.R - bits[i + 2]) +
-                    (m_selectedColor.A - bits[i + 3]) * (m_selectedColor.A - bits[i + 3]);
+                    (color.B - bits[i + 0]) * (color.B - bits[i + 0]) +
+                    (color.G - bits[i + 1]) * (color.G - bits[i + 1]) +
+                    (color.R - bits[i + 2]) * (color.R - bits[i + 2]) +
+                    (color.A - bits[i + 3]) * (color.A - bits[i + 3]);
                 if (diff < minDiff)
                 {
                     minDiff = diff;

@@ -165,12 +165,12 @@ namespace Common.FilesystemTreeview
                     }
 
                     // match scheme /etc/
-                    string dataUrl = dataItem.uri.Scheme ?? "file";
+                    string dataScheme = dataItem.uri.Scheme ?? "file";
 
                     // A file URI is allowed to descend into shellid items, since shell roots can
                     // contain file folders.
-                    if ((thisScheme != dataUrl) && // from different schemes...
-                        ((dataUrl != "shellid") || (thisScheme != "file")))  // ...unless a shell item is searched for a file uri
+                    if ((thisScheme != dataScheme) && // from different schemes...
+                        ((dataScheme != "shellid") || (thisScheme != "file")))  // ...unless a shell item is searched for a file uri
                     {
                         continue;
                     }
