@@ -58,7 +58,7 @@ namespace Common
         }
 
         /// <summary>
-        /// The form 004 calls (with false); it corrects the rectangle as the form above.
+        /// The form VideoConverter calls (with false); it corrects the rectangle as the form above.
         /// </summary>
         protected void correctWindowCoordinates(ref int nX, ref int nY, ref int nWidth, ref int nHeight, bool bOption)
         {
