@@ -492,19 +492,19 @@ namespace PrivacyProtector
 			}
 
 			log.Info("Showing messagebox: " + sCaption + " / " + sText);
-			Object xx = null;
+			Object checkBoxContent = null;
 			// The remember checkbox is offered only when nAdditionalParams is 1. Otherwise
 			// CheckBoxContent stays null.
 			if (nAdditionalParams == 1)
 			{
-				xx = Ash_Lang2.Interop.Lang._("PrivacyProtector.MainWindow.RememberDecision", "Remember decision");
+				checkBoxContent = Ash_Lang2.Interop.Lang._("PrivacyProtector.MainWindow.RememberDecision", "Remember decision");
 			}
 			PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox()
 			{
 				OpenFolderUri = Folder,
 				Icon = myMessageBoxIcon,
 				Buttons = buttonsList,
-				CheckBoxContent = xx,
+				CheckBoxContent = checkBoxContent,
 				Caption = sCaption,
 				Message = sText
 			};
@@ -912,9 +912,9 @@ namespace PrivacyProtector
 			// background process and blocks closing.
 			if (!this.LogoImageTopLeft.IsEnabled)
 			{
-				string sMessageRandom2 = Ash_Lang2.Interop.Lang._("PrivacyProtector.Processrunning.Text", "You can not quit the application as long as a background process is running.");
+				string sMessage = Ash_Lang2.Interop.Lang._("PrivacyProtector.Processrunning.Text", "You can not quit the application as long as a background process is running.");
 				string sCaption = Ash_Lang2.Interop.Lang._("PrivacyProtector.Processrunning.Caption", "A background process is running");
-				ShowMessage(sMessageRandom2, sCaption, System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk, 0);
+				ShowMessage(sMessage, sCaption, System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk, 0);
 				log.Info("Closing aborted by running background process.");
 				eArgs.Cancel = true;
 				return;

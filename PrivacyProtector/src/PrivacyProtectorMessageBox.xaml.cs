@@ -184,32 +184,32 @@ namespace PrivacyProtector
 		{
 			set
 			{
-				string icon_architecture = string.Empty;
-				Brush icon_background = null;
+				string iconName = string.Empty;
+				Brush iconBackground = null;
 
 				switch (value)
 				{
 					case MessageBoxIcon.Error:
-						icon_architecture = "error";
-						icon_background = new SolidColorBrush(Colors.Red);
+						iconName = "error";
+						iconBackground = new SolidColorBrush(Colors.Red);
 						break;
 					case MessageBoxIcon.Question:
-						icon_background = new SolidColorBrush(Colors.Black);
-						icon_architecture = "question";
+						iconBackground = new SolidColorBrush(Colors.Black);
+						iconName = "question";
 						break;
 					case MessageBoxIcon.Warning:
-						icon_background = new SolidColorBrush(Colors.Black);
-						icon_architecture = "exclamation";
+						iconBackground = new SolidColorBrush(Colors.Black);
+						iconName = "exclamation";
 						break;
 					case MessageBoxIcon.Information:
-						icon_background = new SolidColorBrush(Colors.Black);
-						icon_architecture = "information";
+						iconBackground = new SolidColorBrush(Colors.Black);
+						iconName = "information";
 						break;
 				}
 
 				// An enum value with no case leaves no file name. The icon is then cleared and
 				// IconBackgroundColor keeps its previous brush.
-				if (string.IsNullOrEmpty(icon_architecture))
+				if (string.IsNullOrEmpty(iconName))
 				{
 					this.IconSource = null;
 					return;
@@ -220,7 +220,7 @@ namespace PrivacyProtector
 				var fullName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
 				// The full assembly name in the pack URI loads the PNG from this assembly, e.g.
 				// Resources/icon_message_error.png for Error.
-				bitmapSourceIcon.UriSource = new System.Uri(@"pack://application:,,,/" + fullName + ";component/Resources/icon_message_" + icon_architecture + ".png");
+				bitmapSourceIcon.UriSource = new System.Uri(@"pack://application:,,,/" + fullName + ";component/Resources/icon_message_" + iconName + ".png");
 
 				bitmapSourceIcon.EndInit();
 
@@ -231,7 +231,7 @@ namespace PrivacyProtector
 					bitmapSourceIcon.Freeze();
 				}
 				this.IconSource = bitmapSourceIcon;
-				this.IconBackgroundColor = icon_background;
+				this.IconBackgroundColor = iconBackground;
 			}
 		}
 

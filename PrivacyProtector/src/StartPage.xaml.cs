@@ -86,14 +86,14 @@ namespace PrivacyProtector
         private void HandleUpdateStatisticsItem(wizard.controls.StatisticsItem item, wizard.classes.StatisticsManager.StatisticType type, bool bUseDataSize)
         {
             // get statistics manager instance
-            StatisticsManager statinst = MainWindow.Instance.GetStatisticsManager();
+            StatisticsManager statisticsManager = MainWindow.Instance.GetStatisticsManager();
 
             // get value and description from the statistics manager
-            Int64 dataSize = statinst.GetDataSizeValue(type);
+            Int64 dataSize = statisticsManager.GetDataSizeValue(type);
             // Both values are read even though only the one picked by bUseDataSize is shown.
-            Int64 count = statinst.GetFileCountValue(type);
+            Int64 count = statisticsManager.GetFileCountValue(type);
             // The description is set before the branch, so it shows even when the value is "0".
-            item.StatisticsDescription = statinst.GetStatisticTypeDescription(type);
+            item.StatisticsDescription = statisticsManager.GetStatisticTypeDescription(type);
 
             // either display the datasize or the filecount
             if ( bUseDataSize )

@@ -77,11 +77,11 @@ namespace PrivacyProtector
             for (int i = 0; i < Ash_Lang2.AshLangManager.GetLanguageCount("PrivacyProtectorCS"); ++i)
             {
                 var language = Ash_Lang2.AshLangManager.GetLanguageFile("PrivacyProtectorCS", i);
-                var spp = new classes.SettingsPageLanguageItem(language);
-                m_aLanguageItems.Add(spp);
+                var languageItem = new classes.SettingsPageLanguageItem(language);
+                m_aLanguageItems.Add(languageItem);
                 if (language.LanguageID.Equals(Ash_Lang2.AshLangManager.CurrentLanguage))
                 {
-                    selectedLang = spp;
+                    selectedLang = languageItem;
                 }
             }
             SelectedLanguage = selectedLang;

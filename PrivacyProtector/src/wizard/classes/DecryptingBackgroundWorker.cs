@@ -47,18 +47,18 @@ namespace PrivacyProtector.wizard.classes
 				// failed, and -1 reported as an abort by the user.
 				if (m_Decryptiondata.LastError >= 0)
 				{
-					using (PPDecoderObject object1 = PPApp.Instance.CreateDecoderObject())
+					using (PPDecoderObject decoder = PPApp.Instance.CreateDecoderObject())
 					{
 						log.Info("DecryptingWorker init");
 						// This worker serves as every callback handler, so progress, messages,
 						// cancel checks, password prompts and admin tasks all come back through
 						// its events.
-						m_Decryptiondata.LastError = object1.Init(this, this, this, this, this);
+						m_Decryptiondata.LastError = decoder.Init(this, this, this, this, this);
                         if (m_Decryptiondata.LastError >= 0)
 						{
 							log.Info("DecryptingWorker doTask");
 							string sFromTextBox = m_Decryptiondata.ResultPassword;
-							m_Decryptiondata.LastError = object1.DoTask(m_Decryptiondata.SourceFileUri, sFromTextBox, m_Decryptiondata.PasswordType, m_Decryptiondata.DestinationFolderUri);
+							m_Decryptiondata.LastError = decoder.DoTask(m_Decryptiondata.SourceFileUri, sFromTextBox, m_Decryptiondata.PasswordType, m_Decryptiondata.DestinationFolderUri);
 							log.Info("DecryptingWorker Task ended - result: " + m_Decryptiondata.LastError);
 						}
 					}

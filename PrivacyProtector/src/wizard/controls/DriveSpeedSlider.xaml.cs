@@ -205,27 +205,27 @@ namespace PrivacyProtector.wizard.controls
 			// This uses integer division, so 5 gaps give 2.
 			double halfTicks = ticksCount / 2;
 
-			for (int tikcsCounter = 0; tikcsCounter <= ticksCount; tikcsCounter++)
+			for (int tickIndex = 0; tickIndex <= ticksCount; tickIndex++)
 			{
-				DriveSpeed ds = this.Speeds[tikcsCounter];
+				DriveSpeed ds = this.Speeds[tickIndex];
 				if (ds == null)
 					continue;
 
-				double tickLeft = tikcsCounter * ticksLeftIncrement;
+				double tickLeft = tickIndex * ticksLeftIncrement;
 
 				// The CreateTick() does not actually meausure the height,
 				// because it's not in the visual tree; do it manually:
 				ContentPresenter tick = this.CreateTick(ds.ToString());
 				// These opacities must match the 0.5 and 1.0 values that UpdateSelectedTick
 				// toggles.
-				tick.SetValue(Canvas.OpacityProperty, this.SelectedIndex == tikcsCounter ? 1.0 : 0.5);
+				tick.SetValue(Canvas.OpacityProperty, this.SelectedIndex == tickIndex ? 1.0 : 0.5);
 				tick.SetValue(Canvas.TopProperty, (double)0);
 				tick.Measure(new Size(double.PositiveInfinity, double.PositiveInfinity));
 				tick.Arrange(new Rect(0, 0, tick.DesiredSize.Width, tick.DesiredSize.Height));
 
 				// The first label is left-aligned so it stays inside the canvas instead of being
 				// centred past the left edge.
-				if (tikcsCounter == 0)
+				if (tickIndex == 0)
 				{
 					tick.SetValue(Canvas.LeftProperty, (double)0);
 				}
@@ -236,13 +236,13 @@ namespace PrivacyProtector.wizard.controls
 					// index 1 gives 75 - 20 + 1 = 56.
 					double tickLeftWithLabelOffset = tickLeft - tick.ActualWidth / 2;
 
-					if (tikcsCounter < halfTicks)
+					if (tickIndex < halfTicks)
 					{
-						tickLeftWithLabelOffset += (halfTicks - tikcsCounter);
+						tickLeftWithLabelOffset += (halfTicks - tickIndex);
 					}
-					else if (tikcsCounter > halfTicks)
+					else if (tickIndex > halfTicks)
 					{
-						tickLeftWithLabelOffset -= (tikcsCounter - halfTicks);
+						tickLeftWithLabelOffset -= (tickIndex - halfTicks);
 					}
 
 					tick.SetValue(Canvas.LeftProperty, tickLeftWithLabelOffset);

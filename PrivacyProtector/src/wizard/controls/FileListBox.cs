@@ -475,10 +475,10 @@ namespace PrivacyProtector.wizard.controls
         }
         private void onFileRenamed(object sender, System.IO.RenamedEventArgs e)
         {
-            string mewDirectory = e.FullPath;
+            string newDirectory = e.FullPath;
             string oldDirectory = e.OldFullPath;
             Uri oldUri = Pathes.NativePathToUri(oldDirectory);
-            Uri newUri = Pathes.NativePathToUri(mewDirectory);
+            Uri newUri = Pathes.NativePathToUri(newDirectory);
 
             bool bFound = false;
 

@@ -6,7 +6,7 @@ using System.Windows.Controls.Primitives;
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using System.Threading;
-using grabberStructures = PrivacyProtector.Interop.classes;
+using InteropClasses = PrivacyProtector.Interop.classes;
 
 namespace PrivacyProtector.wizard.classes.ScanTreeview
 {
@@ -66,7 +66,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
             treeView.OnTreeViewItemClicked += m_treeItemClickedEvent;
 
             // Create the root node
-            CleanerScanTreeviewItem root = new CleanerScanTreeviewItem(pStatusControl, nGroupId, sCaption, uniqueGroupName, grabberStructures.PrivacyLevel.pl_unknown, nTrialUsage);
+            CleanerScanTreeviewItem root = new CleanerScanTreeviewItem(pStatusControl, nGroupId, sCaption, uniqueGroupName, InteropClasses.PrivacyLevel.pl_unknown, nTrialUsage);
 
             // Make sure changing will call functions here so that the status control can be initialized accordingly
             pStatusControl.AddWeakRootTreeItemReference(root);
@@ -181,7 +181,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
         /// <param name="nObjectId"></param>
         /// <param name="sCaption"></param>
         /// <param name="privacyLevel"></param>
-        public void AddObject(int nObjectId, string sCaption, grabberStructures.PrivacyLevel privacyLevel, int nTrialUsage)
+        public void AddObject(int nObjectId, string sCaption, InteropClasses.PrivacyLevel privacyLevel, int nTrialUsage)
         {
             CleanerScanTreeviewItem item;
 
@@ -194,7 +194,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
             }
         }
 
-        public void SetCleanerResult(int nUniqueId, grabberStructures.CleanerResult nResult)
+        public void SetCleanerResult(int nUniqueId, InteropClasses.CleanerResult nResult)
         {
             WeakReference pItem;
             CleanerScanTreeviewItem item;
@@ -236,7 +236,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
         /// This is especially useful on program start, if we want to set the actual selection 
         /// </summary>
         /// <param name="levels">A List of privacy levels which will be selected</param>
-        public void SetSelectedItems(List<grabberStructures.PrivacyLevel> levels)
+        public void SetSelectedItems(List<InteropClasses.PrivacyLevel> levels)
         {
             lock (m_groupLock)
             {
