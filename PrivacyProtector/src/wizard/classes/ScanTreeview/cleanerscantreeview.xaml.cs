@@ -36,25 +36,25 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
             // foreach cast throw.
             foreach (CleanerScanTreeviewItem cleanerScanTreeviewItem in items)
             {
-                TreeViewItem container = itemContainerGenerator.ContainerFromItem((object)cleanerScanTreeviewItem) as TreeViewItem;
+                TreeViewItem container = itemContainerGenerator.ContainerFromItem(cleanerScanTreeviewItem) as TreeViewItem;
                 if (container != null)
                 {
-                    if ((UIElement)container == (UIElement)searchItem)
+                    if (container == searchItem)
                         return cleanerScanTreeviewItem;
                     else
                     {
-                        CleanerScanTreeviewItem scanTreeviewItem = FindItem(container.ItemContainerGenerator, (ICollection)container.Items, searchItem);
+                        CleanerScanTreeviewItem scanTreeviewItem = FindItem(container.ItemContainerGenerator, container.Items, searchItem);
                         if (scanTreeviewItem != null)
                             return scanTreeviewItem;
                     }
                 }
             }
-            return (CleanerScanTreeviewItem)null;
+            return null;
         }
 
         public TreeViewItem FindItem(CleanerScanTreeviewItem item)
         {
-            return this.FindItem(this.TreeView.ItemContainerGenerator, (ICollection)this.TreeView.Items, item);
+            return this.FindItem(this.TreeView.ItemContainerGenerator, this.TreeView.Items, item);
         }
 
         /// <summary>
@@ -63,20 +63,20 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
         /// </summary>
         private TreeViewItem FindItem(ItemContainerGenerator itemContainerGenerator, ICollection items, CleanerScanTreeviewItem dataItem)
         {
-            TreeViewItem container1 = itemContainerGenerator.ContainerFromItem((object)dataItem) as TreeViewItem;
+            TreeViewItem container1 = itemContainerGenerator.ContainerFromItem(dataItem) as TreeViewItem;
             if (container1 != null)
                 return container1;
             foreach (CleanerScanTreeviewItem cleanerScanTreeviewItem in items)
             {
-                TreeViewItem container2 = itemContainerGenerator.ContainerFromItem((object)cleanerScanTreeviewItem) as TreeViewItem;
+                TreeViewItem container2 = itemContainerGenerator.ContainerFromItem(cleanerScanTreeviewItem) as TreeViewItem;
                 if (container2 != null)
                 {
-                    TreeViewItem treeViewItem = this.FindItem(container2.ItemContainerGenerator, (ICollection)container2.Items, dataItem);
+                    TreeViewItem treeViewItem = this.FindItem(container2.ItemContainerGenerator, container2.Items, dataItem);
                     if (treeViewItem != null)
                         return treeViewItem;
                 }
             }
-            return (TreeViewItem)null;
+            return null;
         }
 
         private void TreeView_OnTreeViewItemClicked(object sender, MouseButtonEventArgs e)
@@ -95,12 +95,12 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
                 // NewValue is not a data item, so map the originating container back to one.
                 TreeViewItem originalSource = e.OriginalSource as TreeViewItem;
                 if (originalSource != null)
-                    scanTreeviewItem = this.FindItem(this.TreeView.ItemContainerGenerator, (ICollection)this.TreeView.Items, originalSource);
+                    scanTreeviewItem = this.FindItem(this.TreeView.ItemContainerGenerator, this.TreeView.Items, originalSource);
             }
             if (scanTreeviewItem == null || this.OnTreeViewSelectedItemChanged == null)
                 return;
             // The data item is passed as the event source, so subscribers read it from e.Source.
-            this.OnTreeViewSelectedItemChanged((object)this, new RoutedEventArgs(Mouse.MouseUpEvent, (object)scanTreeviewItem));
+            this.OnTreeViewSelectedItemChanged(this, new RoutedEventArgs(Mouse.MouseUpEvent, scanTreeviewItem));
         }
     }
 }
