@@ -671,7 +671,7 @@ namespace PrivacyProtector
 			bool bFirstStart = CheckFirstStart();
 
 			CreateControls();
-			PPApp.Instance.Init_GUI(Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, (int)Codeman.VersionState < 6, Codeman.WindowsRegistryKey, Ash_Lang2.AshLangManager.CurrentLanguage.FullID);
+			PPApp.Instance.Init_GUI(Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, Codeman.VersionState < Codeman.VersionStates.Stable, Codeman.WindowsRegistryKey, Ash_Lang2.AshLangManager.CurrentLanguage.FullID);
 			if (bFirstStart)
 			{
 				UpdateContextMenu();

@@ -48,7 +48,7 @@ namespace PrivacyProtector.wizard.classes
 						ReportProgress(percent);
 						return !m_data.IsAborted && !CancellationPending;
 					});
-				m_data.LastError = bDone ? 0 : -1;
+				m_data.LastError = bDone ? 0 : (int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_USER_ABORTED;
 			}
 			catch (Exception ex)
 			{

@@ -82,7 +82,7 @@ namespace PrivacyProtector.wizard.classes
                 {
                     log.Error("DecryptingWorker error: " + m_Decryptiondata.LastError);
                     message = Lang._("PrivacyProtector.wizard.Decrypting.FinishedError", "Decryption was terminated with an error.");
-                    if (m_Decryptiondata.LastError == -1)
+                    if (m_Decryptiondata.LastError == (int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_USER_ABORTED)
                     {
                         message = Lang._("PrivacyProtector.wizard.AbortedByUser", "Process aborted by user.");
                     }

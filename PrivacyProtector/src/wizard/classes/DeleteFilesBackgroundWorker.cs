@@ -46,7 +46,7 @@ namespace PrivacyProtector.wizard.classes
 			{
 				if (CancellationPending || m_data.IsAborted)
 				{
-					m_data.LastError = -1;
+					m_data.LastError = (int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_USER_ABORTED;
 					break;
 				}
 				// files first, then the folders from the deepest one up
@@ -66,7 +66,7 @@ namespace PrivacyProtector.wizard.classes
 			}
 
 			string message = Lang._("PrivacyProtector.wizard.Delete.FinishedSuccess", "The files were deleted.");
-			if (m_data.LastError == -1)
+			if (m_data.LastError == (int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_USER_ABORTED)
 				message = Lang._("PrivacyProtector.wizard.AbortedByUser", "Process aborted by user.");
 			else if (m_data.LastError < 0)
 				message = Lang._("PrivacyProtector.wizard.Delete.FinishedError", "Deleting finished with an error.");

@@ -107,7 +107,7 @@ namespace PrivacyProtector.wizard.pages
 			MainWindow.Instance.EnableMainMenu();
 			if (m_data.LastError == 0)
 				StatusText.Text = m_data.FinishedSuccessMessage;
-			else if (m_data.LastError == -1)
+			else if (m_data.LastError == (int)LIB_PRIVACYPROTECTORMESSAGES.LIB_PP_E_USER_ABORTED)
 				StatusText.Text = Lang._("PrivacyProtector.wizard.AbortedByUser", "Process aborted by user.");
 			else
 				StatusText.Text = Lang._("PrivacyProtector.wizard.Burn.FinishedError", "The disc could not be burned.");
