@@ -758,9 +758,7 @@ namespace PrivacyProtector
 
 		public object loadResource(string sResourceName)
 		{
-			object ResourceObject = null;
-			ResourceObject = TryFindResource(sResourceName);
-			return ResourceObject;
+			return TryFindResource(sResourceName);
 		}
 
 		public void StoreString(String sName, String sValue)
