@@ -41,8 +41,7 @@ namespace PrivacyProtector.wizard.classes {
                 "Encrypt data");
             data.PageSubTitle = Lang._("PrivacyProtector.Encryption.FileSelectorPage.SubTitle",
                 "Encrypt important data");
-            var resourceKey = "Wizard.TitlebarIcon.Encrypt";
-            data.TitlePageIcon = (ImageSource)Application.Current.Resources[resourceKey];
+            data.TitlePageIcon = (ImageSource)Application.Current.Resources["Wizard.TitlebarIcon.Encrypt"];
 
             data.FileSelectionPageDescription = Lang._("PrivacyProtector.Encryption.FileSelectorPage.Description",
                 "Please select files or folders...");
@@ -131,8 +130,7 @@ namespace PrivacyProtector.wizard.classes {
                 "Encrypt data to disc");
             data.PageSubTitle = Lang._("PrivacyProtector.Encryption.FileSelectorPage.ToDisc.SubTitle",
                 "Encrypt important data and store them on disc");
-            var resourceKey = "Wizard.TitlebarIcon.Burn";
-            data.TitlePageIcon = (ImageSource)Application.Current.Resources[resourceKey];
+            data.TitlePageIcon = (ImageSource)Application.Current.Resources["Wizard.TitlebarIcon.Burn"];
             data.FileSelectionPageDescription = Lang._("PrivacyProtector.Encryption.FileSelectorPage.Description",
                 "Please select files or folders...");
             data.DestinationPageDescription = Lang._("PrivacyProtector.Encryption.DestinationPage.Description",
@@ -289,8 +287,7 @@ namespace PrivacyProtector.wizard.classes {
                 "Encrypt files and send them via mail");
             data.PageSubTitle = Lang._("PrivacyProtector.Encryption.FileSelectorPage.ViaMail.SubTitle",
                 "Encrypt important files and send them via mail");
-            var resourceKey = "Wizard.TitlebarIcon.Mail";
-            data.TitlePageIcon = (ImageSource)Application.Current.Resources[resourceKey];
+            data.TitlePageIcon = (ImageSource)Application.Current.Resources["Wizard.TitlebarIcon.Mail"];
             data.FileSelectionPageDescription = Lang._("PrivacyProtector.Encryption.FileSelectorPage.Description",
                 "Please select files or folders...");
             data.DestinationPageDescription = Lang._("PrivacyProtector.Encryption.DestinationPage.Description",
@@ -362,8 +359,7 @@ namespace PrivacyProtector.wizard.classes {
                 "Decryption finished.");
             data.FinishedSuccessMessage = Lang._("PrivacyProtector.Decryption.Finish.Message",
                 "The decryption process was successfully finished.");
-            var resourceKey = "Wizard.TitlebarIcon.Decrypt";
-            data.TitlePageIcon = (ImageSource)Application.Current.Resources[resourceKey];
+            data.TitlePageIcon = (ImageSource)Application.Current.Resources["Wizard.TitlebarIcon.Decrypt"];
             data.FileSelectionPageDescription = Lang._("PrivacyProtector.Decryption.FileSelectionPage.Description",
                 "Please choose files for the decryption...");
             data.PasswordPageDescription = Lang._("PrivacyProtector.Decryption.PasswordAndOptionsPage.Description",
@@ -443,8 +439,7 @@ namespace PrivacyProtector.wizard.classes {
                 "Deleting of data completed.");
             data.FinishedSuccessMessage = Lang._("PrivacyProtector.Delete.Finish.Message", 
                 "The deletion process was successfully finished.");
-            var resourceKey = "Wizard.TitlebarIcon.Deletefiles";
-            data.TitlePageIcon = (ImageSource)Application.Current.Resources[resourceKey];
+            data.TitlePageIcon = (ImageSource)Application.Current.Resources["Wizard.TitlebarIcon.Deletefiles"];
 
             // page numbers
             data.TotalPageNumbers            = 2;
