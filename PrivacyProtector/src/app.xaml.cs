@@ -241,7 +241,7 @@ namespace PrivacyProtector
                 return;
             }
 
-            initPODllMainApp();
+            initPPAppStartup();
             setCurrentLanguage();
 
 
@@ -268,7 +268,7 @@ namespace PrivacyProtector
             }
         }
 
-        private void initPODllMainApp()
+        private void initPPAppStartup()
         {
             log.Info("PPApp startup");
             int nRes = PPApp.Instance.Init_Startup();
