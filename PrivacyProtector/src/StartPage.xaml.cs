@@ -138,9 +138,9 @@ namespace PrivacyProtector
                 {
                     // handle encypt dlp box
                     if (features.bEnableEncrypt == 0)
-                        HandleCleanStatisticsItem(statistic1);
+                        HandleCleanStatisticsItem(encryptStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic1, type, true);                    
+                        HandleUpdateStatisticsItem(encryptStatistic, type, true);                    
  
                 }
 
@@ -149,9 +149,9 @@ namespace PrivacyProtector
                 {
                     // handle encypt&mail dlp box
                     if (features.bEnableEncryptAndMail == 0)
-                        HandleCleanStatisticsItem(statistic2);
+                        HandleCleanStatisticsItem(mailStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic2, type, true);
+                        HandleUpdateStatisticsItem(mailStatistic, type, true);
                 }
 
                 // statistics type:
@@ -159,9 +159,9 @@ namespace PrivacyProtector
                 {
                     // handle decrypt dlp box
                     if (features.bEnableDecrpt == 0)
-                        HandleCleanStatisticsItem(statistic3);
+                        HandleCleanStatisticsItem(decryptStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic3, type, false);
+                        HandleUpdateStatisticsItem(decryptStatistic, type, false);
 
                 }
 
@@ -170,9 +170,9 @@ namespace PrivacyProtector
                 {
                     // handle encrypt&burn dlp box
                     if (features.bEnableEncryptAndBurn == 0)
-                        HandleCleanStatisticsItem(statistic4);
+                        HandleCleanStatisticsItem(burnStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic4, type, false);
+                        HandleUpdateStatisticsItem(burnStatistic, type, false);
                 }
 
                 // statistics type:
@@ -180,9 +180,9 @@ namespace PrivacyProtector
                 {
                     // handle secure delete dlp box
                     if (features.bEnableSecureDelete == 0)
-                        HandleCleanStatisticsItem(statistic5);
+                        HandleCleanStatisticsItem(deleteStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic5, type, true);
+                        HandleUpdateStatisticsItem(deleteStatistic, type, true);
 
                 }
 
@@ -191,9 +191,9 @@ namespace PrivacyProtector
                 {
                     // handle clean system dlp box
                     if (features.bEnableCleanSystem == 0)
-                        HandleCleanStatisticsItem(statistic6);
+                        HandleCleanStatisticsItem(scanStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic6, type, false);
+                        HandleUpdateStatisticsItem(scanStatistic, type, false);
                 }
             }
 
