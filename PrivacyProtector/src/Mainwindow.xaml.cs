@@ -329,7 +329,7 @@ namespace PrivacyProtector
 		{
 			foreach (System.Windows.Forms.Screen screen in System.Windows.Forms.Screen.AllScreens)
 			{
-				System.Drawing.Rectangle bounds = screen.Bounds; ;
+				System.Drawing.Rectangle bounds = screen.Bounds;
 
 				if (bounds.Contains(nX, nY))
 				{

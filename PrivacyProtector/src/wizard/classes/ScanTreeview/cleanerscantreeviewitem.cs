@@ -430,15 +430,15 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
                         {
                             // For example, a selected root whose children count 3 (selected) and 5
                             // (not selected) shows "(3 / 8)".
-                            var retVal = Lang.@_("PrivacyProtector.CleanerTreeItem.GroupViolationsCounter", "(%PARTIAL% / %TOTAL%)");
+                            var retVal = Lang._("PrivacyProtector.CleanerTreeItem.GroupViolationsCounter", "(%PARTIAL% / %TOTAL%)");
                             retVal = retVal.Replace("%TOTAL%", this.ElementCounter.ToString());
                             retVal = retVal.Replace("%PARTIAL%", this.PartialCount.ToString());
                             return retVal;
                         }
-                        return Lang.@_("PrivacyProtector.CleanerTreeItem.NoViolations", "No privacy issues found");
+                        return Lang._("PrivacyProtector.CleanerTreeItem.NoViolations", "No privacy issues found");
                     }
 
-                    var retVal2 = Lang.@_("PrivacyProtector.CleanerTreeItem.ObjectViolationsCounter", "(%TOTAL%)");
+                    var retVal2 = Lang._("PrivacyProtector.CleanerTreeItem.ObjectViolationsCounter", "(%TOTAL%)");
                     retVal2 = retVal2.Replace("%TOTAL%", this.ElementCounter.ToString());
                     // The default child text has no %PARTIAL%; this applies only if a translation
                     // includes it.
