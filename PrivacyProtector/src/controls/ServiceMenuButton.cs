@@ -64,7 +64,7 @@ namespace PrivacyProtector.controls
 		public static readonly DependencyProperty NewsCountVisibilityProperty = DependencyProperty.Register("NewsCountVisibility", typeof(Visibility), typeof(ServiceMenuButton), new PropertyMetadata(Visibility.Visible));
 
 		/// <summary>
-		/// Gets or sets value that determines whether the subtext of a vifon.
+		/// Gets or sets the visibility of the subtext.
 		/// </summary>
 		[System.ComponentModel.Category("Appearance")]
 		[System.ComponentModel.Description("Gets or sets the visibility of subtext.")]
