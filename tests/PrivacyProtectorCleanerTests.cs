@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 7, scan and clean the system: 002's scan and clean workers with their CleanSystemData,
+    /// Scan and clean the system: PrivacyProtector's scan and clean workers with their CleanSystemData,
     /// started and answered as SystemCleanerPage does, over the native stand-in's cleaner, which
     /// reports the files of the folder in PRIVPROT_CLEANER_FOLDER.
     /// </summary>

@@ -12,7 +12,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Job 6 and the trial size limit: the security key file and the modules' statistics that the
+    /// The security key and the trial size limit: the key file and the modules' statistics that the
     /// limit reads, over the native stand-in's settings and key file.
     /// </summary>
     [Collection("privprot_shared")]

@@ -16,7 +16,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The native stand-in and 003's callback slots are one per process, and the workers log through
+    /// The native stand-in and PrivacyProtector.Interop's callback slots are one per process, and the workers log through
     /// the one LogfileManager that the Common tests move and delete: these tests run alone.
     /// </summary>
     [CollectionDefinition("privprot_shared", DisableParallelization = true)]
@@ -45,7 +45,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// Jobs 1 to 5 (encrypt, burn, mail, decrypt, secure delete): 002's wizard data and workers,
+    /// Encrypt, burn, mail, decrypt and secure delete: PrivacyProtector's wizard data and workers,
     /// filled and answered as the wizard pages do, over the native stand-in's encoder, decoder and
     /// delete, the disc-recorder stand-in and a mail program that keeps what it gets.
     /// </summary>
@@ -268,7 +268,7 @@ namespace Tests
             Assert.Equal(0, data.LastError);
             Assert.Equal(new string[0], Directory.GetFileSystemEntries(Path.Combine(dir, "in")));
 
-            // job 9: the start page's statistics, and their reset on the settings page
+            // the start page's statistics, and their reset on the settings page
             StatisticsManager statistics = new StatisticsManager();
             Assert.Equal(2, statistics.GetFileCountValue(StatisticsManager.StatisticType.st_delete_files));
             Assert.Equal(11, statistics.GetDataSizeValue(StatisticsManager.StatisticType.st_delete_files));
