@@ -35,7 +35,7 @@ namespace PrivacyProtector.wizard
         /// Holds the delegates added through ProgressChange. It stays null until someone
         /// subscribes, so every call site checks it first.
         /// </summary>
-        Constants.OnProgressHandler db;
+        Constants.OnProgressHandler m_progressHandlers;
 
         public DestinationPage(PrivacyProtector.wizard.classes.EncryptionData data)
         {
@@ -252,12 +252,12 @@ namespace PrivacyProtector.wizard
             m_FileCollectorWorker.ShowMessageBoxHandler += m_FileCollectorWorker_ShowMessageBox;
             m_FileCollectorWorker.WorkerFinishedHandler += m_FileCollectorWorker_WorkerFinished;
 
-            if (db != null)
+            if (m_progressHandlers != null)
             {
                 // Subscribers are notified only while the wizard is still reachable through
                 // ParentWizard.
                 if (ParentWizard != null)
-                    db(ParentWizard.Target as IWizard, this, Constants.ProgressState.None);
+                    m_progressHandlers(ParentWizard.Target as IWizard, this, Constants.ProgressState.None);
             }
         }
 
@@ -318,15 +318,15 @@ namespace PrivacyProtector.wizard
             // access to winforms controls only from main Thread (WinForms)
             this.Dispatcher.Invoke((Action)(() =>
             {
-                if (db != null)
+                if (m_progressHandlers != null)
                 {
                     // data collection in progress
                     if (!bStatusChanged)
                     {
                         bStatusChanged = true;
 
-                        if (db != null)
-                            db(ParentWizard.Target as IWizard, this, Constants.ProgressState.InProgress);
+                        if (m_progressHandlers != null)
+                            m_progressHandlers(ParentWizard.Target as IWizard, this, Constants.ProgressState.InProgress);
                     }
                 }
 
@@ -405,10 +405,10 @@ namespace PrivacyProtector.wizard
             // The progress control shows failure for an empty, aborted or over-limit result.
             ShowProgress(false, !bResult);
 
-            if (db != null)
+            if (m_progressHandlers != null)
             {
                 if (ParentWizard != null)
-                    db(ParentWizard.Target as IWizard, this, Constants.ProgressState.Finished);
+                    m_progressHandlers(ParentWizard.Target as IWizard, this, Constants.ProgressState.Finished);
             }
         }
 
@@ -422,11 +422,11 @@ namespace PrivacyProtector.wizard
         {
             add
             {
-                db += value;
+                m_progressHandlers += value;
             }
             remove
             {
-                db -= value;
+                m_progressHandlers -= value;
             }
         }
 
