@@ -329,7 +329,7 @@ namespace PrivacyProtector
 		{
 			foreach (System.Windows.Forms.Screen screen in System.Windows.Forms.Screen.AllScreens)
 			{
-				System.Drawing.Rectangle bounds = screen.Bounds; ;
+				System.Drawing.Rectangle bounds = screen.Bounds;
 
 				if (bounds.Contains(nX, nY))
 				{
@@ -492,19 +492,19 @@ namespace PrivacyProtector
 			}
 
 			log.Info("Showing messagebox: " + sCaption + " / " + sText);
-			Object xx = null;
+			Object checkBoxContent = null;
 			// The remember checkbox is offered only when nAdditionalParams is 1. Otherwise
 			// CheckBoxContent stays null.
 			if (nAdditionalParams == 1)
 			{
-				xx = Ash_Lang2.Interop.Lang._("PrivacyProtector.MainWindow.RememberDecision", "Remember decision");
+				checkBoxContent = Ash_Lang2.Interop.Lang._("PrivacyProtector.MainWindow.RememberDecision", "Remember decision");
 			}
 			PrivacyProtectorMessageBox msg = new PrivacyProtectorMessageBox()
 			{
 				OpenFolderUri = Folder,
 				Icon = myMessageBoxIcon,
 				Buttons = buttonsList,
-				CheckBoxContent = xx,
+				CheckBoxContent = checkBoxContent,
 				Caption = sCaption,
 				Message = sText
 			};
@@ -671,7 +671,7 @@ namespace PrivacyProtector
 			bool bFirstStart = CheckFirstStart();
 
 			CreateControls();
-			PPApp.Instance.Init_GUI(Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, (int)Codeman.VersionState < 6, Codeman.WindowsRegistryKey, Ash_Lang2.AshLangManager.CurrentLanguage.FullID);
+			PPApp.Instance.Init_GUI(Codeman.ApplicationName, Codeman.ProductNumber, Codeman.UpdateVersionShort, Codeman.VersionState < Codeman.VersionStates.Stable, Codeman.WindowsRegistryKey, Ash_Lang2.AshLangManager.CurrentLanguage.FullID);
 			if (bFirstStart)
 			{
 				UpdateContextMenu();
@@ -758,9 +758,7 @@ namespace PrivacyProtector
 
 		public object loadResource(string sResourceName)
 		{
-			object ResourceObject = null;
-			ResourceObject = TryFindResource(sResourceName);
-			return ResourceObject;
+			return TryFindResource(sResourceName);
 		}
 
 		public void StoreString(String sName, String sValue)
@@ -912,9 +910,9 @@ namespace PrivacyProtector
 			// background process and blocks closing.
 			if (!this.LogoImageTopLeft.IsEnabled)
 			{
-				string sMessageRandom2 = Ash_Lang2.Interop.Lang._("PrivacyProtector.Processrunning.Text", "You can not quit the application as long as a background process is running.");
+				string sMessage = Ash_Lang2.Interop.Lang._("PrivacyProtector.Processrunning.Text", "You can not quit the application as long as a background process is running.");
 				string sCaption = Ash_Lang2.Interop.Lang._("PrivacyProtector.Processrunning.Caption", "A background process is running");
-				ShowMessage(sMessageRandom2, sCaption, System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk, 0);
+				ShowMessage(sMessage, sCaption, System.Windows.MessageBoxButton.OK, MessageBoxImage.Asterisk, 0);
 				log.Info("Closing aborted by running background process.");
 				eArgs.Cancel = true;
 				return;

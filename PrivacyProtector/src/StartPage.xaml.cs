@@ -86,14 +86,14 @@ namespace PrivacyProtector
         private void HandleUpdateStatisticsItem(wizard.controls.StatisticsItem item, wizard.classes.StatisticsManager.StatisticType type, bool bUseDataSize)
         {
             // get statistics manager instance
-            StatisticsManager statinst = MainWindow.Instance.GetStatisticsManager();
+            StatisticsManager statisticsManager = MainWindow.Instance.GetStatisticsManager();
 
             // get value and description from the statistics manager
-            Int64 dataSize = statinst.GetDataSizeValue(type);
+            Int64 dataSize = statisticsManager.GetDataSizeValue(type);
             // Both values are read even though only the one picked by bUseDataSize is shown.
-            Int64 count = statinst.GetFileCountValue(type);
+            Int64 count = statisticsManager.GetFileCountValue(type);
             // The description is set before the branch, so it shows even when the value is "0".
-            item.StatisticsDescription = statinst.GetStatisticTypeDescription(type);
+            item.StatisticsDescription = statisticsManager.GetStatisticTypeDescription(type);
 
             // either display the datasize or the filecount
             if ( bUseDataSize )
@@ -138,9 +138,9 @@ namespace PrivacyProtector
                 {
                     // handle encypt dlp box
                     if (features.bEnableEncrypt == 0)
-                        HandleCleanStatisticsItem(statistic1);
+                        HandleCleanStatisticsItem(encryptStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic1, type, true);                    
+                        HandleUpdateStatisticsItem(encryptStatistic, type, true);                    
  
                 }
 
@@ -149,9 +149,9 @@ namespace PrivacyProtector
                 {
                     // handle encypt&mail dlp box
                     if (features.bEnableEncryptAndMail == 0)
-                        HandleCleanStatisticsItem(statistic2);
+                        HandleCleanStatisticsItem(mailStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic2, type, true);
+                        HandleUpdateStatisticsItem(mailStatistic, type, true);
                 }
 
                 // statistics type:
@@ -159,9 +159,9 @@ namespace PrivacyProtector
                 {
                     // handle decrypt dlp box
                     if (features.bEnableDecrpt == 0)
-                        HandleCleanStatisticsItem(statistic3);
+                        HandleCleanStatisticsItem(decryptStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic3, type, false);
+                        HandleUpdateStatisticsItem(decryptStatistic, type, false);
 
                 }
 
@@ -170,9 +170,9 @@ namespace PrivacyProtector
                 {
                     // handle encrypt&burn dlp box
                     if (features.bEnableEncryptAndBurn == 0)
-                        HandleCleanStatisticsItem(statistic4);
+                        HandleCleanStatisticsItem(burnStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic4, type, false);
+                        HandleUpdateStatisticsItem(burnStatistic, type, false);
                 }
 
                 // statistics type:
@@ -180,9 +180,9 @@ namespace PrivacyProtector
                 {
                     // handle secure delete dlp box
                     if (features.bEnableSecureDelete == 0)
-                        HandleCleanStatisticsItem(statistic5);
+                        HandleCleanStatisticsItem(deleteStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic5, type, true);
+                        HandleUpdateStatisticsItem(deleteStatistic, type, true);
 
                 }
 
@@ -191,9 +191,9 @@ namespace PrivacyProtector
                 {
                     // handle clean system dlp box
                     if (features.bEnableCleanSystem == 0)
-                        HandleCleanStatisticsItem(statistic6);
+                        HandleCleanStatisticsItem(scanStatistic);
                     else
-                        HandleUpdateStatisticsItem(statistic6, type, false);
+                        HandleUpdateStatisticsItem(scanStatistic, type, false);
                 }
             }
 
