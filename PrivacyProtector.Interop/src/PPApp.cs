@@ -303,7 +303,7 @@ namespace PrivacyProtector.Interop.classes
             return nRet;
         }
 
-        public int HandleDeleteFolder1(Peru.Uri uri, bool bDeleteNonemptyFolder, bool bRenameFirst, bool bCanDeferToReboot, IDeleteProgressHandler pProgressHandler)
+        public int HandleDeleteFolder(Peru.Uri uri, bool bDeleteNonemptyFolder, bool bRenameFirst, bool bCanDeferToReboot, IDeleteProgressHandler pProgressHandler)
         {
             // This shares the handler slot with HandleDeleteFile, so the two must not overlap.
             m_pDeleteProgressHandler = pProgressHandler;

@@ -79,7 +79,7 @@ namespace PrivacyProtector.wizard.classes
 		public void DeleteOutputItem(Uri uri, bool bFile, IDeleteProgressHandler handler)
 		{
 			int result = bFile ? PPApp.Instance.HandleDeleteFile(uri, WipeFilesChecked, RebootChecked, handler)
-				: PPApp.Instance.HandleDeleteFolder1(uri, false, true, RebootChecked, handler);
+				: PPApp.Instance.HandleDeleteFolder(uri, false, true, RebootChecked, handler);
 			if (result < 0 && result != -2)
 				AddDeleteProblemFileUri(uri, RebootChecked);
 		}

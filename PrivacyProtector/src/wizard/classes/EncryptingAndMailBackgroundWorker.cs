@@ -178,7 +178,7 @@ namespace PrivacyProtector.wizard.classes
                         List<Peru.Uri> foldersok = m_Encryptiondata.GetOutputFolderListOk();
                         for (int i = foldersok.Count - 1; i >= 0; i--)
                         {
-                            int result = PPApp.Instance.HandleDeleteFolder1(foldersok[i], false, true, reboot, this);
+                            int result = PPApp.Instance.HandleDeleteFolder(foldersok[i], false, true, reboot, this);
                             if (result < 0 && result != -2)
                             {
                                 m_Encryptiondata.AddDeleteProblemFileUri(foldersok[i], reboot);

@@ -159,7 +159,7 @@ namespace PrivacyProtector.wizard.classes
                         log.Info("EncryptWorker encoder delete folders: " + foldersok.Count);
                         for (int i = foldersok.Count - 1; i >= 0; i--)
                         {
-                            int result = PPApp.Instance.HandleDeleteFolder1(foldersok[i], false, true, reboot, this);
+                            int result = PPApp.Instance.HandleDeleteFolder(foldersok[i], false, true, reboot, this);
                             if (result < 0 && result != -2)
                             {
                                 m_Encryptiondata.AddDeleteProblemFileUri(foldersok[i], reboot);
