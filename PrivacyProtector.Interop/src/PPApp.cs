@@ -25,7 +25,7 @@ namespace PrivacyProtector.Interop.classes
             public byte bEnableEncrypt;
             public byte bEnableEncryptAndBurn;
             public byte bEnableEncryptAndMail;
-            public byte bEnableDecrpt;
+            public byte bEnableDecrypt;
             public byte bEnableSecureDelete;
             public byte bEnableSecurityKey;
             public byte bEnableCleanSystem;

@@ -158,7 +158,7 @@ namespace PrivacyProtector
                 if (type.Equals(wizard.classes.StatisticsManager.StatisticType.st_decrypt_files))
                 {
                     // handle decrypt dlp box
-                    if (features.bEnableDecrpt == 0)
+                    if (features.bEnableDecrypt == 0)
                         HandleCleanStatisticsItem(statistic3);
                     else
                         HandleUpdateStatisticsItem(statistic3, type, false);

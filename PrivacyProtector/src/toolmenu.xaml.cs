@@ -29,7 +29,7 @@ namespace PrivacyProtector
                 toolmenu_Encrypt.Visibility = features.bEnableEncrypt != 0 ? Visibility.Visible : Visibility.Collapsed;
                 toolmenu_EncryptToDisc.Visibility = features.bEnableEncryptAndBurn != 0 ? Visibility.Visible : Visibility.Collapsed;
                 toolmenu_EncryptToMail.Visibility = features.bEnableEncryptAndMail != 0 ? Visibility.Visible : Visibility.Collapsed;
-                toolMenu_Decrypt.Visibility = features.bEnableDecrpt != 0 ? Visibility.Visible : Visibility.Collapsed;
+                toolMenu_Decrypt.Visibility = features.bEnableDecrypt != 0 ? Visibility.Visible : Visibility.Collapsed;
                 toolMenu_DeleteFile.Visibility = features.bEnableSecureDelete != 0 ? Visibility.Visible : Visibility.Collapsed;
                 toolMenu_CreatePWDisc.Visibility = features.bEnableSecurityKey != 0 ? Visibility.Visible : Visibility.Collapsed;
                 toolMenu_CleanSystem.Visibility = features.bEnableCleanSystem != 0 ? Visibility.Visible : Visibility.Collapsed;

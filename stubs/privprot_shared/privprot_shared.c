@@ -401,7 +401,7 @@ EXPORT(int32_t) PPROT_isTaskRegistered(void) { return (int32_t)load_number(TASK_
 #pragma pack(push, 1)
 typedef struct {
     int32_t nStructSize;
-    uint8_t bEnableEncrypt, bEnableEncryptAndBurn, bEnableEncryptAndMail, bEnableDecrpt,
+    uint8_t bEnableEncrypt, bEnableEncryptAndBurn, bEnableEncryptAndMail, bEnableDecrypt,
             bEnableSecureDelete, bEnableSecurityKey, bEnableCleanSystem;
 } FeaturesStruct;
 #pragma pack(pop)

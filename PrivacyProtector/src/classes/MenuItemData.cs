@@ -46,7 +46,7 @@ namespace PrivacyProtector.classes
             m_States[MainCommands.menu_encrypt].IsEnabled = features.bEnableEncrypt != 0;
             m_States[MainCommands.menu_encrypttodisc].IsEnabled = features.bEnableEncryptAndBurn != 0;
             m_States[MainCommands.menu_encryptmail].IsEnabled = features.bEnableEncryptAndMail != 0;
-            m_States[MainCommands.menu_decrypt].IsEnabled = features.bEnableDecrpt != 0;
+            m_States[MainCommands.menu_decrypt].IsEnabled = features.bEnableDecrypt != 0;
             m_States[MainCommands.menu_deletefile].IsEnabled = features.bEnableSecureDelete != 0;
             m_States[MainCommands.menu_createpwdisc].IsEnabled = features.bEnableSecurityKey != 0;
             m_States[MainCommands.menu_cleansystem].IsEnabled = features.bEnableCleanSystem != 0;
