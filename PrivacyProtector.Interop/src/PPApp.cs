@@ -262,7 +262,7 @@ namespace PrivacyProtector.Interop.classes
         /// The calling convention must match the one native code uses to invoke the callback.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
-        delegate int DeleteProgressHandlerCallbackFunc(int nDelteStateType, IntPtr sFileName, double fValue);
+        delegate int DeleteProgressHandlerCallbackFunc(int nDeleteState, IntPtr sFileName, double fValue);
         /// <summary>
         /// Held in a static field so the delegate, and the function pointer marshalled from it,
         /// stay alive for every native call that receives it.
@@ -427,7 +427,7 @@ namespace PrivacyProtector.Interop.classes
         static extern int PPROT_Init_GUI([MarshalAs(UnmanagedType.LPWStr)] string sApplicationName, [MarshalAs(UnmanagedType.LPWStr)] string sProductNumber, [MarshalAs(UnmanagedType.LPWStr)] string sUpdateVersionShort, int nIsBeta, [MarshalAs(UnmanagedType.LPWStr)] string sWindowsRegistryKey, [MarshalAs(UnmanagedType.LPWStr)] string sCurrentLanguageId);
 
         [DllImport(Constants.DllName, ExactSpelling = true)]
-        static extern int PPROT_ChangeLanguage([MarshalAs(UnmanagedType.LPWStr)] string sApplicationName);
+        static extern int PPROT_ChangeLanguage([MarshalAs(UnmanagedType.LPWStr)] string sCurrentLanguageId);
 
         [DllImport(Constants.DllName, ExactSpelling = true)]
         static extern int PPROT_Init_Startup();
