@@ -56,7 +56,7 @@ namespace PrivacyProtector.Interop.classes
         [MarshalAs(UnmanagedType.FunctionPtr)]DeleteStringHandlerCallbackFunc DeleteStringHandlerCallbackPtr,
         [MarshalAs(UnmanagedType.FunctionPtr)]HandleStatusMessageHandlerCallbackFunc HandleStatusMessageHandlerCallbackPtr,
         [MarshalAs(UnmanagedType.FunctionPtr)]HandleGetCancelHandlerCallbackFunc HandleGetCancelHandlerCallbackPtr,
-        [MarshalAs(UnmanagedType.FunctionPtr)]AdminTaskCallbackFunc deleteFileOnRebootCallbackPtr);
+        [MarshalAs(UnmanagedType.FunctionPtr)]AdminTaskCallbackFunc adminTaskCallbackPtr);
        
         [DllImport("privprot_shared.dll", ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
@@ -231,7 +231,7 @@ namespace PrivacyProtector.Interop.classes
         private delegate Int32 HandleGetCancelHandlerCallbackFunc();
 
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
-        private delegate void AdminTaskCallbackFunc(IntPtr sFileName);
+        private delegate void AdminTaskCallbackFunc(IntPtr pTask);
 
         #endregion /////////////////
         #region privprot_statics

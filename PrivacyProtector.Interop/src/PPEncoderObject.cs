@@ -40,7 +40,7 @@ namespace PrivacyProtector.Interop.classes
         [return: MarshalAs(UnmanagedType.I4)]
         private delegate Int32 HandleGetCancelHandlerCallbackFunc();
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
-        private delegate void AdminTaskCallbackFunc(IntPtr sFileName);
+        private delegate void AdminTaskCallbackFunc(IntPtr pTask);
         #endregion /////////////
         
 
