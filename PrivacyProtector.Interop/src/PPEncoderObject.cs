@@ -232,15 +232,15 @@ namespace PrivacyProtector.Interop.classes
             {
                 sTemp = getStringFromIntPtr(sText1);
             }
-            String sText1parts = "";
+            String sText2String = "";
             if (sText2 != System.IntPtr.Zero)
             {
-                sText1parts = getStringFromIntPtr(sText2);
+                sText2String = getStringFromIntPtr(sText2);
             }
 
             if (m_pShowMessageHandler != null)
             {
-                return m_pShowMessageHandler.showMessage(nButtonType, sTemp, sText1parts, nAdditionalParams);
+                return m_pShowMessageHandler.showMessage(nButtonType, sTemp, sText2String, nAdditionalParams);
             }
             return -1;
         }
