@@ -121,7 +121,7 @@ namespace PrivacyProtector.Interop.classes
 
         public Int32 LoadInt(string sName, Int32 nDefault)
         {
-            return (Int32)PPROT_LoadInt(sName, nDefault);
+            return PPROT_LoadInt(sName, nDefault);
         }
 
         public void StoreInt64(string sName, Int64 nValue)

@@ -71,7 +71,7 @@ namespace PrivacyProtector.Interop.classes
         public int DoTask(Peru.Uri srcFile, string sPassword, PPEncoderObject.PassType passwordType, Peru.Uri destinationUri)
         {
             string dst = destinationUri.ToString();
-            return (int)PPROT_DE_DoTask(
+            return PPROT_DE_DoTask(
                 instance,
                 srcFile.ToString(),
                 sPassword,
