@@ -108,8 +108,7 @@ namespace PrivacyProtector.Interop.classes
         {
             if (m_pCleanCallbackMessageHandler != null)
             {
-                CleanerMessageType t = (CleanerMessageType)nCallbackType;
-                switch (t)
+                switch ((CleanerMessageType)nCallbackType)
                 {
                     // cmt_ObjectCleanEnabled asks whether an object should be cleaned: 1 means clean it, 0
                     // means skip it.

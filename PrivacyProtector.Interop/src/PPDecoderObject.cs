@@ -24,7 +24,7 @@ namespace PrivacyProtector.Interop.classes
 
             // Handlers go into static fields before the native side is handed the callbacks, so a
             // callback that fires during registration already finds them set.
-            int nResult = PPROT_DE_InitCallbacks(
+            return PPROT_DE_InitCallbacks(
                     instance,
                     m_PPROT_ShowMessageHandlerCallbackFunc,
                     m_PPROT_WrongPasswordHandlerCallbackFunc,
@@ -33,7 +33,6 @@ namespace PrivacyProtector.Interop.classes
                     m_PPROT_HandleGetCancelMessageHandlerCallbackFunc,
                     m_PPROT_AdminTaskCallbackFunc
                 );
-            return nResult;
         }
         public Int32 DeInit()   {
             // The native side breaks the callbacks before the handlers are cleared; a callback
@@ -70,13 +69,12 @@ namespace PrivacyProtector.Interop.classes
         /// </summary>
         public int DoTask(Peru.Uri srcFile, string sPassword, PPEncoderObject.PassType passwordType, Peru.Uri destinationUri)
         {
-            string dst = destinationUri.ToString();
             return PPROT_DE_DoTask(
                 instance,
                 srcFile.ToString(),
                 sPassword,
                 (int)passwordType,
-                dst);
+                destinationUri.ToString());
         }
         [DllImport("privprot_shared.dll", ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
@@ -172,13 +170,11 @@ namespace PrivacyProtector.Interop.classes
             if (m_pWrongPasswordHandler != null)
             {
                 String sTemp2 = m_pWrongPasswordHandler.handleWrongPassword(ref nResult, ref nPasswordType, sTemp);
-                IntPtr pTemp2 =  Marshal.StringToCoTaskMemUni(sTemp2);
-                return pTemp2;
+                return Marshal.StringToCoTaskMemUni(sTemp2);
             }
             // With no handler, a null pointer is returned and nResult and nPasswordType stay as
             // the native side passed them.
-            IntPtr result = IntPtr.Zero;
-            return result;
+            return IntPtr.Zero;
         }
         /// <summary>
         /// This releases strings allocated here with StringToCoTaskMemUni; a null pointer is

@@ -58,14 +58,13 @@ namespace PrivacyProtector.Interop.classes
             _pAdminTaskCallbackMessageHandler = pAdminTaskCallbackMessageHandler;
             // The encoder registers no wrong-password callback; only the decoder asks the app for
             // a replacement password.
-            int nResult = PPROT_EN_InitCallbacks(
+            return PPROT_EN_InitCallbacks(
                     instance,
                     m_PPROT_ShowMessageHandlerCallbackFunc,
                     m_PPROT_DeleteStringHandlerCallbackFunc,
                     m_PPROT_HandleStatusMessageHandlerCallbackFunc,
                     m_PPROT_HandleGetCancelMessageHandlerCallbackFunc,
                     m_PPROT_AdminTaskCallbackFunc);
-            return nResult;
         }
         public Int32 DeInit()
         {
