@@ -8,9 +8,10 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// 003's classes as 002 calls them, over the stand-in for privprot_shared.dll that the tests'
-    /// build puts next to them (libprivprot_shared.dll.so on Linux). The stand-in's settings folder
-    /// is set for the whole process, so these tests run one after the other.
+    /// PrivacyProtector.Interop's classes as PrivacyProtector calls them, over the stand-in for
+    /// privprot_shared.dll that the tests' build puts next to them (libprivprot_shared.dll.so on
+    /// Linux). The stand-in's settings folder is set for the whole process, so these tests run one
+    /// after the other.
     /// </summary>
     [Collection("privprot_shared")]
     public class InteropTests : IDisposable
