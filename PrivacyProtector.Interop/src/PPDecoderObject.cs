@@ -46,7 +46,7 @@ namespace PrivacyProtector.Interop.classes
             return nResult;
         }
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_DE_InitCallbacks(
         IntPtr pEncoderDecoderObject,
@@ -57,7 +57,7 @@ namespace PrivacyProtector.Interop.classes
         [MarshalAs(UnmanagedType.FunctionPtr)]HandleGetCancelHandlerCallbackFunc HandleGetCancelHandlerCallbackPtr,
         [MarshalAs(UnmanagedType.FunctionPtr)]AdminTaskCallbackFunc adminTaskCallbackPtr);
        
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_DE_BreakCallbacks(IntPtr pEncoderDecoderObject);
 
@@ -76,7 +76,7 @@ namespace PrivacyProtector.Interop.classes
                 (int)passwordType,
                 destinationUri.ToString());
         }
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_DE_DoTask(
             [In] IntPtr pEncoderDecoderObject,

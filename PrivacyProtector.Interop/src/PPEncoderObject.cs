@@ -78,7 +78,7 @@ namespace PrivacyProtector.Interop.classes
           return nResult;
         }
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_InitCallbacks(
             IntPtr pEncoderDecoderObject,
@@ -88,18 +88,18 @@ namespace PrivacyProtector.Interop.classes
             [MarshalAs(UnmanagedType.FunctionPtr)]HandleGetCancelHandlerCallbackFunc HandleGetCancelHandlerCallbackPtr,
             [MarshalAs(UnmanagedType.FunctionPtr)]AdminTaskCallbackFunc adminTaskCallbackPtr);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_BreakCallbacks(IntPtr pEncoderDecoderObject);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_Encryption_SetPassword(
             [In] IntPtr pEncoderDecoderObject,
             [In][MarshalAs(UnmanagedType.LPWStr)] String sPassword,
             [In] Int32 nPasswordType);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_Encryption_StartTask(
             [In] IntPtr pEncoderDecoderObject,
@@ -108,14 +108,14 @@ namespace PrivacyProtector.Interop.classes
             [In] Int32 nMakeSelfExtracting,
             [In] Int32 nVerify);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_Encryption_AddItem(
             [In] IntPtr pEncoderDecoderObject,
             [In][MarshalAs(UnmanagedType.LPWStr)] String sDestinationFile,
             [In] Int32 nMode);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_Encryption_DoTask([In] IntPtr pEncoderDecoderObject);
 

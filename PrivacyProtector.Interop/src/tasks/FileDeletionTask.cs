@@ -6,15 +6,15 @@ namespace PrivacyProtector.Interop.classes.tasks
     public class FileDeletionTask: AdminTask
     {
 
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern IntPtr PPROT_FILEDELETION_CreateInstance(
             [MarshalAs(UnmanagedType.LPWStr)]String sFileUri
         );
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern int PPROT_IS_FILEDELETION_TASK(
             IntPtr instance   
         );   
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern IntPtr PPROT_FILEDELETION_TASK_GetUri(
             IntPtr instance        
         );

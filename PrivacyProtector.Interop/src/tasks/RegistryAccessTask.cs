@@ -22,31 +22,31 @@ namespace PrivacyProtector.Interop.classes.tasks
             DeleteValue
         }
 
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern int PPROT_IS_REGISTRATIONACCESS_TASK(
             IntPtr instance   
         );   
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern OperationTypeEnum PPROT_REGISTRATIONACCESS_TASK_GetOperationType(
             IntPtr instance           
         );
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern IntPtr PPROT_REGISTRATIONACCESS_TASK_GetUri(
             IntPtr instance           
         );
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern IntPtr PPROT_REGISTRATIONACCESS_TASK_GetValueName(
            IntPtr instance     
         );
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern RegistryValueTypeEnum PPROT_REGISTRATIONACCESS_TASK_GetValueType(
            IntPtr instance   
         );
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern Int32 PPROT_REGISTRATIONACCESS_TASK_GetDwordValue(
             IntPtr instance
         );
-        [DllImport("privprot_shared.dll")]
+        [DllImport(Constants.DllName)]
         private static extern IntPtr PPROT_REGISTRATIONACCESS_TASK_GetStringValue(
             IntPtr instance             
         );
