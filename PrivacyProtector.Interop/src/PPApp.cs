@@ -25,7 +25,7 @@ namespace PrivacyProtector.Interop.classes
             public byte bEnableEncrypt;
             public byte bEnableEncryptAndBurn;
             public byte bEnableEncryptAndMail;
-            public byte bEnableDecrpt;
+            public byte bEnableDecrypt;
             public byte bEnableSecureDelete;
             public byte bEnableSecurityKey;
             public byte bEnableCleanSystem;
@@ -121,7 +121,7 @@ namespace PrivacyProtector.Interop.classes
 
         public Int32 LoadInt(string sName, Int32 nDefault)
         {
-            return (Int32)PPROT_LoadInt(sName, nDefault);
+            return PPROT_LoadInt(sName, nDefault);
         }
 
         public void StoreInt64(string sName, Int64 nValue)
@@ -262,7 +262,7 @@ namespace PrivacyProtector.Interop.classes
         /// The calling convention must match the one native code uses to invoke the callback.
         /// </summary>
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
-        delegate int DeleteProgressHandlerCallbackFunc(int nDelteStateType, IntPtr sFileName, double fValue);
+        delegate int DeleteProgressHandlerCallbackFunc(int nDeleteState, IntPtr sFileName, double fValue);
         /// <summary>
         /// Held in a static field so the delegate, and the function pointer marshalled from it,
         /// stay alive for every native call that receives it.
@@ -303,7 +303,7 @@ namespace PrivacyProtector.Interop.classes
             return nRet;
         }
 
-        public int HandleDeleteFolder1(Peru.Uri uri, bool bDeleteNonemptyFolder, bool bRenameFirst, bool bCanDeferToReboot, IDeleteProgressHandler pProgressHandler)
+        public int HandleDeleteFolder(Peru.Uri uri, bool bDeleteNonemptyFolder, bool bRenameFirst, bool bCanDeferToReboot, IDeleteProgressHandler pProgressHandler)
         {
             // This shares the handler slot with HandleDeleteFile, so the two must not overlap.
             m_pDeleteProgressHandler = pProgressHandler;
@@ -427,7 +427,7 @@ namespace PrivacyProtector.Interop.classes
         static extern int PPROT_Init_GUI([MarshalAs(UnmanagedType.LPWStr)] string sApplicationName, [MarshalAs(UnmanagedType.LPWStr)] string sProductNumber, [MarshalAs(UnmanagedType.LPWStr)] string sUpdateVersionShort, int nIsBeta, [MarshalAs(UnmanagedType.LPWStr)] string sWindowsRegistryKey, [MarshalAs(UnmanagedType.LPWStr)] string sCurrentLanguageId);
 
         [DllImport(Constants.DllName, ExactSpelling = true)]
-        static extern int PPROT_ChangeLanguage([MarshalAs(UnmanagedType.LPWStr)] string sApplicationName);
+        static extern int PPROT_ChangeLanguage([MarshalAs(UnmanagedType.LPWStr)] string sCurrentLanguageId);
 
         [DllImport(Constants.DllName, ExactSpelling = true)]
         static extern int PPROT_Init_Startup();

@@ -24,7 +24,7 @@ namespace PrivacyProtector.Interop.classes
 
             // Handlers go into static fields before the native side is handed the callbacks, so a
             // callback that fires during registration already finds them set.
-            int nResult = PPROT_DE_InitCallbacks(
+            return PPROT_DE_InitCallbacks(
                     instance,
                     m_PPROT_ShowMessageHandlerCallbackFunc,
                     m_PPROT_WrongPasswordHandlerCallbackFunc,
@@ -33,7 +33,6 @@ namespace PrivacyProtector.Interop.classes
                     m_PPROT_HandleGetCancelMessageHandlerCallbackFunc,
                     m_PPROT_AdminTaskCallbackFunc
                 );
-            return nResult;
         }
         public Int32 DeInit()   {
             // The native side breaks the callbacks before the handlers are cleared; a callback
@@ -47,7 +46,7 @@ namespace PrivacyProtector.Interop.classes
             return nResult;
         }
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_DE_InitCallbacks(
         IntPtr pEncoderDecoderObject,
@@ -56,9 +55,9 @@ namespace PrivacyProtector.Interop.classes
         [MarshalAs(UnmanagedType.FunctionPtr)]DeleteStringHandlerCallbackFunc DeleteStringHandlerCallbackPtr,
         [MarshalAs(UnmanagedType.FunctionPtr)]HandleStatusMessageHandlerCallbackFunc HandleStatusMessageHandlerCallbackPtr,
         [MarshalAs(UnmanagedType.FunctionPtr)]HandleGetCancelHandlerCallbackFunc HandleGetCancelHandlerCallbackPtr,
-        [MarshalAs(UnmanagedType.FunctionPtr)]AdminTaskCallbackFunc deleteFileOnRebootCallbackPtr);
+        [MarshalAs(UnmanagedType.FunctionPtr)]AdminTaskCallbackFunc adminTaskCallbackPtr);
        
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_DE_BreakCallbacks(IntPtr pEncoderDecoderObject);
 
@@ -70,15 +69,14 @@ namespace PrivacyProtector.Interop.classes
         /// </summary>
         public int DoTask(Peru.Uri srcFile, string sPassword, PPEncoderObject.PassType passwordType, Peru.Uri destinationUri)
         {
-            string dst = destinationUri.ToString();
-            return (int)PPROT_DE_DoTask(
+            return PPROT_DE_DoTask(
                 instance,
                 srcFile.ToString(),
                 sPassword,
                 (int)passwordType,
-                dst);
+                destinationUri.ToString());
         }
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_DE_DoTask(
             [In] IntPtr pEncoderDecoderObject,
@@ -145,15 +143,15 @@ namespace PrivacyProtector.Interop.classes
             {
                  sTemp = getStringFromIntPtr(sText1);
             }
-            String sText1parts = "";
+            String sText2String = "";
             if (sText2 != System.IntPtr.Zero)
             {
-                sText1parts = getStringFromIntPtr(sText2);
+                sText2String = getStringFromIntPtr(sText2);
             }
 
             if (m_pShowMessageHandler != null)
             {
-                return m_pShowMessageHandler.showMessage(nButtonType, sTemp, sText1parts, nAdditionalParams);
+                return m_pShowMessageHandler.showMessage(nButtonType, sTemp, sText2String, nAdditionalParams);
             }
             return -1;
         }
@@ -172,13 +170,11 @@ namespace PrivacyProtector.Interop.classes
             if (m_pWrongPasswordHandler != null)
             {
                 String sTemp2 = m_pWrongPasswordHandler.handleWrongPassword(ref nResult, ref nPasswordType, sTemp);
-                IntPtr pTemp2 =  Marshal.StringToCoTaskMemUni(sTemp2);
-                return pTemp2;
+                return Marshal.StringToCoTaskMemUni(sTemp2);
             }
             // With no handler, a null pointer is returned and nResult and nPasswordType stay as
             // the native side passed them.
-            IntPtr result = IntPtr.Zero;
-            return result;
+            return IntPtr.Zero;
         }
         /// <summary>
         /// This releases strings allocated here with StringToCoTaskMemUni; a null pointer is
@@ -231,7 +227,7 @@ namespace PrivacyProtector.Interop.classes
         private delegate Int32 HandleGetCancelHandlerCallbackFunc();
 
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
-        private delegate void AdminTaskCallbackFunc(IntPtr sFileName);
+        private delegate void AdminTaskCallbackFunc(IntPtr pTask);
 
         #endregion /////////////////
         #region privprot_statics

@@ -40,7 +40,7 @@ namespace PrivacyProtector.Interop.classes
         [return: MarshalAs(UnmanagedType.I4)]
         private delegate Int32 HandleGetCancelHandlerCallbackFunc();
         [UnmanagedFunctionPointer(CallingConvention.Winapi)]
-        private delegate void AdminTaskCallbackFunc(IntPtr sFileName);
+        private delegate void AdminTaskCallbackFunc(IntPtr pTask);
         #endregion /////////////
         
 
@@ -58,14 +58,13 @@ namespace PrivacyProtector.Interop.classes
             _pAdminTaskCallbackMessageHandler = pAdminTaskCallbackMessageHandler;
             // The encoder registers no wrong-password callback; only the decoder asks the app for
             // a replacement password.
-            int nResult = PPROT_EN_InitCallbacks(
+            return PPROT_EN_InitCallbacks(
                     instance,
                     m_PPROT_ShowMessageHandlerCallbackFunc,
                     m_PPROT_DeleteStringHandlerCallbackFunc,
                     m_PPROT_HandleStatusMessageHandlerCallbackFunc,
                     m_PPROT_HandleGetCancelMessageHandlerCallbackFunc,
                     m_PPROT_AdminTaskCallbackFunc);
-            return nResult;
         }
         public Int32 DeInit()
         {
@@ -79,7 +78,7 @@ namespace PrivacyProtector.Interop.classes
           return nResult;
         }
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_InitCallbacks(
             IntPtr pEncoderDecoderObject,
@@ -89,18 +88,18 @@ namespace PrivacyProtector.Interop.classes
             [MarshalAs(UnmanagedType.FunctionPtr)]HandleGetCancelHandlerCallbackFunc HandleGetCancelHandlerCallbackPtr,
             [MarshalAs(UnmanagedType.FunctionPtr)]AdminTaskCallbackFunc adminTaskCallbackPtr);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_BreakCallbacks(IntPtr pEncoderDecoderObject);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_Encryption_SetPassword(
             [In] IntPtr pEncoderDecoderObject,
             [In][MarshalAs(UnmanagedType.LPWStr)] String sPassword,
             [In] Int32 nPasswordType);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_Encryption_StartTask(
             [In] IntPtr pEncoderDecoderObject,
@@ -109,14 +108,14 @@ namespace PrivacyProtector.Interop.classes
             [In] Int32 nMakeSelfExtracting,
             [In] Int32 nVerify);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_Encryption_AddItem(
             [In] IntPtr pEncoderDecoderObject,
             [In][MarshalAs(UnmanagedType.LPWStr)] String sDestinationFile,
             [In] Int32 nMode);
 
-        [DllImport("privprot_shared.dll", ExactSpelling = true)]
+        [DllImport(Constants.DllName, ExactSpelling = true)]
         [return: MarshalAs(UnmanagedType.I4)]
         private static extern Int32 PPROT_EN_Encryption_DoTask([In] IntPtr pEncoderDecoderObject);
 
@@ -232,15 +231,15 @@ namespace PrivacyProtector.Interop.classes
             {
                 sTemp = getStringFromIntPtr(sText1);
             }
-            String sText1parts = "";
+            String sText2String = "";
             if (sText2 != System.IntPtr.Zero)
             {
-                sText1parts = getStringFromIntPtr(sText2);
+                sText2String = getStringFromIntPtr(sText2);
             }
 
             if (m_pShowMessageHandler != null)
             {
-                return m_pShowMessageHandler.showMessage(nButtonType, sTemp, sText1parts, nAdditionalParams);
+                return m_pShowMessageHandler.showMessage(nButtonType, sTemp, sText2String, nAdditionalParams);
             }
             return -1;
         }
