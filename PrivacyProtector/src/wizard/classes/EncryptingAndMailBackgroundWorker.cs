@@ -207,8 +207,8 @@ namespace PrivacyProtector.wizard.classes
                                         
                                        
                         // The footer goes into %FOOTER% before %ATTACHMENTS% is filled. For an
-                        // archive named "data.pprot" the note reads
-                        // "...attachments:\n\ndata.pprot\nPlease note..." and ends with three line
+                        // archive named "data.ppx" the note reads
+                        // "...attachments:\n\ndata.ppx\nPlease note..." and ends with three line
                         // breaks, a dashed rule and the footer text.
                         String footer = "\n\n\n------------\n";
                         footer += 

@@ -99,7 +99,7 @@ namespace PrivacyProtector.wizard.classes
 		}
 
 		/// <summary>
-		/// Strips every container extension from the end of the name: "a.pprot.exe" gives "a".
+		/// Strips every container extension from the end of the name: "a.ppx.exe" gives "a".
 		/// </summary>
 		public string RemoveAllPPRelatedExtendions(string sFilename)
 		{
@@ -134,7 +134,7 @@ namespace PrivacyProtector.wizard.classes
 
 		/// <summary>
 		/// Names the container after the only selected item, or after the folder of several
-		/// ("report.doc" gives "report.pprot"), unless a name is already set.
+		/// ("report.doc" gives "report.ppx"), unless a name is already set.
 		/// </summary>
 		public void AutoInitDefaultName()
 		{
