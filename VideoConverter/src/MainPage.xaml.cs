@@ -24,7 +24,6 @@ using VideoConverter.Controls;
 using VideoConverter.Controls.Dialog;
 using VideoConverter.Interfaces;
 using VideoPreview = MovieStudio.Interop.VideoPreview;
-using Window = System.Windows.Window;
 
 namespace VideoConverter
 {
@@ -144,7 +143,7 @@ namespace VideoConverter
                  string message = Lang._("VideoConverter.MainPage.CloseDuringProcess.Message", "%APPLICATION% can't be closed at the moment, because a conversion is in progress. To exit the programm abort the conversion process first.");
                 message = message.Replace("%APPLICATION%", Codeman.ApplicationName);
 
-                VideoConverterMessagebox.ShowMessage((Window) App.Instance.MainWindow, caption, message, false);
+                VideoConverterMessagebox.ShowMessage(App.Instance.MainWindow, caption, message, false);
                 // Cancelling the close keeps the window open; the user has to abort the conversion
                 // first.
                 e.Cancel = true;
@@ -452,7 +451,7 @@ namespace VideoConverter
                 {
                     string message = Lang._("VideoConverter.CodecNotSupported.Message", "Could not open %NUM% video files.\nThe format is not supported because the codec is missing on your system or the file is corrupted.");
                     message = message.Replace("%NUM%", result.FailedItem.Count.ToString());
-                    VideoConverterMessagebox.ShowMessage((Window) AppInfo.Instance.MainWindow, Lang._("VideoConverter.CodecNotSupported.Caption", "Could not open video file"), message, false);
+                    VideoConverterMessagebox.ShowMessage(AppInfo.Instance.MainWindow, Lang._("VideoConverter.CodecNotSupported.Caption", "Could not open video file"), message, false);
                     foreach (string file in result.FailedItem)
                     {
                        Log.Info("Can't load Movie: " + file );

@@ -248,7 +248,7 @@ namespace VideoConverter.Classes
 
             for (int i = 0; i < rasterNum.Length; i++)
             {
-                double fDelta = Math.Abs(fAverageTimePerFrame - ((double)rasterNum[i] / (double)rasterDen[i]));
+                double fDelta = Math.Abs(fAverageTimePerFrame - ((double)rasterNum[i] / rasterDen[i]));
 
                 // A fMinDelta of zero or less accepts every preset. Otherwise only presets within
                 // fMinDelta are considered.

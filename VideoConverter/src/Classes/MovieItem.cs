@@ -76,7 +76,7 @@ namespace VideoConverter.Classes
                               (videoSource.PixelAspectDen*videoSource.Width);
                     SquarePixelWidth = (int) (Width*par);
                     SquarePixelHeight = Height;
-                    double ar = ((double) (videoSource.Width*par))/(videoSource.Height);
+                    double ar = videoSource.Width*par/videoSource.Height;
 
                     // Ratios from 0 up to the threshold, such as 4:3 at 1.333, clear Is169.
                     // Anything above it, and any negative ratio, sets it.

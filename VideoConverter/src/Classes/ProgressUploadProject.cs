@@ -227,7 +227,7 @@ namespace VideoConverter.Classes
             // the portal to stop when an abort is requested.
             portal.Callback += new EventHandler<PortalCallbackEventArgs>((sender, e2) =>
             {
-                ((UploadItem)progress).SetUploadProgress((double)(e2.Data.CurrentBytes / (double)e2.Data.TotalBytes));
+                ((UploadItem)progress).SetUploadProgress(e2.Data.CurrentBytes / (double)e2.Data.TotalBytes);
                 if (IsProgressAbort != null)
                     e2.Result = !IsProgressAbort();
              });
@@ -263,7 +263,7 @@ namespace VideoConverter.Classes
 
             portal.Callback += new EventHandler<Portal.Types.PortalCallbackEventArgs>((sender, e2) =>
             {
-                ((UploadItem)progress).SetUploadProgress((double)(e2.Data.CurrentBytes / (double)e2.Data.TotalBytes));
+                ((UploadItem)progress).SetUploadProgress(e2.Data.CurrentBytes / (double)e2.Data.TotalBytes);
                 if (IsProgressAbort != null)
                     e2.Result = !IsProgressAbort();
             });

@@ -167,15 +167,15 @@ namespace VideoConverter.Controls
                 {
                     if (value == ItemDropPositions.Before)
                     {
-                        VisualStateManager.GoToState((FrameworkElement)this, "DropBefore", true);
+                        VisualStateManager.GoToState(this, "DropBefore", true);
                     }
                     else if (value == ItemDropPositions.After)
                     {
-                        VisualStateManager.GoToState((FrameworkElement)this, "DropAfter", true);
+                        VisualStateManager.GoToState(this, "DropAfter", true);
                     }
                     else
                     {
-                        VisualStateManager.GoToState((FrameworkElement)this, "DropNoWhere", true);
+                        VisualStateManager.GoToState(this, "DropNoWhere", true);
                     }
                 }
             }
