@@ -159,7 +159,7 @@ namespace VideoConverter
                 using (Profile rawProfile = format.GetProfile(pm.ProfileIndex))
                 {
                     m_data.VideoCodecName = GetVideoFormatString(rawProfile);
-                    m_data.AudioCodecName = GetAudioFromatString(rawProfile);
+                    m_data.AudioCodecName = GetAudioFormatString(rawProfile);
                 }
 
             }
@@ -171,14 +171,14 @@ namespace VideoConverter
                 using (Profile rawProfile = format.GetProfile(0))
                 {
                     m_data.VideoCodecName = GetVideoFormatString(rawProfile);
-                    m_data.AudioCodecName = GetAudioFromatString(rawProfile);
+                    m_data.AudioCodecName = GetAudioFormatString(rawProfile);
                 }
             }
         }
 	    #endregion
         #region Private methods
 
-        private string GetAudioFromatString(Profile rawProfile)
+        private string GetAudioFormatString(Profile rawProfile)
         {
             // Unlike Video, Audio is not checked for null, so every profile is expected to have an
             // audio part.

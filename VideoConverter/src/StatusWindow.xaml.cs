@@ -44,12 +44,12 @@ namespace VideoConverter
             CenterOnParent(m_mainWindow);
 
             ShowInTaskbar = false;
-            // A value of 0 makes ProcentString empty until the first progress value arrives.
+            // A value of 0 makes PercentString empty until the first progress value arrives.
             Value = 0;
             button_close.Visibility = System.Windows.Visibility.Visible;
 
             KeyUp += new KeyEventHandler(StatusWindow_KeyUp);
-            // Bindings resolve against the window itself, which lets them reach ProcentString.
+            // Bindings resolve against the window itself, which lets them reach PercentString.
             DataContext = this;
         }
         #endregion
@@ -124,9 +124,9 @@ namespace VideoConverter
         public int Value
         {
             get { return m_nValue; }
-            // Only ProcentString is announced. Maximum raises no notification, so it should be set
+            // Only PercentString is announced. Maximum raises no notification, so it should be set
             // before Value.
-            set { m_nValue = value; OnPropertyChanged("ProcentString"); }
+            set { m_nValue = value; OnPropertyChanged("PercentString"); }
         }
 
         /// <summary>
@@ -140,9 +140,9 @@ namespace VideoConverter
 
 
         /// <summary>
-        /// Gets the procent string
+        /// Gets the percent string
         /// </summary>
-        public string ProcentString
+        public string PercentString
         {
             get 
             {

@@ -74,7 +74,7 @@ namespace VideoConverter.Classes
         /// </summary>
         private static readonly List<Uri> OutputUris = new List<Uri>();
 
-        public static void ClearOutputUrIs()
+        public static void ClearOutputUris()
         {
             OutputUris.Clear();
         }
@@ -196,7 +196,7 @@ namespace VideoConverter.Classes
             SetRegistryValue(valueName, fValue.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static T FindAnchestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
+        public static T FindAncestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
             where T : class // no WPF type here, so Utils also loads where WPF doesn't (the tests)
         {
             while (current != null)
@@ -209,7 +209,7 @@ namespace VideoConverter.Classes
                     {
                         var anc =
                         (System.Windows.DependencyObject)
-                        (object)FindAnchestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), true);
+                        (object)FindAncestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), true);
                         if (anc != null)
                         {
                             return (T)(object) anc;

@@ -223,7 +223,7 @@ namespace VideoConverter.Controls
                 m_dragStartPoint = e.GetPosition(this);
                 // Only the container under the press is remembered here; the drag itself starts in
                 // OnPreviewMouseMove once the pointer has moved far enough.
-                m_draggedItem = Utils.FindAnchestor<MovieListBoxItem>((DependencyObject)e.OriginalSource, false);
+                m_draggedItem = Utils.FindAncestor<MovieListBoxItem>((DependencyObject)e.OriginalSource, false);
             }
 
             // Passes the press on to the normal handling, so selection still changes when the
@@ -375,7 +375,7 @@ namespace VideoConverter.Controls
                 MovieListBoxItem target = GetItemAtPosition(e.GetPosition(this), true);
 
                 // check whether the dropped item belongs to this list
-                if (!Object.Equals(this, Utils.FindAnchestor<MovieListBox>(droppedData, false)))
+                if (!Object.Equals(this, Utils.FindAncestor<MovieListBox>(droppedData, false)))
                 {
                     return;
                 }
@@ -535,7 +535,7 @@ namespace VideoConverter.Controls
             {
                 // The element may be a nested container; its nearest outer MovieListBoxItem is
                 // tried instead.
-                MovieListBoxItem parentContainer = Utils.FindAnchestor<MovieListBoxItem>(VisualTreeHelper.GetParent(item), true);
+                MovieListBoxItem parentContainer = Utils.FindAncestor<MovieListBoxItem>(VisualTreeHelper.GetParent(item), true);
                 if (parentContainer != null)
                 {
                     itemValue = this.ItemContainerGenerator.ItemFromContainer(parentContainer);
@@ -569,7 +569,7 @@ namespace VideoConverter.Controls
                 return null;
             }
 
-            MovieListBoxItem container = Utils.FindAnchestor<MovieListBoxItem>(obj, bReturnTopMost);
+            MovieListBoxItem container = Utils.FindAncestor<MovieListBoxItem>(obj, bReturnTopMost);
             return container;
         }
 
