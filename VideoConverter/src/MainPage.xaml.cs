@@ -1029,7 +1029,7 @@ namespace VideoConverter
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SelectFormatButton_Click(object sender, RoutedEventArgs e)
         {
             SwitchToListMode();
             ((MainWindow)Application.Current.MainWindow).BlurBackground();

@@ -255,7 +255,7 @@ namespace VideoConverter
     /// Resets by copying a default object into the existing one; replacing the object would break
     /// the DataContext binding and the readonly field.
     /// </summary>
-    private void Button_Click( object sender, RoutedEventArgs e )
+    private void ResetButton_Click( object sender, RoutedEventArgs e )
     {
       var videoCorrectionSettings = new VideoCorrectionDataContext();
       m_videoCorrectionDataContext.Assign( videoCorrectionSettings );
