@@ -46,7 +46,7 @@ namespace VideoConverter
 
         // Private Fields (2) 
 
-        private List<String> m_aProfiles = new List<string>();
+        private List<String> m_favoriteProfiles = new List<string>();
 
         #endregion Fields 
 
@@ -366,7 +366,7 @@ namespace VideoConverter
         /// <param name="sKey">  </param>
         public bool IsFavoriteProfile(string sKey)
         {
-            return m_aProfiles.Contains(sKey);
+            return m_favoriteProfiles.Contains(sKey);
         }
 
         /// <summary>
@@ -388,7 +388,7 @@ namespace VideoConverter
             // Stored as keys joined by ';', e.g. ["12";"34"] becomes "12;34"; an empty list stores
             // an empty string.
             string storedq = "";
-            foreach (string sProfile in m_aProfiles)
+            foreach (string sProfile in m_favoriteProfiles)
             {
                 if (!string.IsNullOrEmpty(storedq)) storedq += ";";
                 storedq += sProfile;
@@ -404,9 +404,9 @@ namespace VideoConverter
         public void SetFavoriteProfile(string sKey)
         {
             // Keeps the list free of duplicates, so Remove below drops the only copy.
-            if (m_aProfiles.Contains(sKey)) return; // is already favorite
+            if (m_favoriteProfiles.Contains(sKey)) return; // is already favorite
 
-            m_aProfiles.Add(sKey);
+            m_favoriteProfiles.Add(sKey);
 
             StoreFavoriteProfiles();
         }
@@ -437,9 +437,9 @@ namespace VideoConverter
         /// <param name="sKey">  </param>
         public void RemoveFavoriteProfile(string sKey)
         {
-            if (!m_aProfiles.Contains(sKey)) return; // no favorite
+            if (!m_favoriteProfiles.Contains(sKey)) return; // no favorite
 
-            m_aProfiles.Remove(sKey);
+            m_favoriteProfiles.Remove(sKey);
 
             StoreFavoriteProfiles();
         }
@@ -449,7 +449,7 @@ namespace VideoConverter
             string favstr = Utils.GetRegistryStringValue(GlobalDefines.RegFavoriteProfiles, "826549914;826615450;-378915299;1245097742;2044911446");
             // Each key is a stored hash string; an empty stored value splits into a list with one
             // empty key.
-            m_aProfiles = new List<string>(favstr.Split(';'));
+            m_favoriteProfiles = new List<string>(favstr.Split(';'));
         }
 
         private void LoadLastSelectedProfile()

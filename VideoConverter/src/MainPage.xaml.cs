@@ -898,12 +898,12 @@ namespace VideoConverter
             MovieStudio.Interop.Profile.MediaFormat mediaFormat = AppInfo.Instance.MsbObject.Format;
             bool bSingleFile = CreateSingleFileCheckBox.IsChecked != null && (bool) CreateSingleFileCheckBox.IsChecked;
 
-            double fTotalTimemsec = 0;
+            double fTotalTimeSec = 0;
             if (bSingleFile)
             {
                 // For a single output file every item shows the size of the whole joined file, so
                 // the total duration of all items is used.
-                fTotalTimemsec = m_movieItems.Sum(movieItem => movieItem.Duration);
+                fTotalTimeSec = m_movieItems.Sum(movieItem => movieItem.Duration);
             }
             if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)
             {
@@ -912,7 +912,7 @@ namespace VideoConverter
                 {
                     if (!bSingleFile)
                     {
-                        fTotalTimemsec = movieItem.Duration;
+                        fTotalTimeSec = movieItem.Duration;
                     }
                     movieItem.IsSingleFile = bSingleFile;
                     using (var profile=mediaFormat.GetProfile(0))
@@ -922,10 +922,10 @@ namespace VideoConverter
                         using (AudioQuality audioQuality = audio.GetAudioQuality(nAudioQualityIndex))
                         {
                             int nBitrate = audioQuality.Bitrate; // kBit per second
-                            // Duration in seconds (despite the variable's name) times kbit/s
+                            // Duration in seconds times kbit/s
                             // divided by 8 gives KByte: 60 s at 128 kbit/s gives 960, so this
                             // shows 1MB for a one-minute clip.
-                            double fSize = fTotalTimemsec*nBitrate/8; // KByte
+                            double fSize = fTotalTimeSec*nBitrate/8; // KByte
                             int nSizeInMB = (int) (fSize/1024);
                             // Any result below 1 is shown as 1MB, so a short clip never reads 0MB.
                             if (nSizeInMB == 0)
@@ -997,7 +997,7 @@ namespace VideoConverter
                                     VideoConverter.Classes.Utils.GetBestProfileIndexForResolution(mediaFormat, movieItem.SquarePixelWidth,
                                                                            movieItem.SquarePixelHeight));
                         }
-                        fTotalTimemsec = movieItem.Duration;
+                        fTotalTimeSec = movieItem.Duration;
                         nFrameRateNum = movieItem.FrameRateNum;
                         nFrameRateDen = movieItem.FrameRateDen;
                     }
@@ -1008,7 +1008,7 @@ namespace VideoConverter
                     using (var audio = profile.Audio)
                     using(var video = profile.Video)
                     using (VideoAspect videoAspect = VideoConverter.Classes.Utils.GetVideoAspect(video, VideoConverter.Classes.Utils.IsMostly169(movieItem.SquarePixelWidth, movieItem.SquarePixelHeight)))
-                    using (var bitrateCalculator = new BitrateCalculator(videoAspect, audio, fTotalTimemsec, nFrameRateNum, nFrameRateDen, 2))
+                    using (var bitrateCalculator = new BitrateCalculator(videoAspect, audio, fTotalTimeSec, nFrameRateNum, nFrameRateDen, 2))
                     {
                         // The quality slider value, presumably 0 to 1, interpolates between the
                         // calculator's minimum and maximum size; rounding to whole MB uses + 0.5.

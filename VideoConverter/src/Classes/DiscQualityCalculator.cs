@@ -11,7 +11,7 @@ namespace VideoConverter.Classes
 {
     public class DiscQualityCalculator
     {                
-        List<VideoEncoderInput> itemData;
+        List<VideoEncoderInput> encoderInputs;
         private int nPalTrue = 0; 
         private int nPalFalse = 0;
         private int nIs169True = 0;
@@ -35,7 +35,7 @@ namespace VideoConverter.Classes
             this.encoder = new VideoEncoder();
 
             // copy the items' data into a list of encoder inputs
-            this.itemData = new List<VideoEncoderInput>();
+            this.encoderInputs = new List<VideoEncoderInput>();
             foreach (MovieItem item in movieItems)
             {
                 // fill the data for the encoder input
@@ -47,7 +47,7 @@ namespace VideoConverter.Classes
                 
                 encoderInput.Title = item.Label;                    
                 
-                this.itemData.Add(encoderInput);
+                this.encoderInputs.Add(encoderInput);
             
                 if ((item.FrameRateNum == 1) && (item.FrameRateDen == 25))
                 {
@@ -84,11 +84,11 @@ namespace VideoConverter.Classes
 
         public void Dispose()
         {
-            foreach (VideoEncoderInput vc in this.itemData)
+            foreach (VideoEncoderInput vc in this.encoderInputs)
             {
                 vc.Dispose();
             }
-            this.itemData = null;
+            this.encoderInputs = null;
         }
 
         /// <summary>
@@ -98,7 +98,7 @@ namespace VideoConverter.Classes
         /// <returns></returns>
         public double GetDVDQuality(VideoEncoder.DVDMediaSize mediumSize)
         {
-            return this.encoder.GetDVDQuality(this.itemData, Moviestudio.Instance.ProfileBaseURI, this.themeUri, this.titleMenu, this.bIsPal, this.bIs169, mediumSize);
+            return this.encoder.GetDVDQuality(this.encoderInputs, Moviestudio.Instance.ProfileBaseURI, this.themeUri, this.titleMenu, this.bIsPal, this.bIs169, mediumSize);
         }
         
         /// <summary>
@@ -108,7 +108,7 @@ namespace VideoConverter.Classes
         /// <returns></returns>
         public double GetBlurayQuality(bool bIs720)
         {
-            return this.encoder.GetBlurayQuality(this.itemData, Moviestudio.Instance.ProfileBaseURI, this.themeUri, this.titleMenu, this.bIsPal, bIs720, VideoEncoder.BlurayMediaSize.BD_SIZE_25_0);
+            return this.encoder.GetBlurayQuality(this.encoderInputs, Moviestudio.Instance.ProfileBaseURI, this.themeUri, this.titleMenu, this.bIsPal, bIs720, VideoEncoder.BlurayMediaSize.BD_SIZE_25_0);
         }
     }
 }

@@ -33,11 +33,11 @@ namespace VideoConverter.Classes
                 {
                     case Category.msb_Devices:
                     case Category.msb_Gaming:
-                        foreach (var formatList in GetFormatList(category))
+                        foreach (var categoryFormat in GetFormatList(category))
                         {
-                            foreach (MovieStudio.Interop.Profile.Profile profileContent in formatList.Format)
+                            foreach (MovieStudio.Interop.Profile.Profile profileContent in categoryFormat.Format)
                             {
-                                var format = formatList.Format;
+                                var format = categoryFormat.Format;
                                 format.IgnoreDefaultDestructorWarnings = true;
                                 profileContent.IgnoreDefaultDestructorWarnings = true;
                                 var mediaFormat = new MediaFormat(format, profileContent);

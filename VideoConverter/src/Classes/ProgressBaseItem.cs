@@ -307,21 +307,21 @@ namespace VideoConverter.Classes
             int i = 0;
             foreach (MovieItem movie in MovieItem)
             {
-                VideoItemData movieItem = new VideoItemData();
-                movieItem.Init(movie.SourceUri, movie.Duration);
-                movieItem.SortIndex = i;
-                movieItem.StartTime = currentStartTime;
-                movieItem.RotationAngleRadian = movie.Rotation;
-                movieItem.IsMirrorHorizontal = movie.IsMirrorH;
-                movieItem.IsMirrorVertical = movie.IsMirrorV;
+                VideoItemData itemData = new VideoItemData();
+                itemData.Init(movie.SourceUri, movie.Duration);
+                itemData.SortIndex = i;
+                itemData.StartTime = currentStartTime;
+                itemData.RotationAngleRadian = movie.Rotation;
+                itemData.IsMirrorHorizontal = movie.IsMirrorH;
+                itemData.IsMirrorVertical = movie.IsMirrorV;
                 VideoColorCorrectionEffect effect = new VideoColorCorrectionEffect();
                 effect.Sharpness = Utils.CalculateSharpness(movie.Sharpness);
                 effect.Brightness = Utils.CalculateBrightness(movie.Brightness);
                 effect.Contrast = Utils.CalculateContrast(movie.Contrast);
                 effect.Gamma = Utils.CalculateGamma(movie.Gamma);
                 effect.Saturation = Utils.CalculateSaturation(movie.Saturation);
-                movieItem.AddEffect(effect);
-                itemDataList.Add(movieItem);
+                itemData.AddEffect(effect);
+                itemDataList.Add(itemData);
 
                 currentStartTime += movie.Duration;
                 i++;

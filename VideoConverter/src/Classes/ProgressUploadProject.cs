@@ -127,10 +127,10 @@ namespace VideoConverter.Classes
 							bDeleteTempFolder = true;
 							targetUri = Peru.System.CreateTempFolder("ash", "msb");
 						}
-						string									strRelativMovieUri;
+						string									sOutputUri;
 						// The converted file's path is the file the upload below sends.
-						bool									bItemResult = progress.Convert(m_profile, targetUri, out strRelativMovieUri);
-						Peru.Uri								movieUri = new Peru.Uri(strRelativMovieUri);
+						bool									bItemResult = progress.Convert(m_profile, targetUri, out sOutputUri);
+						Peru.Uri								movieUri = new Peru.Uri(sOutputUri);
 
 						if (bItemResult)
 						{
@@ -160,9 +160,9 @@ namespace VideoConverter.Classes
 						break;
 					}
 					// Each movie is converted and then uploaded, as in the parallel branch.
-					string									strRelativMovieUri;
-					bool									bItemResult = progress.Convert(m_profile, m_targetUri, out strRelativMovieUri);
-					Peru.Uri								movieUri = new Peru.Uri(strRelativMovieUri);
+					string									sOutputUri;
+					bool									bItemResult = progress.Convert(m_profile, m_targetUri, out sOutputUri);
+					Peru.Uri								movieUri = new Peru.Uri(sOutputUri);
 					if (bItemResult)
 					{
 						DoUpload(ref bItemResult, progress, movieUri);

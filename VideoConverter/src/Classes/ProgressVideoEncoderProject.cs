@@ -151,8 +151,8 @@ namespace VideoConverter.Classes
 						e.Cancel = true;
 						return;
 					}
-					string strRelativMovieUri;
-					if (!progress.Convert(progress.Profile, m_targetUri, out strRelativMovieUri, this.m_nSelectedAudioQuality))
+					string sOutputUri;
+					if (!progress.Convert(progress.Profile, m_targetUri, out sOutputUri, this.m_nSelectedAudioQuality))
 						bResult = false;
 					Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal
 						, new Action(progress.RunFinish));
@@ -167,8 +167,8 @@ namespace VideoConverter.Classes
 						e.Cancel = true;
 						break;
 					}
-					string strRelativMovieUri;
-					if (!progress.Convert(progress.Profile, m_targetUri, out strRelativMovieUri, this.m_nSelectedAudioQuality))
+					string sOutputUri;
+					if (!progress.Convert(progress.Profile, m_targetUri, out sOutputUri, this.m_nSelectedAudioQuality))
 						bResult = false;
 					Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal
 						, new Action(progress.RunFinish));

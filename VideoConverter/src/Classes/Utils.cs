@@ -40,11 +40,11 @@ namespace VideoConverter.Classes
                 {
                     var bmp = new System.Windows.Media.Imaging.BitmapImage();
                     bmp.BeginInit();
-                    string sAssemblyFullName = Assembly.GetExecutingAssembly().GetName().Name;
+                    string sAssemblyName = Assembly.GetExecutingAssembly().GetName().Name;
                     // The resource name is appended directly after "component", so it must begin
                     // with a slash, e.g. "/Images/x.png".
                     bmp.UriSource =
-                        new System.Uri("pack://application:,,,/" + sAssemblyFullName + ";component" + sResourceName);
+                        new System.Uri("pack://application:,,,/" + sAssemblyName + ";component" + sResourceName);
                     bmp.EndInit();
                     // A frozen bitmap can be read from any thread and is shared by every caller
                     // that gets it from the cache.
