@@ -274,9 +274,9 @@ namespace VideoConverter
 
             string[] arr = GetLogFileList_AllLogsAndAllCrashes();
 
-            foreach (string delstr in arr)
+            foreach (string logFile in arr)
             {
-                Ash_Inet2.ainet_ProblemReportAddFile(delstr);
+                Ash_Inet2.ainet_ProblemReportAddFile(logFile);
             }
         }
 
@@ -387,14 +387,14 @@ namespace VideoConverter
         {
             // Stored as keys joined by ';', e.g. ["12";"34"] becomes "12;34"; an empty list stores
             // an empty string.
-            string storedq = "";
+            string stored = "";
             foreach (string sProfile in m_favoriteProfiles)
             {
-                if (!string.IsNullOrEmpty(storedq)) storedq += ";";
-                storedq += sProfile;
+                if (!string.IsNullOrEmpty(stored)) stored += ";";
+                stored += sProfile;
             }
 
-            Utils.SetRegistryValue(GlobalDefines.RegFavoriteProfiles, storedq);
+            Utils.SetRegistryValue(GlobalDefines.RegFavoriteProfiles, stored);
         }
 
         /// <summary>

@@ -150,13 +150,13 @@ namespace VideoConverter
             {
                 // The selected profile is read without a null check, so it must be set for these
                 // subtypes.
-                FormatProfile pm = AppInfo.Instance.MsbObject.Profile;
-                m_data.FormatName = format.TranslatedText + " " + pm.TranslatedText;
-                m_data.IconName = pm.IconName;
+                FormatProfile selectedProfile = AppInfo.Instance.MsbObject.Profile;
+                m_data.FormatName = format.TranslatedText + " " + selectedProfile.TranslatedText;
+                m_data.IconName = selectedProfile.IconName;
 
                 // The raw profile is disposed only after both codec strings have been read from
                 // it.
-                using (Profile rawProfile = format.GetProfile(pm.ProfileIndex))
+                using (Profile rawProfile = format.GetProfile(selectedProfile.ProfileIndex))
                 {
                     m_data.VideoCodecName = GetVideoFormatString(rawProfile);
                     m_data.AudioCodecName = GetAudioFormatString(rawProfile);

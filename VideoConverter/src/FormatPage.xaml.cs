@@ -65,9 +65,9 @@ namespace VideoConverter
         // UpdateFormatList find the family again by comparing against that title.
         if (category == Category.msb_Devices)
         {
-          ObservableCollection<MediaFormat> deviceProfileList = m_profileFactory.GetFormatList(category);
-          foreach (MediaFormat profile in deviceProfileList)
-            m_profileTypeList.Add(new ProfileListHeaderItem(profile.Format.TranslatedText, category));
+          ObservableCollection<MediaFormat> deviceFormats = m_profileFactory.GetFormatList(category);
+          foreach (MediaFormat deviceFormat in deviceFormats)
+            m_profileTypeList.Add(new ProfileListHeaderItem(deviceFormat.Format.TranslatedText, category));
           continue;
         }
 
@@ -197,36 +197,36 @@ namespace VideoConverter
       AppInfo.Instance.MsbObject.Category = category.Category;
 
       ObservableCollection<MediaFormat> profileList;
-      ObservableCollection<MediaFormat> dummyList;
+      ObservableCollection<MediaFormat> categoryFormats;
       if (category.Category == Category.msb_Devices)
       {
-        dummyList = m_profileFactory.GetFormatList(category.Category);
+        categoryFormats = m_profileFactory.GetFormatList(category.Category);
 
         profileList = new ObservableCollection<MediaFormat>();
-        foreach (MediaFormat dummyFormat in dummyList)
+        foreach (MediaFormat categoryFormat in categoryFormats)
         {
           // Only the selected family is expanded. Each of its profiles becomes its own row, paired
           // with the family format.
-          if (dummyFormat.Format.TranslatedText != category.Title)
+          if (categoryFormat.Format.TranslatedText != category.Title)
             continue;
           
-          foreach (MovieStudio.Interop.Profile.Profile profile in dummyFormat.Format)
+          foreach (MovieStudio.Interop.Profile.Profile profile in categoryFormat.Format)
           {
             profile.IgnoreDefaultDestructorWarnings = true;
-            profileList.Add(new MediaFormat(dummyFormat.Format, profile));
+            profileList.Add(new MediaFormat(categoryFormat.Format, profile));
           }
         }
       }
       else if (category.Category == Category.msb_Gaming)
       {
-        dummyList = m_profileFactory.GetFormatList(category.Category);
+        categoryFormats = m_profileFactory.GetFormatList(category.Category);
 
         profileList = new ObservableCollection<MediaFormat>();
-        foreach (MediaFormat dummyFormat in dummyList)
-          foreach (MovieStudio.Interop.Profile.Profile profile in dummyFormat.Format)
+        foreach (MediaFormat categoryFormat in categoryFormats)
+          foreach (MovieStudio.Interop.Profile.Profile profile in categoryFormat.Format)
           {
             profile.IgnoreDefaultDestructorWarnings = true;
-            profileList.Add(new MediaFormat(dummyFormat.Format, profile));
+            profileList.Add(new MediaFormat(categoryFormat.Format, profile));
           }
       }
       else

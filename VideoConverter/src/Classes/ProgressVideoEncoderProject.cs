@@ -58,11 +58,11 @@ namespace VideoConverter.Classes
 						nBestResolutionIndex = Utils.GetBestProfileIndexForResolution(format, nStandardizedWidth, nStandardizedHeight);
 					}
 
-					using (Profile profile2 = format.GetProfile(nBestResolutionIndex))
+					using (Profile bestProfile = format.GetProfile(nBestResolutionIndex))
 					{
-						activeProfile = new FormatProfile(profile2.Text, profile2.TranslatedText
-							, profile2.IconName
-							, nBestResolutionIndex, 1, profile2.ProfileType, true);	//nBestFormatIndexForMaxResoution
+						activeProfile = new FormatProfile(bestProfile.Text, bestProfile.TranslatedText
+							, bestProfile.IconName
+							, nBestResolutionIndex, 1, bestProfile.ProfileType, true);	//nBestFormatIndexForMaxResoution
 					}
 				}
 
@@ -89,11 +89,11 @@ namespace VideoConverter.Classes
 							nBestResolutionIndex = Utils.GetBestProfileIndexForResolution(format, movieItem.SquarePixelWidth, movieItem.SquarePixelHeight);
 						}
 
-						using (Profile profile2 = format.GetProfile(nBestResolutionIndex))
+						using (Profile bestProfile = format.GetProfile(nBestResolutionIndex))
 						{
-							activeProfile = new FormatProfile(profile2.Text, profile2.TranslatedText, 
-								profile2.IconName
-								, nBestResolutionIndex, 1, profile2.ProfileType, true);	//nBestFormatIndexForMaxResoution
+							activeProfile = new FormatProfile(bestProfile.Text, bestProfile.TranslatedText, 
+								bestProfile.IconName
+								, nBestResolutionIndex, 1, bestProfile.ProfileType, true);	//nBestFormatIndexForMaxResoution
 						}
 					}
 

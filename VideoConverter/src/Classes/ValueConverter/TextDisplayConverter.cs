@@ -19,13 +19,13 @@ namespace VideoConverter.Classes.ValueConverter
 				return null;
 			}
 
-			string dummy = parameter as string;
-			if (dummy == null || dummy.Length < 0)
+			string template = parameter as string;
+			if (template == null || template.Length < 0)
 			{
-				dummy = "%VALUE%";
+				template = "%VALUE%";
 			}
 
-			text = dummy.Replace("%VALUE%", text);
+			text = template.Replace("%VALUE%", text);
 
 			return text;
 		}
