@@ -345,8 +345,7 @@ namespace VideoConverter
             Moviestudio.Instance.TempBaseURI = tempuri;
             Log.Info("VideoConverter App startup");
 
-            var ir = Moviestudio.Instance.Init();
-            if (!ir)
+            if (!Moviestudio.Instance.Init())
             {
                 Log.Warning("Error on InitStartup");
                 throw new Exception("error during init_startup");

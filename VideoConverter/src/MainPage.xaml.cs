@@ -557,8 +557,7 @@ namespace VideoConverter
 
             SwitchToVideoMode(true);
 
-            double fVolume = VideoConverter.Classes.Utils.GetRegistryDoubleValue(VideoConverter.Classes.GlobalDefines.REG_LAST_PLAYER_VOLUME, 0.75);
-            m_preview.Preview.Volume = fVolume;
+            m_preview.Preview.Volume = VideoConverter.Classes.Utils.GetRegistryDoubleValue(VideoConverter.Classes.GlobalDefines.REG_LAST_PLAYER_VOLUME, 0.75);
             var itemData = new VideoItemData();
             itemData.Init(item.SourceUri, item.Duration);
             itemData.RotationAngleRadian = item.Rotation;
@@ -726,8 +725,7 @@ namespace VideoConverter
 
             SwitchToVideoMode(false);
 
-            double fVolume = VideoConverter.Classes.Utils.GetRegistryDoubleValue(VideoConverter.Classes.GlobalDefines.REG_LAST_PLAYER_VOLUME, 0.75);
-            m_preview.Preview.Volume = fVolume;
+            m_preview.Preview.Volume = VideoConverter.Classes.Utils.GetRegistryDoubleValue(VideoConverter.Classes.GlobalDefines.REG_LAST_PLAYER_VOLUME, 0.75);
             var itemData = new VideoItemData();
             itemData.Init(item.SourceUri, item.Duration);
             itemData.RotationAngleRadian = item.Rotation;

@@ -57,10 +57,8 @@ namespace VideoConverter.Classes
             }
 
             // OrderBy is stable, so entries with equal names keep their collection order.
-            var sortedList =
-                new ObservableCollection<MediaFormat>(
+            return new ObservableCollection<MediaFormat>(
                     list.OrderBy(element => element.TranslatedText).ToList());
-            return sortedList;
         }
         #endregion
 

@@ -20,11 +20,7 @@ namespace VideoConverter.Classes
         {
             return Task.Factory.StartNew(() =>
             {
-                Version version = GetVersionForFile("videoconverter_profiles.xml");
-                if (version == null)
-                    return null;
-                   
-                return version;
+                return GetVersionForFile("videoconverter_profiles.xml");
             });
         }
 
@@ -32,11 +28,7 @@ namespace VideoConverter.Classes
         {
             return Task.Factory.StartNew(() =>
             {
-                Version version = GetVersionForFile("videoconverter_resources.zip");
-                if (version == null)
-                    return null;
-                   
-                return version;
+                return GetVersionForFile("videoconverter_resources.zip");
             });
         }
 

@@ -134,8 +134,7 @@ namespace VideoConverter.Classes
             {
                 sPathNormalized = sPathNormalized + "\\";
             }
-            Uri uri = Pathes.NativePathToUri(sPathNormalized);
-            return uri;
+            return Pathes.NativePathToUri(sPathNormalized);
         }
 
         public static void SetRegistryValue(string valueName, string value)

@@ -569,8 +569,7 @@ namespace VideoConverter.Controls
                 return null;
             }
 
-            MovieListBoxItem container = Utils.FindAncestor<MovieListBoxItem>(obj, bReturnTopMost);
-            return container;
+            return Utils.FindAncestor<MovieListBoxItem>(obj, bReturnTopMost);
         }
 
         #endregion //drag'n'drop helper methods
