@@ -21,7 +21,7 @@ using MovieStudio.Interop.Profile;
 namespace VideoConverter.Classes
 {
     /// <summary>
-    /// One queue entry: the clips in MovieItem are encoded together into one output file. Every
+    /// One queue entry: the clips in MovieItems are encoded together into one output file. Every
     /// settable state raises PropertyChanged so the UI can bind to it.
     /// </summary>
     public class ProgressBaseItem : IProgressBaseItem
@@ -40,7 +40,7 @@ namespace VideoConverter.Classes
 				{
 					m_profile = profile;
 					IsProgressIndeterminate = false;
-					MovieItem = movie;
+					MovieItems = movie;
 					Label = movie[0].Label;
 					Progress = 0;
 					ProgressPicture = null;
@@ -53,7 +53,7 @@ namespace VideoConverter.Classes
 				{
 					m_profile = profile;
 					IsProgressIndeterminate = false;
-					MovieItem = movie;
+					MovieItems = movie;
 					Label = label;
 					Progress = 0;
 					ProgressPicture = null;
@@ -103,10 +103,10 @@ namespace VideoConverter.Classes
         {
             get
             {
-							if (MovieItem == null)
+							if (MovieItems == null)
 								return 0;
             	// Sum of all clip durations. It is 0 for a null or empty list.
-            	return MovieItem.Sum(movieItem => movieItem.Duration);
+            	return MovieItems.Sum(movieItem => movieItem.Duration);
             }
         }
 
@@ -171,7 +171,7 @@ namespace VideoConverter.Classes
             }
         }
 
-        public List<MovieItem> MovieItem { get; set; }
+        public List<MovieItem> MovieItems { get; set; }
         int m_indexPriority;
         public int IndexPriority
         {
@@ -202,8 +202,8 @@ namespace VideoConverter.Classes
 					
 					if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_DVD)
 					{
-						frameRateNum = MovieItem[0].FrameRateNum;
-						frameRateDen = MovieItem[0].FrameRateDen;
+						frameRateNum = MovieItems[0].FrameRateNum;
+						frameRateDen = MovieItems[0].FrameRateDen;
 						profileIndex = selectedProfile.ProfileIndex;
 					}
 					else if (bIsAudio)
@@ -213,10 +213,10 @@ namespace VideoConverter.Classes
 					else
 					{
 						// Only the first clip's frame rate is used for the whole output.
-						FormatProfile.GetOptimalFramerate((double)MovieItem[0].FrameRateNum / MovieItem[0].FrameRateDen, -1, out frameRateNum, out frameRateDen);
+						FormatProfile.GetOptimalFramerate((double)MovieItems[0].FrameRateNum / MovieItems[0].FrameRateDen, -1, out frameRateNum, out frameRateDen);
 						profileIndex = selectedProfile.ProfileIndex;
 					}
-            int audioChannelCount = MovieItem[0].AudioChannelCount;
+            int audioChannelCount = MovieItems[0].AudioChannelCount;
 
             Phase = EncoderPhases.EncoderPhase.Encoding;
             IsActiveProgress = true;
@@ -244,7 +244,7 @@ namespace VideoConverter.Classes
 
             if (bSuccess)
             {
-                foreach (MovieItem movie in MovieItem)
+                foreach (MovieItem movie in MovieItems)
                 {
 									// Each lambda gets its own copy of the loop item.
 									MovieItem movie1 = movie;
@@ -276,7 +276,7 @@ namespace VideoConverter.Classes
         bool DoAudioEncoding(FormatProfile selectedProfile, Uri targetUri, out string sOutputUri, Profile profile, int nQualityIndex, double duration)
         {
             List<ItemData> itemDataList = ConvertToItemData();
-            Uri outputUri = Utils.GetOutputUri(MovieItem[0].Label, profile.Extension, targetUri);
+            Uri outputUri = Utils.GetOutputUri(MovieItems[0].Label, profile.Extension, targetUri);
 
             sOutputUri = outputUri.ToString();
             VideoEncoder encoder = new VideoEncoder();
@@ -305,7 +305,7 @@ namespace VideoConverter.Classes
             List<ItemData> itemDataList = new List<ItemData>();
             double currentStartTime = 0;
             int i = 0;
-            foreach (MovieItem movie in MovieItem)
+            foreach (MovieItem movie in MovieItems)
             {
                 VideoItemData itemData = new VideoItemData();
                 itemData.Init(movie.SourceUri, movie.Duration);
@@ -336,7 +336,7 @@ namespace VideoConverter.Classes
 
             using (Video video = profile.Video)
             {
-                aspect = Utils.GetVideoAspect(video, Utils.IsMostly169(MovieItem[0].Width, MovieItem[0].Height));
+                aspect = Utils.GetVideoAspect(video, Utils.IsMostly169(MovieItems[0].Width, MovieItems[0].Height));
             }
 
             if (AppInfo.Instance.MsbObject.Format.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_DVD)
@@ -345,7 +345,7 @@ namespace VideoConverter.Classes
                 {
                     int maxWidth;
                     int maxHeight;
-                    Utils.GetMaxResolutionForMovieItems(MovieItem, out maxWidth, out maxHeight);
+                    Utils.GetMaxResolutionForMovieItems(MovieItems, out maxWidth, out maxHeight);
                     // Width and height are rounded down to a multiple of 4, so 722 becomes 720.
                     quality.Width = maxWidth - (maxWidth % 4);
                     quality.Height = maxHeight - (maxHeight % 4);
@@ -364,7 +364,7 @@ namespace VideoConverter.Classes
                 }
             }
             List<ItemData> itemDataList = ConvertToItemData();
-            Uri outputUri = Utils.GetOutputUri(MovieItem[0].Label, profile.Extension, targetUri);
+            Uri outputUri = Utils.GetOutputUri(MovieItems[0].Label, profile.Extension, targetUri);
             sOutputUri = outputUri.ToString();
 
             VideoEncoder encoder = new VideoEncoder();

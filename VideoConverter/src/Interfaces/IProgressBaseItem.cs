@@ -36,7 +36,7 @@ namespace VideoConverter.Interfaces
 
         string ItemFinished { get; }
 
-        List<MovieItem> MovieItem { get; set; }
+        List<MovieItem> MovieItems { get; set; }
 
         int IndexPriority { get; set; }
 
