@@ -401,8 +401,8 @@ namespace VideoConverter
             m_statusWin.ProgressAbort += statusWin_ProgressAbort;
 
             m_addMovieWorker = new AshBackgroundWorker();
-            m_addMovieWorker.DoWork += m_Worker_DoWork;
-            m_addMovieWorker.RunWorkerCompleted += m_Worker_RunWorkerCompleted;
+            m_addMovieWorker.DoWork += m_addMovieWorker_DoWork;
+            m_addMovieWorker.RunWorkerCompleted += m_addMovieWorker_RunWorkerCompleted;
             m_addMovieWorker.WorkerSupportsCancellation = true;
             // The worker receives a copy of the list as an array, so this method does not share
             // resolvedFiles with the worker thread.
@@ -426,7 +426,7 @@ namespace VideoConverter
             }
         }
 
-        private void m_Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void m_addMovieWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Clearing the worker here lets the window close again and lets the abort handler
             // ignore later clicks.
@@ -474,7 +474,7 @@ namespace VideoConverter
         /// Runs on a worker thread: loads each path as a MovieItem and sorts it into the loaded or
         /// failed list. Cancellation is checked before each file and once after the loop.
         /// </summary>
-        private void m_Worker_DoWork(object sender, DoWorkEventArgs e)
+        private void m_addMovieWorker_DoWork(object sender, DoWorkEventArgs e)
         {
            var worker = (BackgroundWorker) sender;
             try

@@ -44,7 +44,7 @@ namespace VideoConverter
     /// When false, tree selection events are ignored, so a tree refresh cannot overwrite the
     /// current target folder.
     /// </summary>
-    private bool m_bDoUpdateProjectFolderOnSelect;
+    private bool m_bDoUpdateTargetFolderOnSelect;
 
     #endregion
 
@@ -61,7 +61,7 @@ namespace VideoConverter
     public TargetFolderPage()
     {
       InitializeComponent();
-      m_bDoUpdateProjectFolderOnSelect = true;
+      m_bDoUpdateTargetFolderOnSelect = true;
       targetTreeview.OnTreeViewItemDoubleClicked += targetTreeview_OnTreeViewItemDoubleClicked;
     }
 
@@ -167,9 +167,9 @@ namespace VideoConverter
                 // Selection events are blocked during the refresh so it cannot replace
                 // m_targetUri; the flag is cleared again before selecting the new folder so that
                 // selection does update the target.
-                m_bDoUpdateProjectFolderOnSelect = false;
+                m_bDoUpdateTargetFolderOnSelect = false;
                 m_folderTreeControl.Refresh();
-                m_bDoUpdateProjectFolderOnSelect = true;
+                m_bDoUpdateTargetFolderOnSelect = true;
 
                 m_folderTreeControl.SelectFolder( newTargetUri );
               }
@@ -183,7 +183,7 @@ namespace VideoConverter
           finally
           {
             // A refresh that threw must not leave tree selections ignored.
-            m_bDoUpdateProjectFolderOnSelect = true;
+            m_bDoUpdateTargetFolderOnSelect = true;
             // newTargetUri stays null if building it threw, so it is only disposed when it was
             // created.
             if( newTargetUri != null )
@@ -357,7 +357,7 @@ namespace VideoConverter
     /// </summary>
     public void onTreeViewItemSelected( TreeViewItemEx treeviewItemEx )
     {
-      if( !m_bDoUpdateProjectFolderOnSelect )
+      if( !m_bDoUpdateTargetFolderOnSelect )
       {
         return;
       }

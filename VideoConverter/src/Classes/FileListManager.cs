@@ -19,7 +19,7 @@ namespace VideoConverter.Classes
 	{
 		private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
 
-		private List<string> picturePathes = new List<string>();
+		private List<string> filePaths = new List<string>();
 		private string[] folder;
 
 
@@ -40,7 +40,7 @@ namespace VideoConverter.Classes
 		/// </summary>
 		private static List<string>			m_aValidExtensions = null;
 		/// <summary>
-		/// Results accumulate in picturePathes, so calling this twice on one instance returns
+		/// Results accumulate in filePaths, so calling this twice on one instance returns
 		/// duplicates.
 		/// </summary>
 		public List<string> GetFilelist()
@@ -68,7 +68,7 @@ namespace VideoConverter.Classes
 									info = new FileInfo(files[i]);
 									// Names starting with "$" are skipped.
 									if (isValidExtension(info.Extension) && !info.Name.StartsWith("$"))
-										picturePathes.Add(files[i]);
+										filePaths.Add(files[i]);
 								}
 							}
 							catch (UnauthorizedAccessException)
@@ -91,7 +91,7 @@ namespace VideoConverter.Classes
 						{
 							info = new FileInfo(folderitem);
 							if (isValidExtension(info.Extension) && !info.Name.StartsWith("$"))
-								picturePathes.Add(folderitem);
+								filePaths.Add(folderitem);
 						}
 						catch (Exception ex)
 						{
@@ -103,7 +103,7 @@ namespace VideoConverter.Classes
                 }
 			}
 			
-			return picturePathes;
+			return filePaths;
 		}
 
 		/// <summary>

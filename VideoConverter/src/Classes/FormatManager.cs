@@ -30,9 +30,9 @@ namespace VideoConverter.Classes
 
             try
             {
-                for (int formatProfileNr = 0; formatProfileNr < mediaFormats.FormatCount; formatProfileNr++)
+                for (int formatIndex = 0; formatIndex < mediaFormats.FormatCount; formatIndex++)
                 {
-                    var mediaFormat = mediaFormats.GetFormat(formatProfileNr);
+                    var mediaFormat = mediaFormats.GetFormat(formatIndex);
                     mediaFormat.IgnoreDefaultDestructorWarnings = true;
                     // The break stops at the first match, so a format is added to the DVD list
                     // only once.

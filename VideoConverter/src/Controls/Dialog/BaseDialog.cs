@@ -76,13 +76,13 @@ namespace VideoConverter.Controls.Dialog
         {
             if (m_okButton != null)
             {
-                m_okButton.Click -= new RoutedEventHandler(m_okButton_MouseButtonUp);
+                m_okButton.Click -= new RoutedEventHandler(m_okButton_Click);
             }
             m_okButton = null;
 
             if (m_cancelButton != null)
             {
-                m_cancelButton.Click -= new RoutedEventHandler(m_cancelButton_MouseButtonUp);
+                m_cancelButton.Click -= new RoutedEventHandler(m_cancelButton_Click);
             }
             m_cancelButton = null;
 
@@ -129,7 +129,7 @@ namespace VideoConverter.Controls.Dialog
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        protected virtual void m_okButton_MouseButtonUp(object sender, RoutedEventArgs e)
+        protected virtual void m_okButton_Click(object sender, RoutedEventArgs e)
         {
             // OK passes false to CanClose, and a false return keeps the dialog open. With several
             // subscribers, only the last handler's return value counts.
@@ -153,7 +153,7 @@ namespace VideoConverter.Controls.Dialog
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        protected virtual void m_cancelButton_MouseButtonUp(object sender, RoutedEventArgs e)
+        protected virtual void m_cancelButton_Click(object sender, RoutedEventArgs e)
         {
             // Cancel passes true to CanClose so handlers can skip validation.
             if (this.CanClose != null)
@@ -219,12 +219,12 @@ namespace VideoConverter.Controls.Dialog
             // only once.
             if (m_okButton != null)
             {
-                m_okButton.Click -= new RoutedEventHandler(m_okButton_MouseButtonUp);
+                m_okButton.Click -= new RoutedEventHandler(m_okButton_Click);
             }
             m_okButton = Template.FindName("PART_OKButton", this) as Button;
             if (m_okButton != null)
             {
-                m_okButton.Click += new RoutedEventHandler(m_okButton_MouseButtonUp);
+                m_okButton.Click += new RoutedEventHandler(m_okButton_Click);
 
                 // A false value collapses and disables the button, so IsDefault/Enter can't
                 // trigger it while hidden.
@@ -240,12 +240,12 @@ namespace VideoConverter.Controls.Dialog
 
             if (m_cancelButton != null)
             {
-                m_cancelButton.Click -= new RoutedEventHandler(m_cancelButton_MouseButtonUp);
+                m_cancelButton.Click -= new RoutedEventHandler(m_cancelButton_Click);
             }
             m_cancelButton = Template.FindName("PART_CancelButton", this) as Button;
             if (m_cancelButton != null)
             {
-                m_cancelButton.Click += new RoutedEventHandler(m_cancelButton_MouseButtonUp);
+                m_cancelButton.Click += new RoutedEventHandler(m_cancelButton_Click);
 
                 var showAbortBinding = new Binding("ShowAbortButton");
                 showAbortBinding.Source = this;
