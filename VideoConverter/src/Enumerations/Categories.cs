@@ -58,17 +58,4 @@ namespace VideoConverter.Enumerations
       msb_upload_Dailymotion
     }
   }
-
-  public class EncoderPhases
-  {
-    public enum EncoderPhase
-    {
-      None,
-      Encoding,
-      Burning,
-      Erase,
-      Waiting,
-      Uploading
-    }
-  }
 }
