@@ -105,8 +105,7 @@ namespace VideoConverter.Classes
 
                 // Building the name as a path component escapes characters in the label before it
                 // is resolved against targetUri.
-                var res = new Uri("", sb.ToString(), (string) null, (string) null, (string) null, (string) null,
-                                  (string) null);
+                var res = new Uri("", sb.ToString(), null, null, null, null, null);
 
                 outputUri = new Uri(targetUri, new Uri(res.EscapedPath));
                 counter++;
