@@ -23,7 +23,7 @@ namespace Tests
     public class VideoConverterJobTests
     {
         private static readonly object Lock = new object();
-        private static readonly string UserCopy = Path.Combine(Path.GetTempPath(), "h4a-vc-" + Guid.NewGuid().ToString("N"), "profiles", "profile.xml");
+        private static readonly string UserCopy = Path.Combine(Path.GetTempPath(), "VideoConverterJobTests-user-" + Guid.NewGuid().ToString("N"), "profiles", "profile.xml");
 
         public VideoConverterJobTests()
         {
@@ -170,7 +170,7 @@ namespace Tests
         [Fact]
         public void ProfileUpdateFromServer()
         {
-            string served = Path.Combine(Path.GetTempPath(), "h4a-served-" + Guid.NewGuid().ToString("N"));
+            string served = Path.Combine(Path.GetTempPath(), "VideoConverterJobTests-served-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(served);
             string xml = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "profile", "profile.xml"))
                 .Replace("text=\"MPEG-2\"", "text=\"MPEG-2 (updated)\"");
