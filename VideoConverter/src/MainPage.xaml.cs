@@ -24,7 +24,6 @@ using VideoConverter.Controls;
 using VideoConverter.Controls.Dialog;
 using VideoConverter.Interfaces;
 using VideoPreview = MovieStudio.Interop.VideoPreview;
-using Window = System.Windows.Window;
 
 namespace VideoConverter
 {
@@ -144,7 +143,7 @@ namespace VideoConverter
                  string message = Lang._("VideoConverter.MainPage.CloseDuringProcess.Message", "%APPLICATION% can't be closed at the moment, because a conversion is in progress. To exit the programm abort the conversion process first.");
                 message = message.Replace("%APPLICATION%", Codeman.ApplicationName);
 
-                VideoConverterMessagebox.ShowMessage((Window) App.Instance.MainWindow, caption, message, false);
+                VideoConverterMessagebox.ShowMessage(App.Instance.MainWindow, caption, message, false);
                 // Cancelling the close keeps the window open; the user has to abort the conversion
                 // first.
                 e.Cancel = true;
@@ -402,8 +401,8 @@ namespace VideoConverter
             m_statusWin.ProgressAbort += statusWin_ProgressAbort;
 
             m_addMovieWorker = new AshBackgroundWorker();
-            m_addMovieWorker.DoWork += m_Worker_DoWork;
-            m_addMovieWorker.RunWorkerCompleted += m_Worker_RunWorkerCompleted;
+            m_addMovieWorker.DoWork += m_addMovieWorker_DoWork;
+            m_addMovieWorker.RunWorkerCompleted += m_addMovieWorker_RunWorkerCompleted;
             m_addMovieWorker.WorkerSupportsCancellation = true;
             // The worker receives a copy of the list as an array, so this method does not share
             // resolvedFiles with the worker thread.
@@ -427,7 +426,7 @@ namespace VideoConverter
             }
         }
 
-        private void m_Worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
+        private void m_addMovieWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // Clearing the worker here lets the window close again and lets the abort handler
             // ignore later clicks.
@@ -452,7 +451,7 @@ namespace VideoConverter
                 {
                     string message = Lang._("VideoConverter.CodecNotSupported.Message", "Could not open %NUM% video files.\nThe format is not supported because the codec is missing on your system or the file is corrupted.");
                     message = message.Replace("%NUM%", result.FailedItem.Count.ToString());
-                    VideoConverterMessagebox.ShowMessage((Window) AppInfo.Instance.MainWindow, Lang._("VideoConverter.CodecNotSupported.Caption", "Could not open video file"), message, false);
+                    VideoConverterMessagebox.ShowMessage(AppInfo.Instance.MainWindow, Lang._("VideoConverter.CodecNotSupported.Caption", "Could not open video file"), message, false);
                     foreach (string file in result.FailedItem)
                     {
                        Log.Info("Can't load Movie: " + file );
@@ -475,7 +474,7 @@ namespace VideoConverter
         /// Runs on a worker thread: loads each path as a MovieItem and sorts it into the loaded or
         /// failed list. Cancellation is checked before each file and once after the loop.
         /// </summary>
-        private void m_Worker_DoWork(object sender, DoWorkEventArgs e)
+        private void m_addMovieWorker_DoWork(object sender, DoWorkEventArgs e)
         {
            var worker = (BackgroundWorker) sender;
             try
@@ -558,8 +557,7 @@ namespace VideoConverter
 
             SwitchToVideoMode(true);
 
-            double fVolume = VideoConverter.Classes.Utils.GetRegistryDoubleValue(VideoConverter.Classes.GlobalDefines.REG_LAST_PLAYER_VOLUME, 0.75);
-            m_preview.Preview.Volume = fVolume;
+            m_preview.Preview.Volume = VideoConverter.Classes.Utils.GetRegistryDoubleValue(VideoConverter.Classes.GlobalDefines.REG_LAST_PLAYER_VOLUME, 0.75);
             var itemData = new VideoItemData();
             itemData.Init(item.SourceUri, item.Duration);
             itemData.RotationAngleRadian = item.Rotation;
@@ -727,8 +725,7 @@ namespace VideoConverter
 
             SwitchToVideoMode(false);
 
-            double fVolume = VideoConverter.Classes.Utils.GetRegistryDoubleValue(VideoConverter.Classes.GlobalDefines.REG_LAST_PLAYER_VOLUME, 0.75);
-            m_preview.Preview.Volume = fVolume;
+            m_preview.Preview.Volume = VideoConverter.Classes.Utils.GetRegistryDoubleValue(VideoConverter.Classes.GlobalDefines.REG_LAST_PLAYER_VOLUME, 0.75);
             var itemData = new VideoItemData();
             itemData.Init(item.SourceUri, item.Duration);
             itemData.RotationAngleRadian = item.Rotation;
@@ -899,12 +896,12 @@ namespace VideoConverter
             MovieStudio.Interop.Profile.MediaFormat mediaFormat = AppInfo.Instance.MsbObject.Format;
             bool bSingleFile = CreateSingleFileCheckBox.IsChecked != null && (bool) CreateSingleFileCheckBox.IsChecked;
 
-            double fTotalTimemsec = 0;
+            double fTotalTimeSec = 0;
             if (bSingleFile)
             {
                 // For a single output file every item shows the size of the whole joined file, so
                 // the total duration of all items is used.
-                fTotalTimemsec = m_movieItems.Sum(movieItem => movieItem.Duration);
+                fTotalTimeSec = m_movieItems.Sum(movieItem => movieItem.Duration);
             }
             if (mediaFormat.MediaFormatSubType == MovieStudio.Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.msb_AudioConvert)
             {
@@ -913,7 +910,7 @@ namespace VideoConverter
                 {
                     if (!bSingleFile)
                     {
-                        fTotalTimemsec = movieItem.Duration;
+                        fTotalTimeSec = movieItem.Duration;
                     }
                     movieItem.IsSingleFile = bSingleFile;
                     using (var profile=mediaFormat.GetProfile(0))
@@ -923,10 +920,10 @@ namespace VideoConverter
                         using (AudioQuality audioQuality = audio.GetAudioQuality(nAudioQualityIndex))
                         {
                             int nBitrate = audioQuality.Bitrate; // kBit per second
-                            // Duration in seconds (despite the variable's name) times kbit/s
+                            // Duration in seconds times kbit/s
                             // divided by 8 gives KByte: 60 s at 128 kbit/s gives 960, so this
                             // shows 1MB for a one-minute clip.
-                            double fSize = fTotalTimemsec*nBitrate/8; // KByte
+                            double fSize = fTotalTimeSec*nBitrate/8; // KByte
                             int nSizeInMB = (int) (fSize/1024);
                             // Any result below 1 is shown as 1MB, so a short clip never reads 0MB.
                             if (nSizeInMB == 0)
@@ -998,7 +995,7 @@ namespace VideoConverter
                                     VideoConverter.Classes.Utils.GetBestProfileIndexForResolution(mediaFormat, movieItem.SquarePixelWidth,
                                                                            movieItem.SquarePixelHeight));
                         }
-                        fTotalTimemsec = movieItem.Duration;
+                        fTotalTimeSec = movieItem.Duration;
                         nFrameRateNum = movieItem.FrameRateNum;
                         nFrameRateDen = movieItem.FrameRateDen;
                     }
@@ -1009,7 +1006,7 @@ namespace VideoConverter
                     using (var audio = profile.Audio)
                     using(var video = profile.Video)
                     using (VideoAspect videoAspect = VideoConverter.Classes.Utils.GetVideoAspect(video, VideoConverter.Classes.Utils.IsMostly169(movieItem.SquarePixelWidth, movieItem.SquarePixelHeight)))
-                    using (var bitrateCalculator = new BitrateCalculator(videoAspect, audio, fTotalTimemsec, nFrameRateNum, nFrameRateDen, 2))
+                    using (var bitrateCalculator = new BitrateCalculator(videoAspect, audio, fTotalTimeSec, nFrameRateNum, nFrameRateDen, 2))
                     {
                         // The quality slider value, presumably 0 to 1, interpolates between the
                         // calculator's minimum and maximum size; rounding to whole MB uses + 0.5.
@@ -1030,7 +1027,7 @@ namespace VideoConverter
             }
         }
 
-        private void Button_Click(object sender, RoutedEventArgs e)
+        private void SelectFormatButton_Click(object sender, RoutedEventArgs e)
         {
             SwitchToListMode();
             ((MainWindow)Application.Current.MainWindow).BlurBackground();

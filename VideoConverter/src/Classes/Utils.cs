@@ -40,11 +40,11 @@ namespace VideoConverter.Classes
                 {
                     var bmp = new System.Windows.Media.Imaging.BitmapImage();
                     bmp.BeginInit();
-                    string sAssemblyFullName = Assembly.GetExecutingAssembly().GetName().Name;
+                    string sAssemblyName = Assembly.GetExecutingAssembly().GetName().Name;
                     // The resource name is appended directly after "component", so it must begin
                     // with a slash, e.g. "/Images/x.png".
                     bmp.UriSource =
-                        new System.Uri("pack://application:,,,/" + sAssemblyFullName + ";component" + sResourceName);
+                        new System.Uri("pack://application:,,,/" + sAssemblyName + ";component" + sResourceName);
                     bmp.EndInit();
                     // A frozen bitmap can be read from any thread and is shared by every caller
                     // that gets it from the cache.
@@ -74,7 +74,7 @@ namespace VideoConverter.Classes
         /// </summary>
         private static readonly List<Uri> OutputUris = new List<Uri>();
 
-        public static void ClearOutputUrIs()
+        public static void ClearOutputUris()
         {
             OutputUris.Clear();
         }
@@ -105,8 +105,7 @@ namespace VideoConverter.Classes
 
                 // Building the name as a path component escapes characters in the label before it
                 // is resolved against targetUri.
-                var res = new Uri("", sb.ToString(), (string) null, (string) null, (string) null, (string) null,
-                                  (string) null);
+                var res = new Uri("", sb.ToString(), null, null, null, null, null);
 
                 outputUri = new Uri(targetUri, new Uri(res.EscapedPath));
                 counter++;
@@ -134,8 +133,7 @@ namespace VideoConverter.Classes
             {
                 sPathNormalized = sPathNormalized + "\\";
             }
-            Uri uri = Pathes.NativePathToUri(sPathNormalized);
-            return uri;
+            return Pathes.NativePathToUri(sPathNormalized);
         }
 
         public static void SetRegistryValue(string valueName, string value)
@@ -196,7 +194,7 @@ namespace VideoConverter.Classes
             SetRegistryValue(valueName, fValue.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static T FindAnchestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
+        public static T FindAncestor<T>(System.Windows.DependencyObject current, bool bReturnTopMost = false)
             where T : class // no WPF type here, so Utils also loads where WPF doesn't (the tests)
         {
             while (current != null)
@@ -209,7 +207,7 @@ namespace VideoConverter.Classes
                     {
                         var anc =
                         (System.Windows.DependencyObject)
-                        (object)FindAnchestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), true);
+                        (object)FindAncestor<T>(System.Windows.Media.VisualTreeHelper.GetParent(current), true);
                         if (anc != null)
                         {
                             return (T)(object) anc;
