@@ -69,7 +69,6 @@ namespace Common
                     Storyboard storyboard = new Storyboard();
                     DoubleAnimationUsingKeyFrames doubleAnimation = new DoubleAnimationUsingKeyFrames();
 
-                    double width = element.ActualWidth;
                     EasingDoubleKeyFrame first = new EasingDoubleKeyFrame(1.0D, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(0D)));
                     EasingDoubleKeyFrame second = new EasingDoubleKeyFrame(0.0D, KeyTime.FromTimeSpan(TimeSpan.FromSeconds(CLEAR_STORYBOARD_DURATION / 2.0D)));
                     CubicEase ease = new CubicEase();

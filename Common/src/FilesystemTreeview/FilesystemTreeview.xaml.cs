@@ -142,7 +142,6 @@ namespace Common.FilesystemTreeview
                 return null;
             }
 
-            string urlString = uri.ToString();
             // A URI with no scheme is treated as a file URI, both for the search target and for
             // each item.
             string thisScheme = uri.Scheme ?? "file";
