@@ -293,8 +293,7 @@ namespace Common
             get
             {
                 Peru.Uri u = Peru.System.GetMainExecutableFile();
-                Peru.Uri uPath = u.ParentFolderURI;
-                return Peru.Pathes.UriToNativePath(uPath);
+                return Peru.Pathes.UriToNativePath(u.ParentFolderURI);
             }
         }
         public Peru.Uri ApplicationPathUri
