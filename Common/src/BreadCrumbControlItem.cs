@@ -30,12 +30,12 @@ namespace Common
         static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
 
         public delegate void BreadCrumbControlItemPopulateHandler(BreadCrumbControlItem sender, BreadCrumbControlPopulateListArgs args);
-        public delegate void BreadCrumControlItemMouseDownEventHandler(BreadCrumbControlItem sender);
+        public delegate void BreadCrumbControlItemMouseDownEventHandler(BreadCrumbControlItem sender);
 
         BreadCrumbControl parent = null;
 
         public event BreadCrumbControlItemPopulateHandler PopulateContextMenu = null;
-        public event BreadCrumControlItemMouseDownEventHandler MouseDownEventHandler = null;
+        public event BreadCrumbControlItemMouseDownEventHandler MouseDownEventHandler = null;
 
         public BreadCrumbControlItem(BreadCrumbControl parent)
         {
