@@ -189,7 +189,7 @@ namespace Tests
             try
             {
                 EncryptionMailData data = Prepare(new EncryptionMailData(Globals.REG_ENCRYPTMAIL_BASEKEY), "out", false, "report.txt");
-                data.ReceipientString = "friend@example.org";
+                data.RecipientString = "friend@example.org";
                 data.SubjectString = "Report";
                 Run(new EncryptingAndMailBackgroundWorker(data), data);
 
@@ -231,7 +231,7 @@ namespace Tests
                     Thread.Sleep(100);
                 Assert.True(drive.IsDiscOk);
                 data.SelectedDestinationDrive = drive;
-                data.UdpateFilesToBurnData();
+                data.UpdateFilesToBurnData();
                 data.DeleteAfterBurn = true;
                 string container = Pathes.UriToNativePath(data.DestinationUri);
                 byte[] bytes = File.ReadAllBytes(container);
@@ -323,7 +323,7 @@ namespace Tests
             data.AutocorrectFileName(true, true);
             Assert.Equal("report.exe", data.OutputFilename);
             data.OutputFilename = "box.pprot.exe.PPROT";
-            Assert.Equal("box", data.RemoveAllPPRelatedExtendions(data.OutputFilename));
+            Assert.Equal("box", data.RemoveAllPPRelatedExtensions(data.OutputFilename));
             data.AutocorrectFileName(false, false);
             Assert.Equal("box.pprot", data.OutputFilename);
 

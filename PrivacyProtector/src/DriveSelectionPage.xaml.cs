@@ -196,7 +196,7 @@ namespace PrivacyProtector
             stepControl.StepDescription = m_data.SelectDiscDrivePageDescription;
 
             // update file entries
-            m_data.UdpateFilesToBurnData();
+            m_data.UpdateFilesToBurnData();
 
             UpdateDrives();
 

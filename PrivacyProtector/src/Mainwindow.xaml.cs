@@ -974,7 +974,7 @@ namespace PrivacyProtector
 		}
 
 
-		public UsbManager GetUsbmanger()
+		public UsbManager GetUsbManager()
 		{
 			return usbManager;
 		}

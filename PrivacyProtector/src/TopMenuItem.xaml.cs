@@ -63,9 +63,9 @@ namespace PrivacyProtector {
         private void InitIcon() {
             if (m_MainCommand != MainCommands.NONE) {
                 // The enum member name forms the file name, e.g. "<name>_hover.png".
-                string uriString = common.getResourceUriDpiDepencent(m_MainCommand + "_hover.png");
+                string uriString = common.getResourceUriDpiDependent(m_MainCommand + "_hover.png");
                 iconactive.Source = new BitmapImage(new Uri(uriString, UriKind.Relative));
-                uriString = common.getResourceUriDpiDepencent(m_MainCommand + "_normal.png");
+                uriString = common.getResourceUriDpiDependent(m_MainCommand + "_normal.png");
                 iconnormal.Source = new BitmapImage(new Uri(uriString, UriKind.Relative));
                 // Skipped in the designer so it never reaches MainWindow.Instance. The binding
                 // ties IsEnabled to the command's state.

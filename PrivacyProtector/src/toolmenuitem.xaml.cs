@@ -172,10 +172,10 @@ namespace PrivacyProtector
       {
           // Icon names come from the enum name. For example, menu_startpage gives
           // "menu_startpage_active.png" and "menu_startpage_normal.png".
-          string sURI = PrivacyProtector.classes.utils.common.getResourceUriDpiDepencent(MainCommand.ToString() + "_active.png");
+          string sURI = PrivacyProtector.classes.utils.common.getResourceUriDpiDependent(MainCommand.ToString() + "_active.png");
           iconactive.Source = new BitmapImage(new Uri(sURI, UriKind.Relative));
           
-          sURI = PrivacyProtector.classes.utils.common.getResourceUriDpiDepencent(MainCommand.ToString() + "_normal.png");
+          sURI = PrivacyProtector.classes.utils.common.getResourceUriDpiDependent(MainCommand.ToString() + "_normal.png");
           iconnormal.Source = new BitmapImage(new Uri(sURI, UriKind.Relative));
 
           if (!DesignerProperties.GetIsInDesignMode(this))

@@ -181,7 +181,7 @@ namespace PrivacyProtector.wizard
             }
 
             // check filename
-            string strippedFilename = m_data.RemoveAllPPRelatedExtendions(m_data.OutputFilename);
+            string strippedFilename = m_data.RemoveAllPPRelatedExtensions(m_data.OutputFilename);
             if (strippedFilename.Length < 1)
             {
                 // setup error message

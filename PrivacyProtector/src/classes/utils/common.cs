@@ -40,7 +40,7 @@ namespace PrivacyProtector.classes.utils
         /// <summary>
         /// Relative URI of an image in the program's Resources folder.
         /// </summary>
-        public static string getResourceUriDpiDepencent(string fileName)
+        public static string getResourceUriDpiDependent(string fileName)
         {
             return "/PrivacyProtector;component/Resources/" + fileName;
         }

@@ -301,7 +301,7 @@ namespace PrivacyProtector.wizard.classes {
         /// <summary>
         /// get reference to this drive item
         /// </summary>
-        public WeakReference DriveRefence {
+        public WeakReference DriveReference {
             get {
                 // A new weak reference is made on each read, so holders of it do not keep this
                 // item alive.

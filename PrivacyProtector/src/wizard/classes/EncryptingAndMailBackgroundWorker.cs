@@ -195,7 +195,7 @@ namespace PrivacyProtector.wizard.classes
 
                         Mailer mail = new Mailer();
 
-                        mail.AddTORecipient(m_Encryptiondata.ReceipientString);
+                        mail.AddTORecipient(m_Encryptiondata.RecipientString);
                         mail.SetSubject(m_Encryptiondata.SubjectString);
 
                         // Mailer takes a System.Uri, so the archive location is rebuilt from its

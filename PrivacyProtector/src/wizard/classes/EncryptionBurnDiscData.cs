@@ -41,7 +41,7 @@ namespace PrivacyProtector.wizard.classes
 		/// <summary>
 		/// The encrypted container is what goes on the disc.
 		/// </summary>
-		public void UdpateFilesToBurnData()
+		public void UpdateFilesToBurnData()
 		{
 			m_FilesToBurn.Clear();
 			BurnDataSize = 0;

@@ -95,13 +95,13 @@ namespace PrivacyProtector.wizard.classes
 		public bool CheckEncryptionPossible()
 		{
 			return GetOutputFileListOkCount() > 0 && DestinationFolderUri != null
-				&& RemoveAllPPRelatedExtendions(OutputFilename).Length > 0;
+				&& RemoveAllPPRelatedExtensions(OutputFilename).Length > 0;
 		}
 
 		/// <summary>
 		/// Strips every container extension from the end of the name: "a.ppx.exe" gives "a".
 		/// </summary>
-		public string RemoveAllPPRelatedExtendions(string sFilename)
+		public string RemoveAllPPRelatedExtensions(string sFilename)
 		{
 			string sName = (sFilename ?? "").Trim();
 			string[] extensions = { OutputExtension(false), SelfExtractExtension };
@@ -127,7 +127,7 @@ namespace PrivacyProtector.wizard.classes
 		/// </summary>
 		public void AutocorrectFileName(bool bSelfExtract, bool bUserChanged)
 		{
-			string sName = RemoveAllPPRelatedExtendions(OutputFilename);
+			string sName = RemoveAllPPRelatedExtensions(OutputFilename);
 			if (sName.Length > 0)
 				OutputFilename = sName + OutputExtension(bSelfExtract);
 		}
@@ -138,7 +138,7 @@ namespace PrivacyProtector.wizard.classes
 		/// </summary>
 		public void AutoInitDefaultName()
 		{
-			if (RemoveAllPPRelatedExtendions(OutputFilename).Length > 0)
+			if (RemoveAllPPRelatedExtensions(OutputFilename).Length > 0)
 				return;
 
 			string sName = "";

@@ -10,7 +10,7 @@ namespace PrivacyProtector.wizard.classes
 		public EncryptionMailData(string sRegistryPrefix) : base(sRegistryPrefix)
 		{
 			AllowSelfExtract = false;
-			ReceipientString = "";
+			RecipientString = "";
 			SubjectString = "";
 		}
 
@@ -20,7 +20,7 @@ namespace PrivacyProtector.wizard.classes
 		/// <summary>
 		/// Address of the recipient; may be left empty and filled in the mail program.
 		/// </summary>
-		public string ReceipientString { get; set; }
+		public string RecipientString { get; set; }
 		public string SubjectString { get; set; }
 	}
 }

@@ -24,13 +24,13 @@ namespace PrivacyProtector.wizard.pages
             DescriptionText.Text = Lang._("PrivacyProtector.CreatePasswordDisc.Description", "Select the removable drive that shall hold the key file.");
             CreateButton.Content = Lang._("PrivacyProtector.CreatePasswordDisc.Create", "Create security key");
 
-            m_DriveListView = new UsbDriveListView(DriveList, MainWindow.Instance.GetUsbmanger());
+            m_DriveListView = new UsbDriveListView(DriveList, MainWindow.Instance.GetUsbManager());
             m_DriveListView.UpdateDrives();
         }
 
         private void CreateButton_Click(object sender, RoutedEventArgs e)
         {
-            UsbManager usbManager = MainWindow.Instance.GetUsbmanger();
+            UsbManager usbManager = MainWindow.Instance.GetUsbManager();
             UsbDriveItem drive = usbManager.GetItem(m_DriveListView.SelectedItemDriveLetter);
             if (drive == null)
             {

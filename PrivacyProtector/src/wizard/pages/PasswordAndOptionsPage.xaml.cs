@@ -115,7 +115,7 @@ namespace PrivacyProtector.wizard.pages
 			else
 			{
 				type = PPEncoderObject.PassType.ptDrive;
-				sPassword = MainWindow.Instance.GetUsbmanger().GetFirstDrivePasswordPath();
+				sPassword = MainWindow.Instance.GetUsbManager().GetFirstDrivePasswordPath();
 				sText = Lang._("PrivacyProtector.PasswordPage.NoSecurityKey.Text", "Please attach a USB drive that holds a security key.");
 				sCaption = Lang._("PrivacyProtector.PasswordPage.NoSecurityKey.Caption", "No security key");
 			}
