@@ -311,9 +311,9 @@ namespace PrivacyProtector
             log.Info("initializing PrivacyProtector crashhandler");
 
             string sLogfileModulename = CreateLogFilenameForModule("shareddll_log");
-            string sOpenLogfile = CreateCrashlogFilenameForLibrary("shareddll_crash");
+            string sCrashLogfile = CreateCrashlogFilenameForLibrary("shareddll_crash");
 
-            return PPApp.Instance.Init_LogFiles("PrivacyProtector", sLogfileModulename, sOpenLogfile);
+            return PPApp.Instance.Init_LogFiles("PrivacyProtector", sLogfileModulename, sCrashLogfile);
         }
 
         private void initLangs()

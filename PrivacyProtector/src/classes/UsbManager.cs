@@ -45,7 +45,7 @@ namespace PrivacyProtector.classes
         
         private static readonly ILog log = LogfileManager.Instance.GetCurrentClassLogger();
 
-        private DriverWindow dummyWindow;
+        private DriverWindow driverWindow;
 
         /// <summary>Thread used to search for usb-drive (activated at start-up).</summary>
         private AshBackgroundWorker m_DriveFindWorker;
@@ -72,7 +72,7 @@ namespace PrivacyProtector.classes
             // Any non-zero value enables USB handling. When it is zero, the scan and the reload
             // worker do nothing, so the getters return "", null or empty lists.
             m_enableUsb = !(PPApp.Instance.Features.bEnableSecurityKey == 0);
-            dummyWindow = null;
+            driverWindow = null;
 
             m_DriveFindWorker = new AshBackgroundWorker();
             m_DriveFindWorker.DoWork += new DoWorkEventHandler(FindUsbDrivesThread);            
@@ -87,11 +87,11 @@ namespace PrivacyProtector.classes
 
         ~UsbManager()
         {
-            if (dummyWindow != null)
+            if (driverWindow != null)
             {
-                dummyWindow.UsbStateChangedEvent -= UsbDriveChanged;
-                dummyWindow.Dispose();
-                dummyWindow = null;
+                driverWindow.UsbStateChangedEvent -= UsbDriveChanged;
+                driverWindow.Dispose();
+                driverWindow = null;
             }
         }
 
@@ -455,8 +455,8 @@ namespace PrivacyProtector.classes
             {
                 // If the window cannot be created, the error is only logged and drive arrivals and
                 // removals are no longer followed.
-                dummyWindow = new DriverWindow();
-                dummyWindow.UsbStateChangedEvent += UsbDriveChanged;           
+                driverWindow = new DriverWindow();
+                driverWindow.UsbStateChangedEvent += UsbDriveChanged;           
             }
             catch (System.Exception ex)
             {

@@ -57,8 +57,8 @@ namespace PrivacyProtector.wizard.classes
                         if (m_Decryptiondata.LastError >= 0)
 						{
 							log.Info("DecryptingWorker doTask");
-							string sFromTextBox = m_Decryptiondata.ResultPassword;
-							m_Decryptiondata.LastError = decoder.DoTask(m_Decryptiondata.SourceFileUri, sFromTextBox, m_Decryptiondata.PasswordType, m_Decryptiondata.DestinationFolderUri);
+							string sPassword = m_Decryptiondata.ResultPassword;
+							m_Decryptiondata.LastError = decoder.DoTask(m_Decryptiondata.SourceFileUri, sPassword, m_Decryptiondata.PasswordType, m_Decryptiondata.DestinationFolderUri);
 							log.Info("DecryptingWorker Task ended - result: " + m_Decryptiondata.LastError);
 						}
 					}

@@ -37,10 +37,10 @@ namespace PrivacyProtector.wizard.classes
             : base(data)
         {
             m_Encryptiondata = data;
-            DoWork += new DoWorkEventHandler(EncryptingBackgroundWorker_DoWork);
+            DoWork += new DoWorkEventHandler(EncryptingAndMailBackgroundWorker_DoWork);
         }
 
-        private void EncryptingBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+        private void EncryptingAndMailBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             m_Encryptiondata.IsAborted = false;
             

@@ -325,8 +325,8 @@ namespace PrivacyProtector.wizard.controls
         /// </summary>
         private void onFileDeleted(object sender, System.IO.FileSystemEventArgs e)
         {
-            string compareDirectory = e.FullPath;
-            Uri uriFile = Pathes.NativePathToUri(compareDirectory);
+            string deletedDirectory = e.FullPath;
+            Uri uriFile = Pathes.NativePathToUri(deletedDirectory);
             bool bFound = false;
             lock (_FileListLock)
             {
@@ -453,8 +453,8 @@ namespace PrivacyProtector.wizard.controls
         }
         private void onFileCreated(object sender, System.IO.FileSystemEventArgs e)
         {
-            string createDirectory = e.FullPath;
-            Uri uriFile = Pathes.NativePathToUri(createDirectory);
+            string createdDirectory = e.FullPath;
+            Uri uriFile = Pathes.NativePathToUri(createdDirectory);
             handleOnFileCreated(uriFile);
         }
 

@@ -131,7 +131,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
         }
         #endregion
 
-        #region ICleanerTreeControl Members
+        #region ICleanerScanTreeControl Members
 
         /// <summary>
         /// Returns the root ItemCollection of the treeView

@@ -371,8 +371,8 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
                 var bitmap = new BitmapImage();
                 bitmap.BeginInit();
 
-                String version = System.Reflection.Assembly.GetExecutingAssembly().FullName;
-                bitmap.UriSource = new Uri("pack://application:,,,/" + version + ";component/Resources/icon_cleaner_"+name+".png");
+                String fullName = System.Reflection.Assembly.GetExecutingAssembly().FullName;
+                bitmap.UriSource = new Uri("pack://application:,,,/" + fullName + ";component/Resources/icon_cleaner_"+name+".png");
                 bitmap.EndInit();
                 // Frozen so the image can be shared across threads and is not tracked for changes.
                 if (bitmap.CanFreeze) bitmap.Freeze();
