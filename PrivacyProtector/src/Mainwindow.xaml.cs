@@ -785,8 +785,7 @@ namespace PrivacyProtector
 		public Boolean LoadBool(String sName, Boolean bDefault)
 		{
 			int nDefault = bDefault ? 1 : 0;
-			int nRetVal = PPApp.Instance.LoadInt(sName, nDefault);
-			return nRetVal != 0;
+			return PPApp.Instance.LoadInt(sName, nDefault) != 0;
 		}
 
 		public int LoadInt(String sName, int nDefault)

@@ -162,7 +162,7 @@ namespace PrivacyProtector.classes
                     {
                         // Returns a new object built with a null last argument, so callers never
                         // hold a reference into m_UsbDrives.
-                        UsbDriveItem newItem = new UsbDriveItem(
+                        return new UsbDriveItem(
                                 item.DriveLetter,
                                 item.DriveModel,
                                 item.VolumeName,
@@ -170,7 +170,6 @@ namespace PrivacyProtector.classes
                                 item.Capacity,
                                 item.State,
                                 null);
-                        return newItem;
                     }
                 }
             }

@@ -280,13 +280,11 @@ namespace PrivacyProtector.wizard.controls
 			if (template == null)
 				template = DriveSpeedSlider.DefaultTickLabelTemplate;
 
-			ContentPresenter tick = new ContentPresenter
+			return new ContentPresenter
 			{
 				Content = text,
 				ContentTemplate = template
 			};
-
-			return tick;
 		}
 	}
 }

@@ -62,8 +62,7 @@ namespace PrivacyProtector.wizard.controls
 		public static void OnDriveReferenceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
 			var _sender = (EjectButton)d;
-			var weakReference = (WeakReference)e.NewValue;
-			_sender.UpdateWeakReference(weakReference);
+			_sender.UpdateWeakReference((WeakReference)e.NewValue);
 		}
 
 		private WeakReference m_Drive;

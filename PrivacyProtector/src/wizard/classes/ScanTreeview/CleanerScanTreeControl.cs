@@ -271,11 +271,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
         /// <param name="nUniqueId">unique id of the object to check</param>        
         public bool IsObjectSelected(int nUniqueId)
         {
-            // The local refers to the same object as m_groupLock, so this lock excludes the other
-            // methods.
-            object groupLock = m_groupLock;
-
-            lock (groupLock)
+            lock (m_groupLock)
             {
                 if (m_rootItems[0].ObjectId == nUniqueId)
                 {
