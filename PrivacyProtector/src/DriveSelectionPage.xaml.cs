@@ -231,7 +231,7 @@ namespace PrivacyProtector
 
             // check if adav drive found
             if ((driveItem != null) && (driveItem.BaseDrive != null))
-                (driveItem as DriveItem).OpenTray();
+                driveItem.OpenTray();
         }
 
         /// <summary>

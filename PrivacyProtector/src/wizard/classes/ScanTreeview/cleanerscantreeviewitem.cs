@@ -406,7 +406,7 @@ namespace PrivacyProtector.wizard.classes.ScanTreeview
                         if (m_children.Count > 0) return m_children.Sum(child => child.ElementCounter);
                         return 0;
                     }
-                };
+                }
                 return m_nCounter;
             }
             set
