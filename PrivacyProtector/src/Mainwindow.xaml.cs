@@ -882,7 +882,7 @@ namespace PrivacyProtector
 			return messageList;
 		}
 
-		private void StartCloseTimer(int nIntervall)
+		private void StartCloseTimer(int nInterval)
 		{
 			{
 				// One timer is reused. Each Tick stops it and calls Close again, which re-enters
@@ -896,7 +896,7 @@ namespace PrivacyProtector
 						this.Close();
 					};
 				}
-				m_RecloseTimer.Interval = nIntervall;
+				m_RecloseTimer.Interval = nInterval;
 				m_RecloseTimer.Start();
 			}
 		}

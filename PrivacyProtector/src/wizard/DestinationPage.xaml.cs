@@ -372,12 +372,12 @@ namespace PrivacyProtector.wizard
             m_data.AutoInitDefaultName();
 
             // hide countinf files label
-            Storyboard sb2 = ((Storyboard)Resources["hideCountingFilesLabel"]).Clone();
-            sb2.Completed += (sender2, args2) =>
+            Storyboard hideStoryboard = ((Storyboard)Resources["hideCountingFilesLabel"]).Clone();
+            hideStoryboard.Completed += (sender2, args2) =>
             {
                 this.countingFilesLabel.Visibility = Visibility.Hidden;
             };
-            BeginStoryboard(sb2);
+            BeginStoryboard(hideStoryboard);
 
             log.Info("FileCollectorWorker fileokcount: " + m_data.GetOutputFileListOkCount());
             log.Info("FileCollectorWorker folderokcount: " + m_data.GetOutputFolderListOkCount());
