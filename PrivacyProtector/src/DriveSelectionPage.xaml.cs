@@ -196,7 +196,7 @@ namespace PrivacyProtector
             stepControl.StepDescription = m_data.SelectDiscDrivePageDescription;
 
             // update file entries
-            m_data.UdpateFilesToBurnData();
+            m_data.UpdateFilesToBurnData();
 
             UpdateDrives();
 
@@ -231,7 +231,7 @@ namespace PrivacyProtector
 
             // check if adav drive found
             if ((driveItem != null) && (driveItem.BaseDrive != null))
-                (driveItem as DriveItem).OpenTray();
+                driveItem.OpenTray();
         }
 
         /// <summary>

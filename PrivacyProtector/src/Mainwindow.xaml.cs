@@ -785,8 +785,7 @@ namespace PrivacyProtector
 		public Boolean LoadBool(String sName, Boolean bDefault)
 		{
 			int nDefault = bDefault ? 1 : 0;
-			int nRetVal = PPApp.Instance.LoadInt(sName, nDefault);
-			return nRetVal != 0;
+			return PPApp.Instance.LoadInt(sName, nDefault) != 0;
 		}
 
 		public int LoadInt(String sName, int nDefault)
@@ -883,7 +882,7 @@ namespace PrivacyProtector
 			return messageList;
 		}
 
-		private void StartCloseTimer(int nIntervall)
+		private void StartCloseTimer(int nInterval)
 		{
 			{
 				// One timer is reused. Each Tick stops it and calls Close again, which re-enters
@@ -897,7 +896,7 @@ namespace PrivacyProtector
 						this.Close();
 					};
 				}
-				m_RecloseTimer.Interval = nIntervall;
+				m_RecloseTimer.Interval = nInterval;
 				m_RecloseTimer.Start();
 			}
 		}
@@ -974,7 +973,7 @@ namespace PrivacyProtector
 		}
 
 
-		public UsbManager GetUsbmanger()
+		public UsbManager GetUsbManager()
 		{
 			return usbManager;
 		}

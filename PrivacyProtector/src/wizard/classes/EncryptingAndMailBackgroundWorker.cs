@@ -37,10 +37,10 @@ namespace PrivacyProtector.wizard.classes
             : base(data)
         {
             m_Encryptiondata = data;
-            DoWork += new DoWorkEventHandler(EncryptingBackgroundWorker_DoWork);
+            DoWork += new DoWorkEventHandler(EncryptingAndMailBackgroundWorker_DoWork);
         }
 
-        private void EncryptingBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
+        private void EncryptingAndMailBackgroundWorker_DoWork(object sender, DoWorkEventArgs e)
         {
             m_Encryptiondata.IsAborted = false;
             
@@ -195,7 +195,7 @@ namespace PrivacyProtector.wizard.classes
 
                         Mailer mail = new Mailer();
 
-                        mail.AddTORecipient(m_Encryptiondata.ReceipientString);
+                        mail.AddTORecipient(m_Encryptiondata.RecipientString);
                         mail.SetSubject(m_Encryptiondata.SubjectString);
 
                         // Mailer takes a System.Uri, so the archive location is rebuilt from its
