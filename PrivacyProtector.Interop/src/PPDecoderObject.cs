@@ -169,8 +169,7 @@ namespace PrivacyProtector.Interop.classes
 
             if (m_pWrongPasswordHandler != null)
             {
-                String sTemp2 = m_pWrongPasswordHandler.handleWrongPassword(ref nResult, ref nPasswordType, sTemp);
-                return Marshal.StringToCoTaskMemUni(sTemp2);
+                return Marshal.StringToCoTaskMemUni(m_pWrongPasswordHandler.handleWrongPassword(ref nResult, ref nPasswordType, sTemp));
             }
             // With no handler, a null pointer is returned and nResult and nPasswordType stay as
             // the native side passed them.
