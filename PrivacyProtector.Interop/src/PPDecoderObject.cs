@@ -121,14 +121,14 @@ namespace PrivacyProtector.Interop.classes
         /// </summary>
         private static Int32 PPROT_HandleStatusMessageHandlerCallback(Int32 nMsgType, Double fValue1, Double fValue2, IntPtr sText)
         {
-            String sTemp = "";
+            String sTextString = "";
             if (sText != System.IntPtr.Zero)
             {
-               sTemp = getStringFromIntPtr(sText);
+               sTextString = getStringFromIntPtr(sText);
             }
             if (m_pStatusProgressMessageHandler != null)
             {
-                return m_pStatusProgressMessageHandler.handleStatusProgressMessage((Statustype)nMsgType, fValue1, fValue2, sTemp);
+                return m_pStatusProgressMessageHandler.handleStatusProgressMessage((Statustype)nMsgType, fValue1, fValue2, sTextString);
             }
             return -1;
         }
@@ -138,10 +138,10 @@ namespace PrivacyProtector.Interop.classes
         /// </summary>
         private static Int32 PPROT_ShowMessageCallback(Int32 nButtonType, IntPtr sText1, IntPtr sText2, Int32 nAdditionalParams)
         {
-            String sTemp = "";
+            String sText1String = "";
             if (sText1 != System.IntPtr.Zero)
             {
-                 sTemp = getStringFromIntPtr(sText1);
+                 sText1String = getStringFromIntPtr(sText1);
             }
             String sText2String = "";
             if (sText2 != System.IntPtr.Zero)
@@ -151,7 +151,7 @@ namespace PrivacyProtector.Interop.classes
 
             if (m_pShowMessageHandler != null)
             {
-                return m_pShowMessageHandler.showMessage(nButtonType, sTemp, sText2String, nAdditionalParams);
+                return m_pShowMessageHandler.showMessage(nButtonType, sText1String, sText2String, nAdditionalParams);
             }
             return -1;
         }
@@ -161,15 +161,15 @@ namespace PrivacyProtector.Interop.classes
         /// </summary>
         private static IntPtr PPROT_WrongPasswordHandlerCallback(ref Int32 nResult, ref Int32 nPasswordType, IntPtr sPathInArchive)
         {
-            String sTemp = "";
+            String sPathInArchiveString = "";
             if (sPathInArchive != System.IntPtr.Zero)
             {
-                sTemp = getStringFromIntPtr(sPathInArchive);
+                sPathInArchiveString = getStringFromIntPtr(sPathInArchive);
             }
 
             if (m_pWrongPasswordHandler != null)
             {
-                return Marshal.StringToCoTaskMemUni(m_pWrongPasswordHandler.handleWrongPassword(ref nResult, ref nPasswordType, sTemp));
+                return Marshal.StringToCoTaskMemUni(m_pWrongPasswordHandler.handleWrongPassword(ref nResult, ref nPasswordType, sPathInArchiveString));
             }
             // With no handler, a null pointer is returned and nResult and nPasswordType stay as
             // the native side passed them.

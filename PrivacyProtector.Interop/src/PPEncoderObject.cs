@@ -212,24 +212,24 @@ namespace PrivacyProtector.Interop.classes
         }
         private static Int32 PPROT_HandleStatusMessageHandlerCallback(Int32 nMsgType, Double fValue1, Double fValue2, IntPtr sText)
         {
-            String sTemp = "";
+            String sTextString = "";
             if (sText != System.IntPtr.Zero)
             {
-                sTemp = getStringFromIntPtr(sText);
+                sTextString = getStringFromIntPtr(sText);
             }
 
             if (m_pStatusProgressMessageHandler != null)
             {
-                return m_pStatusProgressMessageHandler.handleStatusProgressMessage((Statustype)nMsgType, fValue1, fValue2, sTemp);
+                return m_pStatusProgressMessageHandler.handleStatusProgressMessage((Statustype)nMsgType, fValue1, fValue2, sTextString);
             }
             return -1;
         }
         private static Int32 PPROT_ShowMessageCallback(Int32 nButtonType, IntPtr sText1, IntPtr sText2, Int32 nAdditionalParams)
         {
-            String sTemp = "";
+            String sText1String = "";
             if (sText1 != System.IntPtr.Zero)
             {
-                sTemp = getStringFromIntPtr(sText1);
+                sText1String = getStringFromIntPtr(sText1);
             }
             String sText2String = "";
             if (sText2 != System.IntPtr.Zero)
@@ -239,7 +239,7 @@ namespace PrivacyProtector.Interop.classes
 
             if (m_pShowMessageHandler != null)
             {
-                return m_pShowMessageHandler.showMessage(nButtonType, sTemp, sText2String, nAdditionalParams);
+                return m_pShowMessageHandler.showMessage(nButtonType, sText1String, sText2String, nAdditionalParams);
             }
             return -1;
         }
