@@ -17,13 +17,13 @@ namespace VideoConverter.Classes.ValueConverter
         {
             if (value == null)
             {
-                return Lang.@_("VideoConverter.Classes.ValueConverter.CodecIdToStringConverter.unknown", "unknown");
+                return Lang._("VideoConverter.Classes.ValueConverter.CodecIdToStringConverter.unknown", "unknown");
             }
 
             // Requires the exact enum type; boxed integers or other enums are not cast.
             if (value.GetType() != typeof (Amf2_Mediainfo.Interop.Stream.CodecIDs))
             {
-                return Lang.@_("VideoConverter.Classes.ValueConverter.CodecIdToStringConverter.unknown", "unknown");
+                return Lang._("VideoConverter.Classes.ValueConverter.CodecIdToStringConverter.unknown", "unknown");
             }
 
             var codecId = (Amf2_Mediainfo.Interop.Stream.CodecIDs) value;
@@ -60,7 +60,7 @@ namespace VideoConverter.Classes.ValueConverter
                 case Amf2_Mediainfo.Interop.Stream.CodecIDs.AMR:
                     return "AMR";
                 default:
-                    return Lang.@_("VideoConverter.Classes.ValueConverter.CodecIdToStringConverter.unknown",
+                    return Lang._("VideoConverter.Classes.ValueConverter.CodecIdToStringConverter.unknown",
                                    "unknown");
             }
         }

@@ -19,27 +19,27 @@ namespace VideoConverter.Classes.ValueConverter
             var phase = (EncoderPhase) value;
             if (phase == EncoderPhase.Encoding)
             {
-                return Lang.@_("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Encoding",
+                return Lang._("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Encoding",
                                "Encoding");
             }
             if (phase == EncoderPhase.Burning)
             {
-                return Lang.@_("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Burning",
+                return Lang._("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Burning",
                                "Burning");
             }
             if (phase == EncoderPhase.Erase)
             {
-                return Lang.@_("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Erase",
+                return Lang._("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Erase",
                                "Erasing");
             }
             if (phase == EncoderPhase.Waiting)
             {
-                return Lang.@_("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Waiting",
+                return Lang._("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Waiting",
                                "Waiting ...");
             }
             if (phase == EncoderPhase.Uploading)
             {
-                return Lang.@_("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Uploading",
+                return Lang._("VideoConverter.Valueconveter.EncoderPhaseToDisplayConverter.Uploading",
                                "Uploading ...");
             }
             // Phases not listed here show as empty text.

@@ -18,7 +18,7 @@ namespace VideoConverter.Classes.ValueConverter
             // Null, zero or negative values all show as still estimating.
             if (value == null)
             {
-                return Lang.@_("VideoConverter.Valueconveter.SecondsToDisplayTimeConverter.estimating",
+                return Lang._("VideoConverter.Valueconveter.SecondsToDisplayTimeConverter.estimating",
                                "estimating...");
             }
             // The unboxing cast needs a boxed long; an int value would throw.
@@ -28,21 +28,21 @@ namespace VideoConverter.Classes.ValueConverter
                 if (lValue/1024 == 0)
                 {
                     return
-                    Lang.@_("VideoConverter.Valueconveter.EstimateSizeToStringConverter.SizeBytes",
+                    Lang._("VideoConverter.Valueconveter.EstimateSizeToStringConverter.SizeBytes",
                             "%SIZE% Bytes").Replace("%SIZE%", lValue.ToString());
                 }
                 long lValueKb = lValue/1024;
                 if (lValueKb/1024 == 0)
                 {
                     return
-                    Lang.@_("VideoConverter.Valueconveter.EstimateSizeToStringConverter.SizeKB",
+                    Lang._("VideoConverter.Valueconveter.EstimateSizeToStringConverter.SizeKB",
                             "%SIZE% KB").Replace("%SIZE%", lValueKb.ToString());
                 }
                 long lValueMb = lValueKb/1024;
-                return Lang.@_("VideoConverter.Valueconveter.EstimateSizeToStringConverter.SizeMB",
+                return Lang._("VideoConverter.Valueconveter.EstimateSizeToStringConverter.SizeMB",
                                "%SIZE% MB").Replace("%SIZE%", lValueMb.ToString());
             }
-            return Lang.@_("VideoConverter.Valueconveter.SecondsToDisplayTimeConverter.estimating",
+            return Lang._("VideoConverter.Valueconveter.SecondsToDisplayTimeConverter.estimating",
                            "estimating...");
         }
 
