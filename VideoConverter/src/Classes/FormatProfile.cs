@@ -140,7 +140,7 @@ namespace VideoConverter.Classes
             bool check16to9 = false;
 
             double avgRatio = 0;
-            double avgFPS = 0;
+            double avgTimePerFrame = 0;
             int maxAudioChannels = 0;
             int numberOfSourceFiles = 0;
 
@@ -168,7 +168,7 @@ namespace VideoConverter.Classes
                 // 1.333.
                 avgRatio += (item.Width*pixelWidth)/item.Height;
 
-                avgFPS += (double)(item.FrameRateNum) / (item.FrameRateDen);
+                avgTimePerFrame += (double)(item.FrameRateNum) / (item.FrameRateDen);
 
                 if(MovieStudio.Interop.Moviestudio.Instance.GetFeatures().EnableMultiChannelEncoding)
                 {
@@ -187,13 +187,13 @@ namespace VideoConverter.Classes
             }
 
             avgRatio /= numberOfSourceFiles;
-            avgFPS /= numberOfSourceFiles;
+            avgTimePerFrame /= numberOfSourceFiles;
 
             int nEncoderFramerateNum;
             int nEncoderFramerateDen;
             // A min delta of -1 disables the threshold, so the nearest of the four presets is
             // always chosen.
-            GetOptimalFramerate(avgFPS, -1.0, out nEncoderFramerateNum, out nEncoderFramerateDen);
+            GetOptimalFramerate(avgTimePerFrame, -1.0, out nEncoderFramerateNum, out nEncoderFramerateDen);
 
             long estimateSize = 0;
 
