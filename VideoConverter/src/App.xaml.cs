@@ -152,9 +152,7 @@ namespace VideoConverter
             // HTTPS request from here on accepts only certificates that pass it.
             ServicePointManager.ServerCertificateValidationCallback = AcceptPelmerel;
 
-            string dummy = "";
-            int devnull = 0;
-            int startup_result = Moviestudio.Instance.OnBeforeStartup(devnull, dummy);
+            int startup_result = Moviestudio.Instance.OnBeforeStartup(0, "");
 
             // A nonzero native result is logged and reported as a failed startup by returning
             // false.
@@ -272,9 +270,7 @@ namespace VideoConverter
                 Ash_Inet2.ainet_ProblemReportClearFiles();
             }
 
-            string[] arr = GetLogFileList_AllLogsAndAllCrashes();
-
-            foreach (string logFile in arr)
+            foreach (string logFile in GetLogFileList_AllLogsAndAllCrashes())
             {
                 Ash_Inet2.ainet_ProblemReportAddFile(logFile);
             }

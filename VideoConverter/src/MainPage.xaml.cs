@@ -419,8 +419,7 @@ namespace VideoConverter
         {
 
             resolvedFiles.AddRange(Directory.GetFiles(file));
-            string[] subDirs = Directory.GetDirectories(file);
-            foreach (var subfile in subDirs)
+            foreach (var subfile in Directory.GetDirectories(file))
             {
                 ProcessDirectory(subfile, resolvedFiles);
             }

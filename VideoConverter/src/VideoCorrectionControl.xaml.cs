@@ -257,8 +257,7 @@ namespace VideoConverter
     /// </summary>
     private void ResetButton_Click( object sender, RoutedEventArgs e )
     {
-      var videoCorrectionSettings = new VideoCorrectionDataContext();
-      m_videoCorrectionDataContext.Assign( videoCorrectionSettings );
+      m_videoCorrectionDataContext.Assign( new VideoCorrectionDataContext() );
     }
 
     private void btnRotateRight_Click( object sender, RoutedEventArgs e )

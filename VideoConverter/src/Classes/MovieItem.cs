@@ -61,7 +61,6 @@ namespace VideoConverter.Classes
 
                     // label
                     m_sLabel = Pathes.GetFileNameWithoutExtension(SourceUri);
-                    var fileName = Pathes.GetFilename(SourceUri);
 
                     Duration = videoSource.Duration;
                     AudioChannelCount = 0;
