@@ -49,7 +49,7 @@ namespace VideoConverter
         private List<UIElement> m_disabledElementsDuringEncoding = new List<UIElement>();      
         private class BackgroundWorkerResult
         {
-            public readonly List<string> FailedItem = new List<string>();
+            public readonly List<string> FailedItems = new List<string>();
             public readonly List<MovieItem> MovieItems = new List<MovieItem>();
         }
 
@@ -443,15 +443,15 @@ namespace VideoConverter
                 // it is assigned before the loop.
                 var result = (BackgroundWorkerResult)e.Result;
 
-                Log.Info("Failed - MovieItems_count:" + result.FailedItem.Count);
+                Log.Info("Failed - MovieItems_count:" + result.FailedItems.Count);
                 Log.Info("LoadOK - MovieItems_count:" + result.MovieItems.Count);
 
-                if (result.FailedItem.Count > 0)
+                if (result.FailedItems.Count > 0)
                 {
                     string message = Lang._("VideoConverter.CodecNotSupported.Message", "Could not open %NUM% video files.\nThe format is not supported because the codec is missing on your system or the file is corrupted.");
-                    message = message.Replace("%NUM%", result.FailedItem.Count.ToString());
+                    message = message.Replace("%NUM%", result.FailedItems.Count.ToString());
                     VideoConverterMessagebox.ShowMessage(AppInfo.Instance.MainWindow, Lang._("VideoConverter.CodecNotSupported.Caption", "Could not open video file"), message, false);
-                    foreach (string file in result.FailedItem)
+                    foreach (string file in result.FailedItems)
                     {
                        Log.Info("Can't load Movie: " + file );
                     }
@@ -504,7 +504,7 @@ namespace VideoConverter
                         }
                         else
                         {
-                            result.FailedItem.Add(file);
+                            result.FailedItems.Add(file);
                         }
                    
                     // This progress update is made from the worker thread.

@@ -34,14 +34,14 @@ namespace VideoConverter.Classes
 				private string m_itemFinished = "Active";
 
 				/// <summary>
-				/// movie must hold at least one clip, since Label comes from movie[0].
+				/// movieItems must hold at least one clip, since Label comes from movieItems[0].
 				/// </summary>
-				public ProgressBaseItem(List<MovieItem> movie, FormatProfile profile, int indexPriority = 10)
+				public ProgressBaseItem(List<MovieItem> movieItems, FormatProfile profile, int indexPriority = 10)
 				{
 					m_profile = profile;
 					IsProgressIndeterminate = false;
-					MovieItems = movie;
-					Label = movie[0].Label;
+					MovieItems = movieItems;
+					Label = movieItems[0].Label;
 					Progress = 0;
 					ProgressPicture = null;
 					Phase = EncoderPhases.EncoderPhase.Waiting;
@@ -49,11 +49,11 @@ namespace VideoConverter.Classes
 					IndexPriority = indexPriority;
 				}
 
-				public ProgressBaseItem(List<MovieItem> movie, FormatProfile profile, string label, int indexPriority)
+				public ProgressBaseItem(List<MovieItem> movieItems, FormatProfile profile, string label, int indexPriority)
 				{
 					m_profile = profile;
 					IsProgressIndeterminate = false;
-					MovieItems = movie;
+					MovieItems = movieItems;
 					Label = label;
 					Progress = 0;
 					ProgressPicture = null;
