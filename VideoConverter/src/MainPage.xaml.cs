@@ -415,13 +415,13 @@ namespace VideoConverter
         /// Collects every file in the folder and all its subfolders, with no filtering by
         /// extension; unsupported files fail in MovieItem.Load and are counted as failed.
         /// </summary>
-        private static void ProcessDirectory(string file, List<string> resolvedFiles)
+        private static void ProcessDirectory(string folder, List<string> resolvedFiles)
         {
 
-            resolvedFiles.AddRange(Directory.GetFiles(file));
-            foreach (var subfile in Directory.GetDirectories(file))
+            resolvedFiles.AddRange(Directory.GetFiles(folder));
+            foreach (var subFolder in Directory.GetDirectories(folder))
             {
-                ProcessDirectory(subfile, resolvedFiles);
+                ProcessDirectory(subFolder, resolvedFiles);
             }
         }
 

@@ -448,9 +448,9 @@ Do you want to send a problem report now?");
             {
                 string[] sLogFiles = bForceAllFiles ? ((App)Application.Current).GetLogFileList_AllLogsAndAllCrashes() : ((App)Application.Current).GetLogFileList_ActualLogAndAllCrashes();
 
-                foreach (string sElemt in sLogFiles)
+                foreach (string sLogFile in sLogFiles)
                 {
-                    Ash_Inet2.ainet_ProblemReportAddFile(sElemt);
+                    Ash_Inet2.ainet_ProblemReportAddFile(sLogFile);
                 }
             }
 

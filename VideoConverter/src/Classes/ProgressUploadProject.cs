@@ -78,9 +78,9 @@ namespace VideoConverter.Classes
 			m_portal = portal;
 
 			UploadItem		item;
-			foreach (MovieItem i in movieItems)
+			foreach (MovieItem movieItem in movieItems)
 			{
-				item = new UploadItem(i);
+				item = new UploadItem(movieItem);
 				item.IsProgressAbort += new ProgressBaseItem.ProgressAbortHandler(item_IsProgressAbort);
 				m_progressList.Add(item);
 			}
@@ -290,9 +290,9 @@ namespace VideoConverter.Classes
 			get
 			{
 				double nCalcProgress = 0;
-				foreach (IProgressBaseItem i in m_progressList)
+				foreach (IProgressBaseItem progress in m_progressList)
 				{
-					nCalcProgress += i.ItemDuration*i.Progress;
+					nCalcProgress += progress.ItemDuration*progress.Progress;
 				}
 
 				return nCalcProgress / AppInfo.Instance.CompleteDuration;

@@ -318,12 +318,12 @@ namespace VideoConverter.Controls
                     // Auto-scroll band is a tenth of one item's height at the top and bottom
                     // edges; with 40 pixel items the band is 4 pixels, scrolling one line per
                     // drag-over event.
-                    double mag = m_draggedItem.ActualHeight * 0.1;
-                    if (y < mag)
+                    double scrollBand = m_draggedItem.ActualHeight * 0.1;
+                    if (y < scrollBand)
                     {
                         ScrollBar.LineUpCommand.Execute(null, m_draggedItem);
                     }
-                    else if (y > this.ActualHeight - mag)
+                    else if (y > this.ActualHeight - scrollBand)
                     {
                         ScrollBar.LineDownCommand.Execute(null, m_draggedItem);
                     }
